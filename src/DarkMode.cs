@@ -360,6 +360,8 @@ namespace Jalvolix
         // whose selected states keep the bright green signature.
         static void ApplySkin()
         {
+            // The host's own values first, so dark never keeps a custom theme's where it sets none.
+            RestoreDefaults();
             // Heal and Start compare against this exact colour, so it must remain the dark canvas
             // value.
             GH_Skin.canvas_back = CanvasBack;
