@@ -23,7 +23,7 @@ namespace Jalvolix
         /// Keys that say nothing of their own, so what is found under them takes the
         /// name of the object that holds them.
         /// </summary>
-        private static readonly string[] Generic = { "colors", "colours", "color", "colour", "gradient", "gradients", "stops", "palette", "palettes", "values", "items", "data", "root" };
+        private static readonly string[] Generic = { "colors", "colours", "color", "colour", "gradient", "gradients", "stops", "palette", "palettes", "values", "items", "data", "root", "hex", "rgb", "value" };
         private static readonly string[] NameKeys = { "name", "title", "label", "display_name", "identifier", "id", "type" };
 
         /// <summary>
@@ -109,7 +109,8 @@ namespace Jalvolix
             // Take(5) leaves out "id" and "type", which are still skipped as keys in Walk but
             // never used as names.
             var name = Member(e, NameKeys.Take(5).ToArray());
-            // A value that reads as one colour, such as "#FF0000", is not taken as a name.
+            // A value that reads as one colour, such as "#FF0000", is not taken as a name; a colour
+            // word such as "Green" is.
             if (name == null || Kind(name) != "string" || name.Value.Trim().Length == 0 || IsColourText(name.Value)) return null;
             return name.Value.Trim();
         }
@@ -118,7 +119,7 @@ namespace Jalvolix
         {
             // The length limit stops a long sentence that happens to hold one colour from being
             // treated as a colour.
-            return ColourText.Parse(text).Count == 1 && text.Trim().Length <= 30;
+            return ColourText.Parse(text).Count == 1 && text.Trim().Length <= 30 && !text.All(c => char.IsLetter(c) || char.IsWhiteSpace(c));
         }
 
         /// <summary>One colour, however another utility writes it: a hex string, an

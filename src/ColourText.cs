@@ -32,7 +32,9 @@ namespace Jalvolix
                 foreach (Match match in Token.Matches(line))
                 {
                     Color colour;
-                    if (Read(match, out colour)) found.Add(colour);
+                    // A number too long for int is invalid input: its token gives no colour.
+                    try { if (Read(match, out colour)) found.Add(colour); }
+                    catch (OverflowException) { }
                 }
             }
             return found;
@@ -115,7 +117,7 @@ namespace Jalvolix
         private static int Int(Match m, string group)
         {
             // Only reached for digit-only groups; a number too large for int throws
-            // OverflowException.
+            // OverflowException, which Parse takes as no colour.
             return int.Parse(m.Groups[group].Value, CultureInfo.InvariantCulture);
         }
 

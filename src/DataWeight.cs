@@ -156,7 +156,8 @@ namespace Jalvolix
         {
             // 512 gives "512 B", 1536 gives "1.5 KB", and 1048576 gives "1.00 MB".
             if (bytes < 1024) return bytes + " B";
-            if (bytes >= 1024 * 1024) return Megabytes(bytes) + " MB";
+            // From 51 bytes short of a megabyte the kilobytes would round to "1024.0 KB".
+            if (bytes >= 1024 * 1024 - 51) return Megabytes(Math.Max(bytes, 1024 * 1024)) + " MB";
             return (bytes / 1024.0).ToString("0.0", CultureInfo.InvariantCulture) + " KB";
         }
 
