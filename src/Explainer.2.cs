@@ -690,7 +690,7 @@ namespace Jalvolix
                 string noun = selection ? T("the selection", "la selección") : T("this definition", "esta definición");
                 if (!Enumerable.Range(0, n).Any(i => !graph.Nodes[i].Context))
                     return Sentence(noun + T(" has nothing to explain", " no tiene nada que explicar"));
-                sentences.Add(Sentence(noun + T(" has ", " tiene ") + (parts.Count == 0 ? T("no operations", "ninguna operación") : parts.Count == 1 ? T("one part", "una parte") : parts.Count + T(" parts", " partes"))));
+                sentences.Add(Sentence(noun + (parts.Count == 0 ? T(" has no operations", " no tiene ninguna operación") : T(" has ", " tiene ") + (parts.Count == 1 ? T("one part", "una parte") : parts.Count + T(" parts", " partes")))));
 
                 var inputs = InputsSaid();
                 if (inputs.Count > 0) sentences.Add(Sentence(T("its inputs are ", "sus entradas son ") + Join(inputs)));
@@ -781,7 +781,7 @@ namespace Jalvolix
                     // item.
                     bool one = group.Count() == 1 && node.Count == 1;
                     // The English article depends only on whether the first letter is a vowel.
-                    string plural = one ? (es ? (noun.Feminine ? "una " : "un ") + noun.EsOne : (T("aeiou".IndexOf(char.ToLowerInvariant(noun.EnOne[0])) >= 0 ? "an " : "a ")) + noun.EnOne)
+                    string plural = one ? (es ? (noun.Feminine ? "una " : "un ") + noun.EsOne : (("aeiou".IndexOf(char.ToLowerInvariant(noun.EnOne[0])) >= 0 ? "an " : "a ")) + noun.EnOne)
                         : Plural(key);
                     string said = node.Referenced ? plural + T(" from Rhino", " de Rhino")
                         : node.Internalised ? (es ? plural + (one ? (noun.Feminine ? " internalizada" : " internalizado") : (noun.Feminine ? " internalizadas" : " internalizados")) : (one ? "an internalised " + noun.EnOne : "internalised " + plural))

@@ -236,12 +236,14 @@ curvature|curvature|curvatures|curvatura|curvaturas|f||||||";
 
     /// <summary>
     /// Indexes are zero-based: 0 gives "first". From 10 on it counts from one with a suffix, so 10
-    /// gives "11th" and, in Spanish, "rama 11ª".
+    /// gives "11th", 20 gives "21st" and, in Spanish, "11ª".
     /// </summary>
     public static string Ordinal(int index, bool spanish)
     {
       if (index >= 0 && index < 10) return spanish ? ordinalsEs[index] : ordinalsEn[index];
-      return spanish ? "rama " + (index + 1) + "ª" : (index + 1) + "th";
+      int n = index + 1;
+      string suffix = n % 100 / 10 == 1 ? "th" : n % 10 == 1 ? "st" : n % 10 == 2 ? "nd" : n % 10 == 3 ? "rd" : "th";
+      return spanish ? n + "ª" : n + suffix;
     }
 
     // A list of things, with the commas and the single conjunction a sentence wants.
@@ -432,7 +434,7 @@ curvature|curvature|curvatures|curvatura|curvaturas|f||||||";
                                 : The(n, spanish, false);
 
         case "shifted":
-          return spanish ? The(n, true, false) + " desplazados" : "the shifted " + n.EnMany;
+          return spanish ? The(n, true, false) + (n.Feminine ? " desplazadas" : " desplazados") : "the shifted " + n.EnMany;
 
         case "colours":
           return spanish ? "los colores" : "the colours";
