@@ -61,6 +61,7 @@ namespace Grasshopper.Kernel
             if (owned.m_document != null && owned.m_document != this) owned.m_document.RemoveObject(obj, false);
             if (obj.Attributes == null) obj.CreateAttributes();
             owned.m_document = this;
+            (obj as GH_ActiveObject)?.ExpireDownstream(new HashSet<IGH_ActiveObject>());
             objects.Insert(Math.Max(0, Math.Min(index, objects.Count)), obj);
             if (recordUndo)
             {
@@ -82,6 +83,8 @@ namespace Grasshopper.Kernel
             if (removing.Count == 0) return 0;
             var record = recordUndo ? new GH_UndoRecord("Delete") : null;
             foreach (var obj in removing) record?.AddAction(new GH_RemoveObjectAction(obj));
+            var expired = new HashSet<IGH_ActiveObject>();
+            foreach (var obj in removing.OfType<GH_ActiveObject>()) obj.ExpireDownstream(expired);
             foreach (var obj in removing)
             {
                 foreach (var param in ParamsOf(obj))
@@ -93,7 +96,6 @@ namespace Grasshopper.Kernel
                 ((GH_DocumentObject)obj).m_document = null;
             }
             if (record != null) UndoUtil.RecordEvent(record);
-            foreach (var obj in removing.OfType<GH_ActiveObject>()) obj.ClearData();
             ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(this, removing));
             return removing.Count;
         }

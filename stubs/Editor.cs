@@ -197,10 +197,11 @@ namespace Grasshopper.GUI.Ribbon
         {
             var g = e.Graphics;
             var shown = ActiveTab;
-            g.Clear(SystemColors.Control);
+            g.Clear(BackColor);
             foreach (var tab in Tabs)
             {
-                if (tab == shown) g.FillRectangle(SystemBrushes.ControlLightLight, tab.Region);
+                if (tab == shown)
+                    using (var lit = new SolidBrush(ControlPaint.Light(BackColor, 0.6f))) g.FillRectangle(lit, tab.Region);
                 tab.DrawTabGrip(g, tab == shown ? SystemColors.WindowText : SystemColors.GrayText, tab.Region);
             }
             if (shown == null) return;
@@ -214,7 +215,8 @@ namespace Grasshopper.GUI.Ribbon
             }
             more = new Rectangle(Width - 26, TabHeight + ItemGap, 20, ItemSize);
             using (var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
-                g.DrawString("▾", Font, SystemBrushes.ControlText, more, format);
+            using (var ink = new SolidBrush(ForeColor))
+                g.DrawString("▾", Font, ink, more, format);
         }
 
         protected override void OnMouseClick(MouseEventArgs e)

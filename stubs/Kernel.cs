@@ -197,9 +197,14 @@ namespace Grasshopper.Kernel
 
         public void ClearRuntimeMessages() => messages.Clear();
 
-        /// <summary>Marks this object and everything downstream as needing a new solution.</summary>
+        /// <summary>Marks this object (a component for its parameters) and everything downstream as needing a new solution.</summary>
         public void ExpireSolution(bool recompute)
         {
+            if (m_owner is GH_ActiveObject owner)
+            {
+                owner.ExpireSolution(recompute);
+                return;
+            }
             ExpireDownstream(new HashSet<IGH_ActiveObject>());
             if (recompute) OnPingDocument()?.NewSolution(false);
         }
@@ -212,7 +217,7 @@ namespace Grasshopper.Kernel
             foreach (var output in Outputs())
                 foreach (var recipient in output.Recipients)
                 {
-                    var top = recipient.Attributes?.GetTopLevel?.DocObject as GH_ActiveObject ?? recipient as GH_ActiveObject;
+                    var top = (recipient as GH_DocumentObject)?.m_owner as GH_ActiveObject ?? recipient as GH_ActiveObject;
                     top?.ExpireDownstream(seen);
                 }
         }

@@ -123,7 +123,11 @@ namespace Grasshopper.Kernel.Undo.Actions
         internal void Restore(GH_Document document)
         {
             foreach (var wire in wires)
-                if (InDocument(document, wire.Key) && InDocument(document, wire.Value)) wire.Value.AddSource(wire.Key);
+                if (InDocument(document, wire.Key) && InDocument(document, wire.Value))
+                {
+                    wire.Value.AddSource(wire.Key);
+                    wire.Value.ExpireSolution(false);
+                }
         }
 
         static bool InDocument(GH_Document document, IGH_Param param) => param.OnPingDocument() == document;
