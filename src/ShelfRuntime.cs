@@ -1,0 +1,111 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Windows.Forms;
+using Grasshopper;
+using Grasshopper.GUI;
+using Rhino;
+
+namespace Jalvolix
+{
+    /// <summary>
+    /// The plug-in's one runtime: it loads the per-user data once, joins the Grasshopper editor and
+    /// keeps what every window and canvas hook shares, so each part reads the same settings and
+    /// shelf.
+    /// </summary>
+    internal static partial class ShelfRuntime
+    {
+        private static bool initialized;
+        private static ToolStrip toolbar;
+
+        /// <summary>
+        /// The per-user folder that holds the settings, the shelf and the colour library; the
+        /// JALVOLIX_DATA variable points it elsewhere, so tests and tries never touch a user's files.
+        /// </summary>
+        internal static class Storage
+        {
+            internal static string DirectoryPath =>
+                Environment.GetEnvironmentVariable("JALVOLIX_DATA") is string folder && folder.Length > 0
+                    ? folder
+                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Brand.Name);
+        }
+
+        internal static ToolboxSettings Settings { get; private set; }
+
+        private static string SettingsPath => Path.Combine(Storage.DirectoryPath, "settings.jalvolix.json");
+
+        /// <summary>The 24 px mark, shared with Grasshopper's assembly list.</summary>
+        internal static Bitmap Icon => Brand.Main;
+
+        internal static float Distance(PointF a, PointF b)
+        {
+            float x = a.X - b.X, y = a.Y - b.Y;
+            return (float)Math.Sqrt(x * x + y * y);
+        }
+
+        /// <summary>
+        /// Runs once however often Grasshopper loads the assembly; every later part joins the
+        /// editor from here.
+        /// </summary>
+        internal static void Initialize()
+        {
+            if (initialized) return;
+            initialized = true;
+            Settings = LoadSettings();
+            var editor = Instances.DocumentEditor;
+            if (editor != null) AddToolbar(editor);
+        }
+
+        private static ToolboxSettings LoadSettings()
+        {
+            try
+            {
+                if (!File.Exists(SettingsPath)) return new ToolboxSettings();
+                using (var stream = File.OpenRead(SettingsPath))
+                    return (ToolboxSettings)new DataContractJsonSerializer(typeof(ToolboxSettings)).ReadObject(stream)
+                        ?? new ToolboxSettings();
+            }
+            catch (Exception error)
+            {
+                // Set an unreadable file aside, as the colour library does, so it is never silently
+                // replaced.
+                try { File.Copy(SettingsPath, SettingsPath + ".unreadable-" + DateTime.UtcNow.ToString("yyyyMMddHHmmss"), true); }
+                catch { }
+                RhinoApp.WriteLine("Jalvolix could not read its settings and started from the defaults: " + error.Message);
+                return new ToolboxSettings();
+            }
+        }
+
+        internal static void SaveToolboxSettings()
+        {
+            Directory.CreateDirectory(Storage.DirectoryPath);
+            using (var stream = File.Create(SettingsPath))
+                new DataContractJsonSerializer(typeof(ToolboxSettings)).WriteObject(stream, Settings);
+        }
+
+        private static void AddToolbar(GH_DocumentEditor editor)
+        {
+            toolbar = new ToolStrip { Name = "Jalvolix", GripStyle = ToolStripGripStyle.Hidden };
+            Button(Brand.Main, "Jalvolix", () => JalvolixWindow.Open(null));
+            editor.ToolArea.Join(toolbar);
+            RefreshToolbar();
+        }
+
+        private static ToolStripButton Button(Image image, string text, Action click)
+        {
+            var button = new ToolStripButton(text, image, (s, e) => Ui.Safe(click))
+            {
+                DisplayStyle = ToolStripItemDisplayStyle.Image,
+                ToolTipText = text,
+            };
+            toolbar.Items.Add(button);
+            return button;
+        }
+
+        /// <summary>Re-reads the toggles into the toolbar, after a dialog or a menu changed them.</summary>
+        internal static void RefreshToolbar()
+        {
+        }
+    }
+}
