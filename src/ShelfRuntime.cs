@@ -57,7 +57,7 @@ namespace Jalvolix
             if (editor != null) AddToolbar(editor);
         }
 
-        private static ToolboxSettings LoadSettings()
+        internal static ToolboxSettings LoadSettings()
         {
             try
             {
