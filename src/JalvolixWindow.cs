@@ -20,6 +20,7 @@ namespace Jalvolix
             Ui.Style(this, Brand.Name, new Size(560, 480));
             Controls.Add(tabs);
             Controls.Add(status);
+            Page("Colours", Colours = new ColoursPage(Say));
         }
 
         /// <summary>The window is shown once and reused, on the named tab when one is given.</summary>
@@ -34,6 +35,8 @@ namespace Jalvolix
             open.Activate();
             return open;
         }
+
+        internal ColoursPage Colours { get; }
 
         internal void Say(string text) => status.Text = text;
 

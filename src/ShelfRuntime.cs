@@ -88,6 +88,7 @@ namespace Jalvolix
         {
             toolbar = new ToolStrip { Name = "Jalvolix", GripStyle = ToolStripGripStyle.Hidden };
             Button(Brand.Main, "Jalvolix", () => JalvolixWindow.Open(null));
+            Button(Brand.Colours, "Colours", () => OpenColours(0));
             editor.ToolArea.Join(toolbar);
             RefreshToolbar();
         }
@@ -101,6 +102,15 @@ namespace Jalvolix
             };
             toolbar.Items.Add(button);
             return button;
+        }
+
+        /// <summary>
+        /// The Colours tab on its colours (0) or gradients (1); the canvas menus call this from a
+        /// click Grasshopper does not guard, so a failure is shown here rather than thrown.
+        /// </summary>
+        internal static void OpenColours(int view)
+        {
+            Ui.Safe(() => JalvolixWindow.Open("Colours").Colours.View = view);
         }
 
         /// <summary>Re-reads the toggles into the toolbar, after a dialog or a menu changed them.</summary>
