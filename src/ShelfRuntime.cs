@@ -89,6 +89,7 @@ namespace Jalvolix
             toolbar = new ToolStrip { Name = "Jalvolix", GripStyle = ToolStripGripStyle.Hidden };
             Button(Brand.Main, "Jalvolix", () => JalvolixWindow.Open(null));
             Button(Brand.Colours, "Colours", () => OpenColours(0));
+            Button(Brand.Find, "Find", () => FinderWindow.Open(Instances.ActiveCanvas));
             editor.ToolArea.Join(toolbar);
             RefreshToolbar();
         }
