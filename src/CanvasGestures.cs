@@ -12,7 +12,7 @@ namespace Jalvolix
     /// <summary>
     /// Jalvolix's input gestures, layered over Grasshopper's canvas:
     ///
-    ///   Ctrl+drag   cut an ordinary window out of a simple group
+    ///   Ctrl+drag   cut the wires the stroke crosses
     ///
     ///   Plain drag  snap what you release to the centre and edges of what is around it
     /// </summary>
@@ -166,7 +166,7 @@ namespace Jalvolix
             }
         }
 
-        /// <summary>Ctrl alone on empty canvas or a group: cutting a window out of a group.</summary>
+        /// <summary>Ctrl alone on empty canvas or a group: a stroke that cuts the wires it crosses.</summary>
         internal bool StartCut(GH_CanvasMouseEvent e, Keys modifiers)
         {
             // Exactly Ctrl: Ctrl with Shift or Alt is not a cut.
@@ -183,7 +183,7 @@ namespace Jalvolix
             return true;
         }
 
-        /// <summary>Its opposite: components and group windows lining up.</summary>
+        /// <summary>The plain drag: components and group windows lining up.</summary>
         void StartAlign(MouseEventArgs e)
         {
             // Ctrl and Alt drags are left to Grasshopper's own gestures.

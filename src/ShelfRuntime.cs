@@ -54,6 +54,7 @@ namespace Jalvolix
             initialized = true;
             Settings = LoadSettings();
             var editor = Instances.DocumentEditor;
+            JoinCanvas(editor);
             if (editor != null) AddToolbar(editor);
         }
 
@@ -90,6 +91,7 @@ namespace Jalvolix
             Button(Brand.Main, "Jalvolix", () => JalvolixWindow.Open(null));
             Button(Brand.Colours, "Colours", () => OpenColours(0));
             Button(Brand.Find, "Find", () => FinderWindow.Open(Instances.ActiveCanvas));
+            cutButton = Button(Brand.Cut, "Cut wires (Ctrl + left drag)", ToggleCut);
             editor.ToolArea.Join(toolbar);
             RefreshToolbar();
         }
@@ -117,6 +119,7 @@ namespace Jalvolix
         /// <summary>Re-reads the toggles into the toolbar, after a dialog or a menu changed them.</summary>
         internal static void RefreshToolbar()
         {
+            if (cutButton != null) cutButton.Checked = Settings.CutWires;
         }
     }
 }

@@ -1,0 +1,46 @@
+using Grasshopper.GUI;
+
+namespace Jalvolix
+{
+    internal static partial class ShelfRuntime
+    {
+        private static System.Windows.Forms.ToolStripButton cutButton;
+
+        /// <summary>The gestures on the editor's canvas, for as long as the editor is open.</summary>
+        internal static CanvasGestures Gestures { get; private set; }
+
+        /// <summary>
+        /// Publishes the saved snapping before any gesture reads it, so a restart does not run on the
+        /// defaults until the options are opened; then hooks the canvas and the resize border.
+        /// </summary>
+        private static void JoinCanvas(GH_DocumentEditor editor)
+        {
+            // A file edited by hand can hold "Snapping": null, which the reader keeps.
+            if (Settings.Snapping == null) Settings.Snapping = new SnapSettings();
+            Settings.Snapping.Validate();
+            CanvasGestures.Snapping = Settings.Snapping;
+            CanvasGestures.SnapEnabled = Settings.SnapAlign;
+            CanvasGestures.CutEnabled = Settings.CutWires;
+            // Install reports its own Failure on Rhino's command line.
+            ResizeSnap.Install();
+            if (editor == null) return;
+            var gestures = Gestures = new CanvasGestures(editor.Canvas);
+            // Grasshopper unloads its plug-ins with the editor: nothing is left hooked or patched.
+            editor.FormClosed += delegate
+            {
+                gestures.Dispose();
+                Gestures = null;
+                ResizeSnap.Uninstall();
+            };
+        }
+
+        /// <summary>The toolbar's Cut button: Ctrl + left drag cuts wires, or is left to Grasshopper.</summary>
+        private static void ToggleCut()
+        {
+            Settings.CutWires = !Settings.CutWires;
+            CanvasGestures.CutEnabled = Settings.CutWires;
+            SaveToolboxSettings();
+            RefreshToolbar();
+        }
+    }
+}
