@@ -20,7 +20,7 @@ namespace Jalvolix
         private static FinderWindow open;
         private readonly GH_Canvas canvas;
         private readonly SearchBox search = new SearchBox { Hint = "Name, nickname or category…", Dock = DockStyle.Fill, Margin = new Padding(0, 0, 8, 0) };
-        private readonly ComboBox order = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 130, Margin = new Padding(0), AccessibleName = "Order" };
+        private readonly ComboBox order = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 128, Margin = new Padding(0), AccessibleName = "Order" };
         private readonly ListView list = new ListView
         {
             View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false,
@@ -44,10 +44,10 @@ namespace Jalvolix
         private FinderWindow(GH_Canvas canvas)
         {
             this.canvas = canvas;
-            Ui.Style(this, "Jalvolix · Find", Ui.AtScale(this, new Size(540, 420)));
+            Ui.Style(this, "Jalvolix · Find", Ui.AtScale(this, new Size(440, 400)));
             FormBorderStyle = FormBorderStyle.SizableToolWindow;
-            // Over the top-right corner of the canvas, where it hides the least of a definition
-            // laid out from the left.
+            // Over the top-right corner of the canvas, narrow enough to leave its middle free, where
+            // navigating centres the object found.
             if (canvas != null && canvas.IsHandleCreated)
             {
                 StartPosition = FormStartPosition.Manual;
@@ -57,10 +57,10 @@ namespace Jalvolix
             // The order's index is the order FinderEntry.Read takes: name 0, time 1, weight 2.
             order.Items.AddRange(new object[] { "By name", "Slowest first", "Heaviest first" });
             order.SelectedIndex = 0;
-            list.Columns.Add("Name", 180);
-            list.Columns.Add("Nickname", 120);
-            list.Columns.Add("Time", 80, HorizontalAlignment.Right);
-            list.Columns.Add("Size", 80, HorizontalAlignment.Right);
+            list.Columns.Add("Name", 145);
+            list.Columns.Add("Nickname", 100);
+            list.Columns.Add("Time", 70, HorizontalAlignment.Right);
+            list.Columns.Add("Size", 70, HorizontalAlignment.Right);
             Ui.Headings(list);
 
             var top = new TableLayoutPanel
@@ -141,7 +141,7 @@ namespace Jalvolix
             if (list.Items.Count > 0) list.Items[0].Selected = true;
             list.EndUpdate();
             status.Text = shown == null ? "No document is open."
-                : rows.Count + (rows.Count == 1 ? " object" : " objects") + ". Double-click or Enter shows one on the canvas.";
+                : rows.Count + (rows.Count == 1 ? " object" : " objects") + ". Double-click or Enter shows one.";
         }
 
         private void GoOnEnter(object sender, KeyEventArgs e)
