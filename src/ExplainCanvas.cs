@@ -331,6 +331,24 @@ internal static partial class ExplainCanvas
         catch (System.Exception) { return null; }
     }
 
+    /// <summary>One item as a sentence can quote it: a number, a whole number, true/false or a
+    /// short text. Geometry and anything else has no words of its own, so it gives null and the
+    /// notes speak of the input by its kind instead.</summary>
+    private static string Simple(Grasshopper.Kernel.Types.IGH_Goo goo)
+    {
+        if (goo == null || !goo.IsValid || goo is Grasshopper.Kernel.Types.IGH_GeometricGoo) return null;
+        object value = goo.ScriptVariable();
+        // "True"/"False" are the words Logic turns into «true»/«verdadero».
+        if (value is bool) return (bool)value ? "True" : "False";
+        // Numbers read as sliders do: invariant culture, up to four decimals.
+        if (value is double || value is float || value is decimal)
+            return System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture).ToString("0.####", System.Globalization.CultureInfo.InvariantCulture);
+        if (value is int || value is long || value is short)
+            return System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        string text = value as string;
+        return string.IsNullOrWhiteSpace(text) ? null : text.Trim();
+    }
+
     /// <summary>Whether a Param node holds its data or holds a reference to where it comes from.</summary>
     private static void Held(Grasshopper.Kernel.IGH_Param param, OpNode node)
     {

@@ -92,6 +92,7 @@ namespace Jalvolix
             Button(Brand.Colours, "Colours", () => OpenColours(0));
             Button(Brand.Find, "Find", () => FinderWindow.Open(Instances.ActiveCanvas));
             cutButton = Button(Brand.Cut, "Cut wires (Ctrl + left drag)", ToggleCut);
+            Button(Brand.Explain, "Explain definition", () => new ExplainDialog(Instances.ActiveCanvas, Settings, SaveToolboxSettings).Show(editor));
             editor.ToolArea.Join(toolbar);
             RefreshToolbar();
         }
