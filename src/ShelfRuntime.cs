@@ -18,6 +18,7 @@ namespace Jalvolix
     {
         private static bool initialized;
         private static ToolStrip toolbar;
+        private static ToolStripButton viewButton;
 
         /// <summary>
         /// The per-user folder that holds the settings, the shelf and the colour library; the
@@ -91,6 +92,7 @@ namespace Jalvolix
             Button(Brand.Main, "Jalvolix", () => JalvolixWindow.Open(null));
             Button(Brand.Colours, "Colours", () => OpenColours(0));
             Button(Brand.Find, "Find", () => FinderWindow.Open(Instances.ActiveCanvas));
+            viewButton = Button(Brand.View, "View", () => viewButton.Checked = RhinoViewportPane.Toggle(editor));
             cutButton = Button(Brand.Cut, "Cut wires (Ctrl + left drag)", ToggleCut);
             Button(Brand.Explain, "Explain definition", () => new ExplainDialog(Instances.ActiveCanvas, Settings, SaveToolboxSettings).Show(editor));
             editor.ToolArea.Join(toolbar);

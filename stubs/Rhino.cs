@@ -26,12 +26,13 @@ namespace Rhino
         public static void WriteLine(string message) => Console.WriteLine(message);
         public static void WriteLine(string format, params object[] args) => Console.WriteLine(format, args);
 
-        /// <summary>Runs a command: the stand-in makes no geometry, it records and reports what it was asked.</summary>
+        /// <summary>Runs a command: the stand-in makes no geometry, it records what it was asked and reports what it ran.</summary>
         public static bool RunScript(string script, bool echo)
         {
             if (string.IsNullOrWhiteSpace(script)) return false;
             history.Add(script.Trim());
             if (echo) WriteLine("Command: " + script.Trim());
+            Perform(script);
             return true;
         }
 
