@@ -21,6 +21,7 @@ namespace Jalvolix
             Controls.Add(tabs);
             Controls.Add(status);
             Page("Colours", Colours = new ColoursPage(Say));
+            tabs.TabPages.Add(new ThemePage(Say) { Name = "Grasshopper Style" });
         }
 
         /// <summary>The window is shown once and reused, on the named tab when one is given.</summary>

@@ -19,6 +19,7 @@ namespace Jalvolix
         private static bool initialized;
         private static ToolStrip toolbar;
         private static ToolStripButton viewButton;
+        private static ToolStripButton theme;
 
         /// <summary>
         /// The per-user folder that holds the settings, the shelf and the colour library; the
@@ -57,6 +58,26 @@ namespace Jalvolix
             var editor = Instances.DocumentEditor;
             JoinCanvas(editor);
             if (editor != null) AddToolbar(editor);
+            StartTheme();
+        }
+
+        /// <summary>
+        /// A canvas left dark while the settings say light is healed before the saved mode goes
+        /// on; after the toolbar, so the chrome dresses it too.
+        /// </summary>
+        private static void StartTheme()
+        {
+            DarkMode.Heal(Settings);
+            DarkMode.Use(Settings.Mode, Settings);
+            RefreshToolbar();
+        }
+
+        /// <summary>The toolbar and the Grasshopper Style tab switch the mode here, so it is always saved.</summary>
+        internal static void UseTheme(string mode)
+        {
+            DarkMode.Use(mode, Settings);
+            SaveToolboxSettings();
+            RefreshToolbar();
         }
 
         internal static ToolboxSettings LoadSettings()
@@ -95,6 +116,7 @@ namespace Jalvolix
             viewButton = Button(Brand.View, "View", () => viewButton.Checked = RhinoViewportPane.Toggle(editor));
             cutButton = Button(Brand.Cut, "Cut wires (Ctrl + left drag)", ToggleCut);
             Button(Brand.Explain, "Explain definition", () => new ExplainDialog(Instances.ActiveCanvas, Settings, SaveToolboxSettings).Show(editor));
+            theme = Button(Brand.Sun, "Light or dark", () => UseTheme(DarkMode.On ? ThemeModes.Light : ThemeModes.Dark));
             editor.ToolArea.Join(toolbar);
             RefreshToolbar();
         }
@@ -123,6 +145,7 @@ namespace Jalvolix
         internal static void RefreshToolbar()
         {
             if (cutButton != null) cutButton.Checked = Settings.CutWires;
+            if (theme != null) theme.Image = DarkMode.On ? Brand.Moon : Brand.Sun;
         }
     }
 }
