@@ -56,6 +56,7 @@ namespace Jalvolix
             initialized = true;
             Settings = LoadSettings();
             var editor = Instances.DocumentEditor;
+            JoinShelf(editor);
             JoinCanvas(editor);
             if (editor != null) AddToolbar(editor);
             StartTheme();

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Windows.Forms;
+using Grasshopper;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.GUI.Canvas.Interaction;
+using Grasshopper.Kernel;
+using Rhino;
+
+namespace Jalvolix
+{
+    internal static partial class ShelfRuntime
+    {
+        /// <summary>"Open on wire release": while on, a wire let go on empty canvas opens the palette.</summary>
+        internal static bool Enabled;
+
+        /// <summary>The favourites, shared by the palette and the Favorites tab.</summary>
+        internal static ShelfLibrary Shelf { get; private set; }
+
+        private static string ShelfPath => Path.Combine(Storage.DirectoryPath, "shelf.jalvolix.json");
+
+        /// <summary>
+        /// Loads the shelf, brings it up to the catalogue and cleans its archives, and hooks the
+        /// canvas so a wire dragged from a grip can end in the palette.
+        /// </summary>
+        private static void JoinShelf(GH_DocumentEditor editor)
+        {
+            Enabled = Settings.WireRelease;
+            Shelf = LoadShelf();
+            // Both run: a shelf can need the catalogue's additions and a cleaning at once.
+            bool changed = BuiltInCatalog.Apply(Shelf);
+            changed |= GroupFavorites.Anonymise(Shelf);
+            if (changed)
+            {
+                try { SaveShelf(); }
+                catch (Exception error) { RhinoApp.WriteLine("Jalvolix could not save its shelf: " + error.Message); }
+            }
+            if (editor != null) editor.Canvas.MouseDown += WireStarted;
+        }
+
+        internal static ShelfLibrary LoadShelf()
+        {
+            try
+            {
+                if (!File.Exists(ShelfPath)) return new ShelfLibrary();
+                using (var stream = File.OpenRead(ShelfPath))
+                    return (ShelfLibrary)new DataContractJsonSerializer(typeof(ShelfLibrary)).ReadObject(stream)
+                        ?? throw new InvalidDataException("The shelf file is empty.");
+            }
+            catch (Exception error)
+            {
+                // Set an unreadable shelf aside, as the colour library does, so the user's favourites
+                // are never silently replaced.
+                try { File.Copy(ShelfPath, ShelfPath + ".unreadable-" + DateTime.UtcNow.ToString("yyyyMMddHHmmss"), true); }
+                catch { }
+                RhinoApp.WriteLine("Jalvolix could not read its shelf and started from the catalogue: " + error.Message);
+                return new ShelfLibrary();
+            }
+        }
+
+        internal static void SaveShelf()
+        {
+            Directory.CreateDirectory(Storage.DirectoryPath);
+            using (var stream = File.Create(ShelfPath))
+                new DataContractJsonSerializer(typeof(ShelfLibrary)).WriteObject(stream, Shelf);
+        }
+
+        /// <summary>The section of this exact title, added at the end when the shelf has none.</summary>
+        internal static ShelfSection Section(string title)
+        {
+            ShelfSection section = Shelf.Sections.FirstOrDefault(s => s.Title == title);
+            if (section == null) Shelf.Sections.Add(section = new ShelfSection { Title = title });
+            return section;
+        }
+
+        /// <summary>
+        /// The canvas has just started its own wire for a press on a grip; Jalvolix's wire takes its
+        /// place before the mouse moves, and connects the same way unless it is let go on empty canvas.
+        /// </summary>
+        private static void WireStarted(object sender, MouseEventArgs e)
+        {
+            var canvas = (GH_Canvas)sender;
+            // Exact type, so only the host's own wire is replaced, never one already Jalvolix's.
+            if (!Enabled || !(canvas.ActiveInteraction is GH_WireInteraction wire) || wire.GetType() != typeof(GH_WireInteraction)) return;
+            var owner = wire.Source.Attributes.GetTopLevel.Bounds;
+            canvas.ActiveInteraction = new ShelfWireInteraction(canvas, new GH_CanvasMouseEvent(canvas.Viewport, e), wire.Source, wire.FromInput, owner);
+        }
+
+        /// <summary>The palette at the cursor, for a wire let go from <paramref name="source"/>.</summary>
+        internal static void ShowPalette(GH_Canvas canvas, IGH_Param source, bool fromInput, PointF canvasPosition, Point screenAnchor)
+        {
+            new ShelfPalette(canvas, source, fromInput, canvasPosition, screenAnchor).Show(canvas.FindForm());
+        }
+
+        /// <summary>
+        /// Puts a favourite on the canvas's document at <paramref name="position"/>, wired to
+        /// <paramref name="source"/> when there is one; a group attaches by the port at
+        /// <paramref name="port"/> of those that qualify.
+        /// </summary>
+        internal static IList<IGH_DocumentObject> Insert(GH_Canvas canvas, ShelfItem item, PointF position, IGH_Param source, bool fromInput, int port)
+        {
+            IList<IGH_DocumentObject> inserted = item.IsGroup
+                ? GroupFavorites.Insert(canvas.Document, item, position, source, fromInput, port, false)
+                : Recipes.Insert(canvas.Document, item, position, source, fromInput);
+            canvas.Invalidate();
+            return inserted;
+        }
+
+        /// <summary>
+        /// The group and selection menus' entry: the objects become a favourite group, named and
+        /// filed in the dialog, and the shelf is saved.
+        /// </summary>
+        internal static void SaveGroup(List<IGH_DocumentObject> chosen)
+        {
+            Ui.Safe(() =>
+            {
+                ShelfItem item = GroupFavorites.Capture(chosen.Select(o => o.OnPingDocument()).FirstOrDefault(d => d != null), chosen);
+                // New groups join the last section of groups, so they gather in one place.
+                string section = Shelf.Sections.LastOrDefault(s => s.HoldsGroups)?.Title ?? "Favorites";
+                using (var dialog = new GroupDialog("Jalvolix · Save favorite group", item.Name, item.Notes,
+                    GroupFavorites.Parts(GroupFavorites.Read(item.GroupXml)), item.ComponentId, item.SecondIconId,
+                    GroupFavorites.PortLabels(item, false), GroupFavorites.PortLabels(item, true), 0, 0,
+                    Shelf.Sections.Select(s => s.Title).ToList(), section))
+                {
+                    if (dialog.ShowDialog(Instances.DocumentEditor) != DialogResult.OK) return;
+                    item.Name = dialog.GroupName;
+                    item.Notes = dialog.GroupNotes;
+                    item.ComponentId = dialog.First;
+                    item.SecondIconId = dialog.Second;
+                    item.InputIndex = dialog.InputIndex;
+                    item.OutputIndex = dialog.OutputIndex;
+                    Section(dialog.SectionTitle).Items.Add(item);
+                    SaveShelf();
+                }
+            });
+        }
+    }
+}

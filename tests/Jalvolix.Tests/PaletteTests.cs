@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Special;
+using Xunit;
+
+namespace Jalvolix.Tests
+{
+    public class PaletteTests
+    {
+        static IGH_Param Result(GH_Document document) =>
+            document.Objects.OfType<IGH_Component>().First(c => c.Name == "Addition").Params.Output[0];
+
+        static void Raise(Control control, string name, object args) =>
+            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new[] { args });
+
+        static T Part<T>(Control root) where T : Control =>
+            root.Controls.OfType<T>().First();
+
+        /// <summary>The palette the canvas opened once the release was handled, the way the message loop runs it.</summary>
+        static ShelfPalette Palette()
+        {
+            Application.DoEvents();
+            return Application.OpenForms.OfType<ShelfPalette>().SingleOrDefault();
+        }
+
+        /// <summary>A wire from the Addition's output let go on empty canvas, below and right of it.</summary>
+        static ShelfPalette Release(GH_Canvas canvas, IGH_Param source, float down)
+        {
+            var grip = source.Attributes.OutputGrip;
+            var to = new PointF(grip.X + 40, grip.Y + down);
+            Assert.Null(canvas.Document.FindAttribute(to, true));
+            Mouse.Drag(canvas, grip, to);
+            return Palette();
+        }
+
+        [Fact]
+        public void AWireLetGoOnEmptyCanvasOpensThePaletteAndThePickArrivesWired()
+        {
+            var canvas = Host.Editor.Canvas;
+            var document = Host.Fresh();
+            var source = Result(document);
+            var powers = document.Objects.OfType<GH_Group>().Single();
+            var group = GroupFavorites.Capture(document, new List<IGH_DocumentObject> { powers });
+            group.Name = "Powers";
+            ShelfRuntime.Section("Palette test").Items.Add(group);
+            try
+            {
+                // A plain favourite: typed and taken with Enter.
+                var palette = Release(canvas, source, 120);
+                var grid = Part<FavoritesGrid>(palette);
+                Assert.NotNull(grid.CellFor(ShelfRuntime.Shelf.Sections.First(s => s.Title == "Parameters and lists")));
+                var search = Part<SearchBox>(palette);
+                search.Text = "Number";
+                Raise(search, "OnKeyDown", new KeyEventArgs(Keys.Return));
+                Assert.Null(Palette());
+                var number = document.Objects.OfType<Param_Number>().Last();
+                Assert.Equal(new[] { source }, number.Sources);
+
+                // A recipe: double-clicked, it comes back with its own text.
+                palette = Release(canvas, source, 220);
+                grid = Part<FavoritesGrid>(palette);
+                var preset = ShelfRuntime.Shelf.Sections.SelectMany(s => s.Items).First(i => i.Name == "Panel · 0-1");
+                grid.SelectCell(preset);
+                Raise(grid.CellFor(preset), "OnDoubleClick", System.EventArgs.Empty);
+                var panel = document.Objects.OfType<GH_Panel>().Last();
+                Assert.Equal("0-1", panel.UserText);
+                Assert.Equal(new[] { source }, panel.Sources);
+
+                // A group: its one free input takes the wire; the rest stays wired inside it.
+                palette = Release(canvas, source, 320);
+                grid = Part<FavoritesGrid>(palette);
+                grid.SelectCell(group);
+                Raise(grid.CellFor(group), "OnDoubleClick", System.EventArgs.Empty);
+                var copy = document.Objects.OfType<Param_Number>().Last();
+                Assert.NotSame(number, copy);
+                Assert.Equal(new[] { source }, copy.Sources);
+                Assert.Equal(2, document.Objects.OfType<GH_Group>().Count());
+                Assert.Contains(copy.Recipients, r => r.Attributes.GetTopLevel.DocObject.Name == "Power of 10");
+            }
+            finally { ShelfRuntime.Shelf.Sections.RemoveAll(s => s.Title == "Palette test"); }
+        }
+
+        [Fact]
+        public void OnAGripTheWireConnectsAndAPressReleaseWaitsForTheNextClick()
+        {
+            var canvas = Host.Editor.Canvas;
+            var document = Host.Fresh();
+            var number = document.Objects.OfType<Param_Number>().Single();
+            var panel = document.Objects.OfType<GH_Panel>().Single();
+            Mouse.Drag(canvas, number.Attributes.OutputGrip, panel.Attributes.InputGrip);
+            Assert.Null(Palette());
+            Assert.Equal(new IGH_Param[] { number }, panel.Sources);
+
+            // Pressed and let go on the grip: the wire stays on the pointer until the next click.
+            var grip = Result(document).Attributes.OutputGrip;
+            Mouse.Down(canvas, grip);
+            Mouse.Up(canvas, grip);
+            Assert.True(((ShelfWireInteraction)canvas.ActiveInteraction).Held);
+            Mouse.Down(canvas, new PointF(grip.X + 30, grip.Y + 160));
+            var palette = Palette();
+            Assert.NotNull(palette);
+            Raise(palette, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+            Assert.Null(Palette());
+            Assert.Equal(1, document.UndoServer.UndoCount);
+
+            // Switched off, the host's own wire is left alone.
+            ShelfRuntime.Enabled = false;
+            try
+            {
+                Mouse.Down(canvas, grip);
+                Assert.IsType<Grasshopper.GUI.Canvas.Interaction.GH_WireInteraction>(canvas.ActiveInteraction);
+                Mouse.Up(canvas, new PointF(grip.X + 30, grip.Y + 160));
+                Assert.Null(Palette());
+            }
+            finally { ShelfRuntime.Enabled = true; }
+        }
+    }
+}
