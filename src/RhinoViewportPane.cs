@@ -71,9 +71,11 @@ namespace Jalvolix
             var pane = editor.Controls.OfType<RhinoViewportPane>().FirstOrDefault();
             if (pane != null)
                 return pane.Visible = !pane.Visible;
-            editor.Controls.Add(new RhinoViewportPane(editor));
-            // The canvas fills what the docked bars leave, so it must be docked last: at the front.
-            editor.Canvas.BringToFront();
+            var added = new RhinoViewportPane(editor);
+            editor.Controls.Add(added);
+            // Docking runs from the back of the z-order: just in front of the canvas, the pane
+            // docks after the menu, tool area and ribbon, beside the canvas that fills the rest.
+            editor.Controls.SetChildIndex(added, editor.Controls.GetChildIndex(editor.Canvas) + 1);
             return true;
         }
 
@@ -113,8 +115,17 @@ namespace Jalvolix
 
         private void Suggest()
         {
+            int caret = box.SelectionStart, selected = box.SelectionLength;
             popup.Present(box, CommandSuggestions.Rank(names, box.Text, recent, Listed), -1,
                 m => aliases.Contains(m.Name) ? CommandAliasList.GetMacro(m.Name) : null);
+            // Where showing the popup still takes focus (Mono ignores ShowWithoutActivation), the
+            // typing carries on in the box where it was.
+            if (popup.Visible && !box.Focused)
+            {
+                editor.Activate();
+                box.Focus();
+                box.Select(caret, selected);
+            }
         }
 
         private void Follow(object sender, EventArgs e)

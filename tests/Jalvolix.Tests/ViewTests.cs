@@ -17,6 +17,8 @@ namespace Jalvolix.Tests
             Assert.False(pane.Visible);
             Click();
             Assert.True(pane.Visible);
+            Assert.Equal(Host.Editor.Canvas.Bounds.Top, pane.Top);
+            Assert.Equal(Host.Editor.Canvas.Bounds.Right, pane.Left);
 
             var box = Find<TextBox>(pane);
             box.Focus();
