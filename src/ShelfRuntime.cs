@@ -55,6 +55,7 @@ namespace Jalvolix
             if (initialized) return;
             initialized = true;
             Settings = LoadSettings();
+            ColourMenus.Install();
             var editor = Instances.DocumentEditor;
             JoinShelf(editor);
             JoinCanvas(editor);

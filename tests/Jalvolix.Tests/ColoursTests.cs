@@ -94,6 +94,46 @@ namespace Jalvolix.Tests
         }
     }
 
+    /// <summary>J6: the colour entries of a canvas object's own context menu.</summary>
+    public class ColourMenuTests
+    {
+        [Fact]
+        public void AGroupsMenuRecolorsItFromTheLibraryAndUndoRestores()
+        {
+            var document = Host.Fresh();
+            var canvas = Host.Editor.Canvas;
+            var group = document.Objects.OfType<GH_Group>().Single();
+            var before = group.Colour;
+            var at = new PointF(group.Attributes.Bounds.Left + 10, group.Attributes.Bounds.Top + 4);
+            var menu = Menu(canvas, at);
+            var colours = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Jalvolix colours");
+            var entry = ColourBook.Library.Colours.Last();
+            colours.DropDownItems.OfType<ToolStripMenuItem>().Last(i => i.Text == entry.Name).PerformClick();
+            menu.Close();
+            Assert.Equal(Color.FromArgb(before.A, entry.Colour).ToArgb(), group.Colour.ToArgb());
+            document.UndoServer.Undo();
+            Assert.Equal(before.ToArgb(), group.Colour.ToArgb());
+        }
+
+        [Fact]
+        public void APanelsMenuGetsOneEntryThoughTwoPatchedMethodsBuildIt()
+        {
+            var panel = Host.Fresh().Objects.OfType<GH_Panel>().Single();
+            var menu = Menu(Host.Editor.Canvas, new PointF(panel.Attributes.Bounds.Left + 20, panel.Attributes.Bounds.Top + 40));
+            Assert.Single(menu.Items.OfType<ToolStripMenuItem>(), i => i.Text == "Jalvolix colours");
+            menu.Close();
+        }
+
+        /// <summary>A right click at the canvas point; the canvas keeps the menu it shows.</summary>
+        static ContextMenuStrip Menu(Grasshopper.GUI.Canvas.GH_Canvas canvas, PointF at)
+        {
+            Mouse.Down(canvas, at, MouseButtons.Right);
+            Mouse.Up(canvas, at, MouseButtons.Right);
+            return (ContextMenuStrip)typeof(Grasshopper.GUI.Canvas.GH_Canvas)
+                .GetField("menu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas);
+        }
+    }
+
     /// <summary>The mends to what a user types or imports.</summary>
     public class ColourParseRuleTests
     {
