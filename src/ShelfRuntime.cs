@@ -56,6 +56,7 @@ namespace Jalvolix
             initialized = true;
             Settings = LoadSettings();
             ColourMenus.Install();
+            PublishNames();
             var editor = Instances.DocumentEditor;
             JoinShelf(editor);
             JoinCanvas(editor);
@@ -117,6 +118,8 @@ namespace Jalvolix
             Button(Brand.Find, "Find", () => FinderWindow.Open(Instances.ActiveCanvas));
             viewButton = Button(Brand.View, "View", () => viewButton.Checked = RhinoViewportPane.Toggle(editor));
             cutButton = Button(Brand.Cut, "Cut wires (Ctrl + left drag)", ToggleCut);
+            Button(Brand.Options, "Options", () => OpenOptions(editor));
+            fullNamesButton = Button(Brand.FullNames, "Draw full names", SwitchNames);
             Button(Brand.Explain, "Explain definition", () => new ExplainDialog(Instances.ActiveCanvas, Settings, SaveToolboxSettings).Show(editor));
             theme = Button(Brand.Sun, "Light or dark", () => UseTheme(DarkMode.On ? ThemeModes.Light : ThemeModes.Dark));
             editor.ToolArea.Join(toolbar);
@@ -148,6 +151,8 @@ namespace Jalvolix
         {
             if (cutButton != null) cutButton.Checked = Settings.CutWires;
             if (theme != null) theme.Image = DarkMode.On ? Brand.Moon : Brand.Sun;
+            if (fullNamesButton != null) fullNamesButton.Checked = FullNames.On;
+            options?.ShowCutWires();
         }
     }
 }

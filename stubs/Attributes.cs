@@ -151,7 +151,7 @@ namespace Grasshopper.Kernel.Attributes
         public RectangleF ContentBox { get; private set; }
 
         protected virtual float BodyWidth =>
-            Math.Max(24, GH_FontServer.MeasureString(Owner.NickName, GH_FontServer.StandardBold).Width) + 2 * Pad;
+            Math.Max(24, GH_FontServer.MeasureString(GH_Canvas.Shown(Owner), GH_FontServer.StandardBold).Width) + 2 * Pad;
 
         protected override void Layout()
         {
@@ -159,7 +159,7 @@ namespace Grasshopper.Kernel.Attributes
             var inputs = Owner.Params.Input;
             var outputs = Owner.Params.Output;
             float Column(System.Collections.Generic.List<IGH_Param> list) =>
-                list.Count == 0 ? 0 : Math.Max(14, list.Max(p => GH_FontServer.MeasureString(p.NickName, font).Width) + 2 * Pad);
+                list.Count == 0 ? 0 : Math.Max(14, list.Max(p => GH_FontServer.MeasureString(GH_Canvas.Shown(p), font).Width) + 2 * Pad);
             float inWidth = Column(inputs), outWidth = Column(outputs), body = BodyWidth;
             int rows = Math.Max(1, Math.Max(inputs.Count, outputs.Count));
             float height = Math.Max(rows * Row, 24 + 14 + 2 * Pad);
@@ -186,7 +186,7 @@ namespace Grasshopper.Kernel.Attributes
             foreach (var p in Owner.Params.Input.Concat(Owner.Params.Output))
                 if (p.Attributes != null)
                 {
-                    Text(graphics, p.NickName, GH_FontServer.Standard, style.Text, p.Attributes.Bounds, StringAlignment.Center);
+                    Text(graphics, GH_Canvas.Shown(p), GH_FontServer.Standard, style.Text, p.Attributes.Bounds, StringAlignment.Center);
                     p.Attributes.Render(canvas, graphics);
                 }
             RenderContent(graphics, ContentBox, style);
@@ -197,7 +197,7 @@ namespace Grasshopper.Kernel.Attributes
         {
             var icon = new RectangleF(box.Left, box.Top + Pad, box.Width, 24);
             GH_CapsuleRenderEngine.RenderIcon(graphics, Owner.Icon_24x24, icon, 24, 24);
-            Text(graphics, Owner.NickName, GH_FontServer.StandardBold, style.Text,
+            Text(graphics, GH_Canvas.Shown(Owner), GH_FontServer.StandardBold, style.Text,
                 new RectangleF(box.Left, icon.Bottom, box.Width, box.Bottom - icon.Bottom), StringAlignment.Center);
         }
     }
@@ -234,7 +234,7 @@ namespace Grasshopper.Kernel.Attributes
         public override bool HasOutputGrip => true;
 
         /// <summary>The text written in the box.</summary>
-        protected virtual string Label => Owner.NickName;
+        protected virtual string Label => GH_Canvas.Shown(Owner);
 
         protected virtual SizeF ContentSize
         {
