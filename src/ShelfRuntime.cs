@@ -132,6 +132,7 @@ namespace Jalvolix
             {
                 DisplayStyle = ToolStripItemDisplayStyle.Image,
                 ToolTipText = text,
+                Tag = image,
             };
             toolbar.Items.Add(button);
             return button;
@@ -150,9 +151,13 @@ namespace Jalvolix
         internal static void RefreshToolbar()
         {
             if (cutButton != null) cutButton.Checked = Settings.CutWires;
-            if (theme != null) theme.Image = DarkMode.On ? Brand.Moon : Brand.Sun;
+            if (theme != null) theme.Tag = DarkMode.On ? Brand.Moon : Brand.Sun;
             if (fullNamesButton != null) fullNamesButton.Checked = FullNames.On;
             options?.ShowCutWires();
+            // Brand draws every icon again for dark material, so the whole set follows the mode.
+            if (toolbar != null)
+                foreach (ToolStripItem item in toolbar.Items)
+                    if (item.Tag is Bitmap drawn) item.Image = Brand.Variant(drawn, DarkMode.On);
         }
     }
 }

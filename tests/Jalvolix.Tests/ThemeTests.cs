@@ -41,7 +41,7 @@ namespace Jalvolix.Tests
             ThemeButton.PerformClick();
             Assert.Equal(DarkCanvas.ToArgb(), GH_Skin.canvas_back.ToArgb());
             Assert.True(Paints(DarkCanvas));
-            Assert.Same(Brand.Moon, ThemeButton.Image);
+            Assert.Same(Brand.Variant(Brand.Moon, true), ThemeButton.Image);
             Assert.Equal("dark", ShelfRuntime.LoadSettings().Mode);
 
             ThemeButton.PerformClick();
