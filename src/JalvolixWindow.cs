@@ -20,6 +20,7 @@ namespace Jalvolix
             Ui.Style(this, Brand.Name, new Size(560, 480));
             Controls.Add(tabs);
             Controls.Add(status);
+            Page("Favorites", Favorites = new FavoritesPage(Say));
             Page("Colours", Colours = new ColoursPage(Say));
             tabs.TabPages.Add(new ThemePage(Say) { Name = "Grasshopper Style" });
         }
@@ -36,6 +37,8 @@ namespace Jalvolix
             open.Activate();
             return open;
         }
+
+        internal FavoritesPage Favorites { get; }
 
         internal ColoursPage Colours { get; }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GH_IO.Serialization;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
@@ -34,6 +35,35 @@ namespace Jalvolix
             if (item.Name.Length > 120) item.Name = item.Name.Substring(0, 117) + "…";
             if (item.Notes.Length > 2000) item.Notes = item.Notes.Substring(0, 1999) + "…";
             return item;
+        }
+
+        /// <summary>What every copy has of its own (identity, names, wires, place), so no setting.</summary>
+        private static readonly string[] incidental = { "InstanceGuid", "NickName", "Description", "Source", "SourceCount" };
+
+        /// <summary>
+        /// Whether the object differs from a fresh one of its kind in more than what every copy
+        /// has of its own: only then is there anything for a recipe to bring back.
+        /// </summary>
+        internal static bool HasSettings(IGH_DocumentObject obj)
+        {
+            IGH_DocumentObject fresh = Instances.ComponentServer.EmitObjectProxy(obj.ComponentGuid)?.CreateInstance();
+            // With no fresh one to compare with, only its own archive could bring it back.
+            return fresh == null || Settings(obj) != Settings(fresh);
+        }
+
+        private static string Settings(IGH_DocumentObject obj)
+        {
+            GH_LooseChunk chunk = new GH_LooseChunk("Settings");
+            obj.Write(chunk);
+            Strip(chunk);
+            return chunk.Serialize_Xml();
+        }
+
+        private static void Strip(GH_Chunk chunk)
+        {
+            chunk.Items.RemoveAll(i => incidental.Contains(i.Name));
+            chunk.Chunks.RemoveAll(c => c.Name == "Attributes");
+            foreach (GH_Chunk inner in chunk.Chunks.OfType<GH_Chunk>()) Strip(inner);
         }
 
         /// <summary>

@@ -114,6 +114,7 @@ namespace Jalvolix
         {
             toolbar = new ToolStrip { Name = "Jalvolix", GripStyle = ToolStripGripStyle.Hidden };
             Button(Brand.Main, "Jalvolix", () => JalvolixWindow.Open(null));
+            Button(Brand.Library, "Library", () => JalvolixWindow.Open("Favorites").Favorites.Rebuild());
             Button(Brand.Colours, "Colours", () => OpenColours(0));
             Button(Brand.Find, "Find", () => FinderWindow.Open(Instances.ActiveCanvas));
             viewButton = Button(Brand.View, "View", () => viewButton.Checked = RhinoViewportPane.Toggle(editor));

@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Special;
+using Xunit;
+
+namespace Jalvolix.Tests
+{
+    /// <summary>J3, J4, J5: favourites saved from the canvas and the Favorites tab over the shelf.</summary>
+    public class FavoritesTests
+    {
+        static readonly Guid Addition = new Guid("a0d62394-a118-422d-abb3-6af115c75b25");
+
+        static void Raise(Control control, string name, object args) =>
+            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new[] { args });
+
+        static T Find<T>(Control root, string accessibleName = null) where T : Control =>
+            Modal.All<T>(root).First(c => accessibleName == null || c.AccessibleName == accessibleName);
+
+        /// <summary>The Favorites tab as the toolbar's Library button opens it, searched for <paramref name="query"/>.</summary>
+        static FavoritesPage Open(string query)
+        {
+            Host.Toolbar.Items.Cast<ToolStripItem>().Single(i => i.Text == "Library").PerformClick();
+            var page = JalvolixWindow.Open(null).Favorites;
+            Find<SearchBox>(page).Text = query;
+            Application.DoEvents();
+            return page;
+        }
+
+        /// <summary>The sections a test added go again, from the shelf and its file.</summary>
+        static void Clear(string prefix)
+        {
+            ShelfRuntime.Shelf.Sections.RemoveAll(s => s.Title.StartsWith(prefix));
+            ShelfRuntime.SaveShelf();
+            JalvolixWindow.Open(null).Favorites.Rebuild();
+        }
+
+        static ShelfSection Saved(string title) => ShelfRuntime.LoadShelf().Sections.SingleOrDefault(s => s.Title == title);
+
+        /// <summary>A right click at the canvas point; the canvas keeps the menu it shows.</summary>
+        static ContextMenuStrip Menu(GH_Canvas canvas, PointF at)
+        {
+            Mouse.Down(canvas, at, MouseButtons.Right);
+            Mouse.Up(canvas, at, MouseButtons.Right);
+            return (ContextMenuStrip)typeof(GH_Canvas).GetField("menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(canvas);
+        }
+
+        static ToolStripItem Entry(ContextMenuStrip menu) => menu.Items.Find("JalvolixFavoriteGroup", false).SingleOrDefault();
+
+        [Fact]
+        public void AGroupSavedFromItsMenuIsFiledInTheShelfFile()
+        {
+            var canvas = Host.Editor.Canvas;
+            var document = Host.Fresh();
+            var group = document.Objects.OfType<GH_Group>().Single();
+            try
+            {
+                Modal.Answer<GroupDialog>(dialog =>
+                {
+                    Find<TextBox>(dialog, "Group name").Text = "Powers of ten";
+                    Find<ComboBox>(dialog, "Section").Text = "Test groups";
+                    Find<ComboBox>(dialog, "Right icon").SelectedIndex = 0;
+                    Modal.Click(dialog, "Save");
+                });
+                var menu = Menu(canvas, new PointF(group.Attributes.Bounds.Left + 10, group.Attributes.Bounds.Top + 4));
+                Assert.Equal("Save group as a favorite…", Entry(menu).Text);
+                Entry(menu).PerformClick();
+                menu.Close();
+
+                var item = Saved("Test groups").Items.Single();
+                Assert.Equal("Powers of ten", item.Name);
+                Assert.Equal(Guid.Empty, item.SecondIconId);
+                Assert.Equal(new[] { "Number", "Power of 10" }, GroupFavorites.Read(item.GroupXml).Objects
+                    .Where(o => !(o is GH_Group)).Select(o => o.Name).OrderBy(n => n));
+
+                // A lone component has no entry; two chosen together are saved as a selection.
+                var addition = document.Objects.OfType<IGH_Component>().Single(c => c.Name == "Addition");
+                var at = new PointF(addition.Attributes.Bounds.Left + 30, addition.Attributes.Bounds.Top + 10);
+                Assert.Null(Entry(Menu(canvas, at)));
+                document.Objects.OfType<GH_Panel>().Single().Attributes.Selected = true;
+                addition.Attributes.Selected = true;
+                menu = Menu(canvas, at);
+                Assert.Equal("Save selection as a favorite group…", Entry(menu).Text);
+                menu.Close();
+            }
+            finally { Clear("Test groups"); }
+        }
+
+        [Fact]
+        public void ASelectedComponentIsKeptWithItsSettingsOnlyWhenItHasAny()
+        {
+            var document = Host.Fresh();
+            var page = Open("");
+            var number = document.Objects.OfType<Param_Number>().Single();
+            var addition = document.Objects.OfType<IGH_Component>().Single(c => c.Name == "Addition");
+            bool offered = false;
+            void Keep(IGH_DocumentObject obj)
+            {
+                document.DeselectAll();
+                obj.Attributes.Selected = true;
+                Modal.Answer<CaptureDialog>(dialog =>
+                {
+                    offered = Modal.All<CheckBox>(dialog).Any();
+                    Find<ComboBox>(dialog, "Section").Text = "Test singles";
+                    Modal.Click(dialog, "Save");
+                });
+                Modal.Click(page, "Add selected…");
+            }
+            try
+            {
+                Keep(number);
+                Assert.True(offered);
+                Keep(addition);
+                Assert.False(offered);
+                var items = Saved("Test singles").Items;
+                Assert.Equal(new[] { "Number", "Addition" }, items.Select(i => i.Name));
+                Assert.Equal(2.0, GroupFavorites.Read(items[0].RecipeXml).Objects.OfType<Param_Number>().Single().PersistentData.Items
+                    .Cast<Grasshopper.Kernel.Types.GH_Number>().Single().Value);
+                Assert.False(items[1].IsRecipe);
+                Assert.Equal(Addition, items[1].ComponentId);
+            }
+            finally { Clear("Test singles"); }
+        }
+
+        [Fact]
+        public void AFavoriteGroupIsEditedInItsDialogAndInsertedAtTheMiddleOfTheView()
+        {
+            var document = Host.Fresh();
+            var item = GroupFavorites.Capture(document, new List<IGH_DocumentObject> { document.Objects.OfType<GH_Group>().Single() });
+            ShelfRuntime.Section("Test tab").Items.Add(item);
+            try
+            {
+                var page = Open("Test tab");
+                var grid = Find<FavoritesGrid>(page);
+                grid.SelectCell(item);
+                var before = grid.CellFor(item);
+                Modal.Answer<GroupDialog>(dialog =>
+                {
+                    Find<TextBox>(dialog, "Group name").Text = "Renamed";
+                    Modal.Click(dialog, "Save");
+                });
+                Modal.Click(page, "Edit…");
+                Assert.NotSame(before, grid.CellFor(item));
+                Assert.Equal("Renamed", grid.CellFor(item).Text);
+                Assert.Equal("Renamed", Saved("Test tab").Items.Single().Name);
+
+                int count = document.ObjectCount;
+                Raise(grid.CellFor(item), "OnDoubleClick", EventArgs.Empty);
+                Assert.Equal(count + 3, document.ObjectCount);
+                var view = Host.Editor.Canvas.Viewport.VisibleRegion;
+                var centre = new PointF(view.Left + view.Width / 2, view.Top + view.Height / 2);
+                Assert.True(ShelfRuntime.Distance(centre, document.BoundingBox(true).Location) < 2);
+                document.UndoServer.Undo();
+                Assert.Equal(count, document.ObjectCount);
+            }
+            finally { Clear("Test tab"); }
+        }
+
+        /// <summary>Two sections of plain favourites, alone in the grid under the search.</summary>
+        static FavoritesGrid Shelved(out ShelfItem[] items)
+        {
+            items = new[] { "a1", "a2", "b1" }.Select(n => new ShelfItem { Name = n, ComponentId = Addition }).ToArray();
+            ShelfRuntime.Section("Test grid A").Items.AddRange(items.Take(2));
+            ShelfRuntime.Section("Test grid B").Items.Add(items[2]);
+            return Find<FavoritesGrid>(Open("Test grid"));
+        }
+
+        /// <summary>A press on one cell carried to the left or right half of another, as the mouse does it.</summary>
+        static void Carry(FavoritesGrid grid, object from, object to, bool after)
+        {
+            Control cell = grid.CellFor(from), target = grid.CellFor(to);
+            var at = new Point(target.Left - cell.Left + target.Width * (after ? 3 : 1) / 4, target.Top - cell.Top + target.Height / 2);
+            Raise(cell, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 4, 4, 0));
+            Raise(cell, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, at.X, at.Y, 0));
+            Raise(cell, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+        }
+
+        [Fact]
+        public void AFavoriteDroppedBesideAnotherOrOnAHeadingMovesThereAndIsSaved()
+        {
+            try
+            {
+                var grid = Shelved(out var items);
+                Carry(grid, items[0], items[2], true);
+                Assert.Equal(new[] { "b1", "a1" }, Saved("Test grid B").Items.Select(i => i.Name));
+                Carry(grid, items[1], ShelfRuntime.Shelf.Sections.Single(s => s.Title == "Test grid B"), false);
+                Assert.Equal(new[] { "a2", "b1", "a1" }, Saved("Test grid B").Items.Select(i => i.Name));
+                Assert.Empty(Saved("Test grid A").Items);
+                Assert.Equal(new[] { items[1] }, grid.SelectedItems);
+            }
+            finally { Clear("Test grid"); }
+        }
+
+        [Fact]
+        public void ARangeSkipsHeadingsAndDeleteRemovesTheChosenFavoritesOrAnEmptySection()
+        {
+            try
+            {
+                var grid = Shelved(out var items);
+                grid.SelectCell(items[1]);
+                grid.Extend(items[2]);
+                Assert.Equal(new[] { items[1], items[2] }, grid.SelectedItems);
+                Raise(grid.CellFor(items[2]), "OnKeyDown", new KeyEventArgs(Keys.Delete));
+                Assert.Equal(new[] { "a1" }, Saved("Test grid A").Items.Select(i => i.Name));
+                Assert.Empty(Saved("Test grid B").Items);
+
+                // A heading cannot join a choice of favourites: it is chosen alone.
+                grid.SelectCell(items[0]);
+                grid.Toggle(ShelfRuntime.Shelf.Sections.Single(s => s.Title == "Test grid B"));
+                Assert.Empty(grid.SelectedItems);
+                Modal.Click(JalvolixWindow.Open(null).Favorites, "Delete");
+                Assert.Null(Saved("Test grid B"));
+            }
+            finally { Clear("Test grid"); }
+        }
+
+        [Fact]
+        public void ASectionCarriedInTheListLandsAtTheSeamUnderThePointer()
+        {
+            var order = ShelfRuntime.Shelf.Sections.ToList();
+            try
+            {
+                var list = Find<DragList>(Open(""));
+                void Carry(int row, Point to)
+                {
+                    var from = list.GetItemRectangle(row);
+                    Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, from.Top + 2, 0));
+                    Raise(list, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+                    Raise(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+                }
+                // The lower half of row 2 is the seam under it; above the list, the seam over the top row.
+                Carry(0, new Point(10, list.GetItemRectangle(2).Bottom - 2));
+                Assert.Equal(new[] { order[1], order[2], order[0], order[3] }, ShelfRuntime.Shelf.Sections.Take(4));
+                Carry(3, new Point(10, -5));
+                Assert.Equal(new[] { order[3].Title, order[1].Title, order[2].Title, order[0].Title },
+                    ShelfRuntime.LoadShelf().Sections.Take(4).Select(s => s.Title));
+            }
+            finally
+            {
+                ShelfRuntime.Shelf.Sections.Clear();
+                ShelfRuntime.Shelf.Sections.AddRange(order);
+                Clear("Test grid");
+            }
+        }
+
+        [Fact]
+        public void TheGroupDialogSavesOnlyANamedGroupInASectionWithItsPortsInRange()
+        {
+            var parts = new List<GroupPart>
+            {
+                new GroupPart { ComponentId = Guid.NewGuid(), Name = "One", IsComponent = true },
+                new GroupPart { ComponentId = Guid.NewGuid(), Name = "Two" },
+            };
+            using (var dialog = new GroupDialog("Test", " ", "", parts, parts[1].ComponentId, parts[1].ComponentId,
+                new[] { "a", "b", "c" }, new string[0], 5, 2, new[] { "Mine" }, " "))
+            {
+                dialog.Show();
+                Assert.Equal(parts[1].ComponentId, dialog.First);
+                Assert.Equal(Guid.Empty, dialog.Second);
+                Assert.Equal(2, dialog.InputIndex);
+                Assert.Equal(0, dialog.OutputIndex);
+                Modal.Click(dialog, "Save");
+                Assert.Equal(DialogResult.None, dialog.DialogResult);
+                Find<TextBox>(dialog, "Group name").Text = "Pair";
+                Modal.Click(dialog, "Save");
+                Assert.Equal(DialogResult.None, dialog.DialogResult);
+                Find<ComboBox>(dialog, "Section").Text = "Mine";
+                Modal.Click(dialog, "Save");
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void TheCaptureDialogNeedsANameAndASectionAndKeepsTheRecipeUnlessUnticked()
+        {
+            using (var dialog = new CaptureDialog("", new[] { "Mine" }, null, true))
+            {
+                dialog.Show();
+                Assert.Equal("Mine", dialog.SectionTitle);
+                Modal.Click(dialog, "Save");
+                Assert.Equal(DialogResult.None, dialog.DialogResult);
+                Find<TextBox>(dialog, "Favorite name").Text = "Kept";
+                Find<ComboBox>(dialog, "Section").Text = "";
+                Modal.Click(dialog, "Save");
+                Assert.Equal(DialogResult.None, dialog.DialogResult);
+                Find<ComboBox>(dialog, "Section").Text = "Other";
+                Assert.True(dialog.KeepRecipe);
+                Find<CheckBox>(dialog).Checked = false;
+                Assert.False(dialog.KeepRecipe);
+                Modal.Click(dialog, "Save");
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+        }
+    }
+}
