@@ -33,6 +33,7 @@ namespace Jalvolix
             this.anchor = anchor;
             Ui.Look(this, null);
             Ui.EscapeCloses(this);
+            Text = "Favorites";
             FormBorderStyle = FormBorderStyle.None;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
@@ -53,8 +54,17 @@ namespace Jalvolix
             search.KeyDown += SearchKeys;
             grid.ItemActivated += delegate { Pick(grid.Selection as ShelfItem); };
             Deactivate += delegate { Close(); };
+            // A press on the canvas is a click away too, also where the window system does not
+            // move the activation off a borderless window.
+            canvas.MouseDown += CanvasPressed;
+            FormClosed += delegate { canvas.MouseDown -= CanvasPressed; };
             Shown += delegate { search.Focus(); };
             Rebuild();
+        }
+
+        private void CanvasPressed(object sender, MouseEventArgs e)
+        {
+            Close();
         }
 
         private void Rebuild()

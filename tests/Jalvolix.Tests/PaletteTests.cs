@@ -107,6 +107,11 @@ namespace Jalvolix.Tests
             Assert.NotNull(palette);
             Raise(palette, "OnKeyDown", new KeyEventArgs(Keys.Escape));
             Assert.Null(Palette());
+            // A press elsewhere on the canvas is a click away.
+            Assert.NotNull(Release(canvas, Result(document), 160));
+            Mouse.Down(canvas, new PointF(grip.X + 200, grip.Y + 300));
+            Mouse.Up(canvas, new PointF(grip.X + 200, grip.Y + 300));
+            Assert.Null(Palette());
             Assert.Equal(1, document.UndoServer.UndoCount);
 
             // Switched off, the host's own wire is left alone.
