@@ -21,7 +21,7 @@ namespace Jalvolix
         private readonly FavoritesGrid grid = new FavoritesGrid { Dock = DockStyle.Fill };
         private readonly DragList sections = new DragList
         {
-            Dock = DockStyle.Left, Width = 150, IntegralHeight = false, SelectionMode = SelectionMode.MultiExtended,
+            Dock = DockStyle.Left, Width = 170, IntegralHeight = false, SelectionMode = SelectionMode.MultiExtended,
             BackColor = Ui.Surface, ForeColor = Ui.Ink, AccessibleName = "Sections, in order",
         };
         /// <summary>The group cards drawn for this page; the component icons belong to Grasshopper.</summary>
@@ -48,12 +48,12 @@ namespace Jalvolix
                 Ui.Safe(Delete);
                 e.Handled = true;
             };
-            // A section picked in the list is brought into view in the grid.
+            // A section picked in the list goes to the top of the grid, its favourites under it.
             sections.SelectedIndexChanged += delegate
             {
                 if (filling || !(sections.SelectedItem is ShelfSection section) || grid.CellFor(section) == null) return;
                 grid.SelectCell(section);
-                grid.ScrollControlIntoView(grid.CellFor(section));
+                grid.AutoScrollPosition = new Point(0, grid.CellFor(section).Top);
             };
             new ListDrag(sections, (moved, at) => Ui.Safe(() => MoveSections(moved, at)));
 
@@ -107,6 +107,7 @@ namespace Jalvolix
         {
             ShelfRuntime.SaveShelf();
             Rebuild(items.Count > 0 ? items.Last() : grid.Selection, items);
+            if (items.Count > 0 && grid.CellFor(items.Last()) is Control cell) grid.ScrollControlIntoView(cell);
             say(said);
         }
 
