@@ -80,7 +80,7 @@ namespace Jalvolix
 
         private void Rebuild(object selection, IEnumerable<ShelfItem> together)
         {
-            grid.Rebuild(Shelf, search.Text, selection, together, CellImage);
+            grid.Rebuild(Shelf, search.Text, selection, together, item => ShelfPalette.CellImage(item, cards));
             var chosen = sections.SelectedItems.Cast<ShelfSection>().ToList();
             filling = true;
             sections.BeginUpdate();
@@ -89,17 +89,6 @@ namespace Jalvolix
             foreach (var section in chosen.Where(Shelf.Sections.Contains)) sections.SetSelected(Shelf.Sections.IndexOf(section), true);
             sections.EndUpdate();
             filling = false;
-        }
-
-        /// <summary>A group shows its two-icon card; any other favourite its component's own icon.</summary>
-        private Image CellImage(ShelfItem item)
-        {
-            if (!item.IsGroup) return GroupFavorites.IconOf(item.ComponentId);
-            var card = new Bitmap(40, 24);
-            using (var g = Graphics.FromImage(card))
-                GroupIcons.Draw(g, new Rectangle(0, 0, 40, 24), GroupFavorites.IconOf(item.ComponentId), GroupFavorites.IconOf(item.SecondIconId));
-            cards.Add(card);
-            return card;
         }
 
         /// <summary>Saves, then shows the favourites just added or moved, chosen together.</summary>
@@ -169,26 +158,15 @@ namespace Jalvolix
                 return;
             }
             var home = SectionOf(item);
-            using (var dialog = new GroupDialog("Jalvolix · Edit favorite group", item.Name, item.Notes,
-                GroupFavorites.Parts(GroupFavorites.Read(item.GroupXml)), item.ComponentId, item.SecondIconId,
-                GroupFavorites.PortLabels(item, false), GroupFavorites.PortLabels(item, true), item.InputIndex, item.OutputIndex,
-                Shelf.Sections.Select(s => s.Title).ToList(), home.Title))
+            string chosenSection = ShelfRuntime.AskGroup(FindForm(), "Jalvolix · Edit favorite group", item, item.InputIndex, item.OutputIndex, home.Title);
+            if (chosenSection == null) return;
+            if (chosenSection != home.Title)
             {
-                if (dialog.ShowDialog(FindForm()) != DialogResult.OK) return;
-                item.Name = dialog.GroupName;
-                item.Notes = dialog.GroupNotes;
-                item.ComponentId = dialog.First;
-                item.SecondIconId = dialog.Second;
-                item.InputIndex = dialog.InputIndex;
-                item.OutputIndex = dialog.OutputIndex;
-                if (dialog.SectionTitle != home.Title)
-                {
-                    home.Items.Remove(item);
-                    ShelfRuntime.Section(dialog.SectionTitle).Items.Add(item);
-                }
-                grid.Forget(item);
-                Saved(new List<ShelfItem> { item }, "Changed «" + item.Name + "».");
+                home.Items.Remove(item);
+                ShelfRuntime.Section(chosenSection).Items.Add(item);
             }
+            grid.Forget(item);
+            Saved(new List<ShelfItem> { item }, "Changed «" + item.Name + "».");
         }
 
         /// <summary>

@@ -69,11 +69,14 @@ namespace Jalvolix
 
         private void Rebuild()
         {
-            grid.Rebuild(ShelfRuntime.Shelf, search.Text, grid.Selection, CellImage);
+            grid.Rebuild(ShelfRuntime.Shelf, search.Text, grid.Selection, item => CellImage(item, cards));
         }
 
-        /// <summary>A group shows its two-icon card; any other favourite its component's own icon.</summary>
-        private Image CellImage(ShelfItem item)
+        /// <summary>
+        /// A group shows its two-icon card, kept in <paramref name="cards"/> for its window to
+        /// dispose; any other favourite its component's own icon. The Favorites tab draws the same.
+        /// </summary>
+        internal static Image CellImage(ShelfItem item, List<Image> cards)
         {
             if (!item.IsGroup) return GroupFavorites.IconOf(item.ComponentId);
             Bitmap card = new Bitmap(40, 24);
