@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 
 namespace Jalvolix
 {
@@ -13,26 +13,11 @@ namespace Jalvolix
     {
         /// <summary>
         /// What a drag moves: the selected objects and, through groups inside groups, every member
-        /// of a selected group, as the ids of the document's top-level objects. Groups stay in the
-        /// set, so a press on a group's outline is known to be a press on something moving.
+        /// of a selected group, as the ids of the document's top-level objects. It is the walk a
+        /// favourite group is gathered by, so a drag and a save take the same objects. Groups stay
+        /// in the set, so a press on a group's outline is known to be a press on something moving.
         /// </summary>
-        internal static HashSet<Guid> ExpandSelection(GH_Document document)
-        {
-            var expanded = new HashSet<Guid>();
-            var pending = new Stack<IGH_DocumentObject>(document.SelectedObjects());
-            while (pending.Count > 0)
-            {
-                var obj = pending.Pop();
-                // A group met twice (or holding itself through another) is opened only once.
-                if (!expanded.Add(obj.InstanceGuid) || !(obj is GH_Group group)) continue;
-                foreach (var id in group.ObjectIDs)
-                {
-                    // Ids of members deleted since are skipped.
-                    var member = document.FindObject(id, true);
-                    if (member != null) pending.Push(member);
-                }
-            }
-            return expanded;
-        }
+        internal static HashSet<Guid> ExpandSelection(GH_Document document) =>
+            new HashSet<Guid>(GroupFavorites.Gather(document, document.SelectedObjects()).Select(o => o.InstanceGuid));
     }
 }
