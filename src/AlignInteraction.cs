@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.GUI;
@@ -171,26 +170,11 @@ namespace Jalvolix
         void Paint(GH_Canvas sender)
         {
             if (used == null) return;
-            if (guideX != null) Line(sender, Guide(kindX), guideX.Value, null);
-            if (guideY != null) Line(sender, Guide(kindY), null, guideY.Value);
+            if (guideX != null) ResizeSnap.Guides(sender, Guide(kindX), guideX, null);
+            if (guideY != null) ResizeSnap.Guides(sender, Guide(kindY), null, guideY);
         }
 
         SnapGuideSettings Guide(int kind) =>
             kind == AlignmentGeometry.Port ? used.Wires : kind == AlignmentGeometry.Centre ? used.Centers : used.Edges;
-
-        /// <summary>A guide across the whole view, as thick on screen at any zoom.</summary>
-        static void Line(GH_Canvas sender, SnapGuideSettings guide, float? x, float? y)
-        {
-            float zoom = Math.Max(0.05f, sender.Viewport.Zoom);
-            var visible = sender.Viewport.VisibleRegion;
-            using (var pen = new Pen(Color.FromArgb(guide.Argb), guide.Width / zoom)
-            {
-                DashStyle = guide.Style == 1 ? DashStyle.Dash : guide.Style == 2 ? DashStyle.Dot : DashStyle.Solid
-            })
-            {
-                if (x != null) sender.Graphics.DrawLine(pen, x.Value, visible.Top, x.Value, visible.Bottom);
-                if (y != null) sender.Graphics.DrawLine(pen, visible.Left, y.Value, visible.Right, y.Value);
-            }
-        }
     }
 }

@@ -228,6 +228,14 @@ namespace Jalvolix {
             }
             if (guideX == null && guideY == null) return;
             var guide = SnapState.Settings.Edges;
+            Guides(sender, guide, guideX, guideY);
+        }
+
+        /// <summary>
+        /// Lines in a guide's own colour, width and dash, drawn the same for a resize and for the
+        /// alignment drag; a null position draws no line on that axis.
+        /// </summary>
+        internal static void Guides(GH_Canvas sender, SnapGuideSettings guide, float? guideX, float? guideY) {
             float zoom = Math.Max(0.05f, sender.Viewport.Zoom);
             var visible = sender.Viewport.VisibleRegion;
             // The width is divided by the zoom so the line looks equally thick on screen. A Style
