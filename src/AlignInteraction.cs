@@ -67,18 +67,15 @@ namespace Jalvolix
             if (!group)
             {
                 // A component's wires arrive on its inputs and leave from its outputs; a floating
-                // parameter is both ends at once.
-                var component = top as IGH_Component;
-                var inputs = component != null ? component.Params.Input : top is IGH_Param own ? new List<IGH_Param> { own } : new List<IGH_Param>();
-                var outputs = component != null ? component.Params.Output : inputs;
+                // parameter is both ends at once. Those are the ports a wire can reach.
                 // Wires to objects that move along keep their shape, so they pull nowhere.
-                foreach (var input in inputs)
+                foreach (var input in Recipes.Ports(top, false))
                     foreach (var source in input.Sources.Where(s => !moved.Contains(s.Attributes.GetTopLevel.DocObject.InstanceGuid)))
                     {
                         ports.Add(source.Attributes.OutputGrip);
                         anchors.Add(input.Attributes.InputGrip.Y);
                     }
-                foreach (var output in outputs)
+                foreach (var output in Recipes.Ports(top, true))
                     foreach (var recipient in output.Recipients.Where(r => !moved.Contains(r.Attributes.GetTopLevel.DocObject.InstanceGuid)))
                     {
                         ports.Add(recipient.Attributes.InputGrip);

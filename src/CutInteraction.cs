@@ -83,10 +83,9 @@ namespace Jalvolix
         void Cut(GH_Canvas sender, PointF a, PointF b)
         {
             float tolerance = 2f / Math.Max(0.05f, sender.Viewport.Zoom);
-            // Wires end on inputs: a component's inputs and floating parameters.
-            var targets = sender.Document.Objects
-                .SelectMany(o => o is IGH_Component c ? c.Params.Input : o is IGH_Param p ? new List<IGH_Param> { p } : new List<IGH_Param>())
-                .ToList();
+            // Wires end on inputs: a component's inputs and floating parameters, the ports a wire
+            // from an output reaches.
+            var targets = sender.Document.Objects.SelectMany(o => Recipes.Ports(o, false)).ToList();
             foreach (var target in targets)
                 foreach (var source in target.Sources.ToList())
                 {
