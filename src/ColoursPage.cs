@@ -311,14 +311,9 @@ namespace Jalvolix
             Saved(list, new[] { Math.Min(rows.Last(), list.Items.Count - rows.Count - 1) }, "Deleted " + rows.Count + ".");
         }
 
-        /// <summary>The moved rows keep their order and land at the seam they were dropped on.</summary>
         private void Moved<T>(DragList list, List<T> items, List<int> moved, int at)
         {
-            var carried = moved.OrderBy(i => i).Select(i => items[i]).ToList();
-            at -= moved.Count(i => i < at);
-            foreach (int i in moved.OrderByDescending(i => i)) items.RemoveAt(i);
-            items.InsertRange(at, carried);
-            Saved(list, Enumerable.Range(at, carried.Count), "Moved " + carried.Count + ".");
+            Saved(list, Enumerable.Range(ListDrag.Carry(items, moved, at), moved.Count), "Moved " + moved.Count + ".");
         }
 
         /// <summary>A swatch for the chosen colour, or a gradient control for the chosen gradient, at the middle of the view.</summary>

@@ -128,6 +128,17 @@ namespace Jalvolix {
       marker.BringToFront();
     }
 
+    // The carried rows of the list behind it keep their order and land at the seam they were
+    // dropped on. The seam was counted with them still in place, so it moves up by those that
+    // were above it; the row the first one lands on is returned.
+    internal static int Carry<T>(List<T> items, List<int> moved, int at) {
+      var carried = moved.OrderBy(i => i).Select(i => items[i]).ToList();
+      at -= moved.Count(i => i < at);
+      foreach (int i in moved.OrderByDescending(i => i)) items.RemoveAt(i);
+      items.InsertRange(at, carried);
+      return at;
+    }
+
     void Cancel() {
       pressing = false;
       dragging = false;

@@ -117,14 +117,11 @@ namespace Jalvolix
 
         private void MoveSections(List<int> moved, int at)
         {
-            var carried = moved.OrderBy(i => i).Select(i => Shelf.Sections[i]).ToList();
-            at -= moved.Count(i => i < at);
-            Shelf.Sections.RemoveAll(carried.Contains);
-            Shelf.Sections.InsertRange(at, carried);
+            at = ListDrag.Carry(Shelf.Sections, moved, at);
             sections.ClearSelected();
-            Saved(new List<ShelfItem>(), "Moved " + carried.Count + (carried.Count == 1 ? " section." : " sections."));
+            Saved(new List<ShelfItem>(), "Moved " + moved.Count + (moved.Count == 1 ? " section." : " sections."));
             filling = true;
-            foreach (var section in carried) sections.SetSelected(Shelf.Sections.IndexOf(section), true);
+            for (int i = at; i < at + moved.Count; i++) sections.SetSelected(i, true);
             filling = false;
         }
 
