@@ -103,16 +103,17 @@ namespace Jalvolix
         /// </summary>
         private void Refill()
         {
-            Refill(colours, ColourBook.Library.Colours.Cast<object>().ToList(), colours.SelectedIndices.Cast<int>().ToList());
-            Refill(gradients, ColourBook.Library.Gradients.Cast<object>().ToList(), gradients.SelectedIndices.Cast<int>().ToList());
+            Refill(colours, ColourBook.Library.Colours);
+            Refill(gradients, ColourBook.Library.Gradients);
         }
 
-        private static void Refill(DragList list, List<object> items, List<int> selected)
+        private static void Refill(DragList list, IEnumerable<object> items)
         {
+            var selected = list.SelectedIndices.Cast<int>().ToList();
             list.BeginUpdate();
             list.Items.Clear();
             list.Items.AddRange(items.ToArray());
-            foreach (int i in selected.Where(i => i < items.Count)) list.SetSelected(i, true);
+            foreach (int i in selected.Where(i => i < list.Items.Count)) list.SetSelected(i, true);
             list.EndUpdate();
         }
 
@@ -292,8 +293,7 @@ namespace Jalvolix
             library.Colours.AddRange(read.Colours);
             library.Gradients.AddRange(read.Gradients);
             View = read.Colours.Count > 0 ? 0 : 1;
-            var list = View == 1 ? gradients : colours;
-            Saved(list, Enumerable.Range(View == 1 ? firstGradient : firstColour, View == 1 ? read.Gradients.Count : read.Colours.Count),
+            Saved(Shown, Enumerable.Range(View == 1 ? firstGradient : firstColour, View == 1 ? read.Gradients.Count : read.Colours.Count),
                 "Imported " + read.Colours.Count + " colours and " + read.Gradients.Count + " gradients from " + Path.GetFileName(file) + ".");
         }
 
@@ -307,7 +307,6 @@ namespace Jalvolix
                 if (list == colours) ColourBook.Library.Colours.RemoveAt(i);
                 else ColourBook.Library.Gradients.RemoveAt(i);
             }
-            list.ClearSelected();
             Saved(list, new[] { Math.Min(rows.Last(), list.Items.Count - rows.Count - 1) }, "Deleted " + rows.Count + ".");
         }
 
