@@ -19,7 +19,6 @@ namespace Jalvolix
         /// catalogue's panel presets do not.</summary>
         internal static ShelfItem Capture(IGH_DocumentObject obj)
         {
-            if (obj == null) throw new InvalidOperationException("Select the component to keep as a favorite.");
             // A group marker alone keeps nothing; its members are saved as a favorite group.
             if (obj is GH_Group) throw new InvalidOperationException("Save a group as a favorite group, with its members.");
             ShelfItem item = new ShelfItem
