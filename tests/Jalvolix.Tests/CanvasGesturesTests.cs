@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
@@ -25,8 +24,7 @@ namespace Jalvolix.Tests
             return new GH_CanvasMouseEvent(canvas.Viewport, new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
         }
 
-        static void Key(GH_Canvas canvas, Keys key) =>
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(canvas, new object[] { new KeyEventArgs(key) });
+        static void Key(GH_Canvas canvas, Keys key) => Modal.Raise(canvas, "OnKeyDown", new KeyEventArgs(key));
 
         [Fact]
         public void DraggingAComponentNearAnotherLinesItUpAndUndoReturnsIt()

@@ -105,7 +105,7 @@ namespace Jalvolix.Tests
             var group = document.Objects.OfType<GH_Group>().Single();
             var before = group.Colour;
             var at = new PointF(group.Attributes.Bounds.Left + 10, group.Attributes.Bounds.Top + 4);
-            var menu = Menu(canvas, at);
+            var menu = Mouse.Menu(canvas, at);
             var colours = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Jalvolix colours");
             var entry = ColourBook.Library.Colours.Last();
             colours.DropDownItems.OfType<ToolStripMenuItem>().Last(i => i.Text == entry.Name).PerformClick();
@@ -119,18 +119,9 @@ namespace Jalvolix.Tests
         public void APanelsMenuGetsOneEntryThoughTwoPatchedMethodsBuildIt()
         {
             var panel = Host.Fresh().Objects.OfType<GH_Panel>().Single();
-            var menu = Menu(Host.Editor.Canvas, new PointF(panel.Attributes.Bounds.Left + 20, panel.Attributes.Bounds.Top + 40));
+            var menu = Mouse.Menu(Host.Editor.Canvas, new PointF(panel.Attributes.Bounds.Left + 20, panel.Attributes.Bounds.Top + 40));
             Assert.Single(menu.Items.OfType<ToolStripMenuItem>(), i => i.Text == "Jalvolix colours");
             menu.Close();
-        }
-
-        /// <summary>A right click at the canvas point; the canvas keeps the menu it shows.</summary>
-        static ContextMenuStrip Menu(Grasshopper.GUI.Canvas.GH_Canvas canvas, PointF at)
-        {
-            Mouse.Down(canvas, at, MouseButtons.Right);
-            Mouse.Up(canvas, at, MouseButtons.Right);
-            return (ContextMenuStrip)typeof(Grasshopper.GUI.Canvas.GH_Canvas)
-                .GetField("menu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas);
         }
     }
 
@@ -190,5 +181,9 @@ namespace Jalvolix.Tests
 
         internal static void Click(Control root, string text) =>
             All<Button>(root).Single(b => b.Text == text && b.Visible).PerformClick();
+
+        /// <summary>A control's own protected On* handler, as Windows Forms calls it for an input.</summary>
+        internal static void Raise(Control control, string name, object args) =>
+            typeof(Control).GetMethod(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(control, new[] { args });
     }
 }

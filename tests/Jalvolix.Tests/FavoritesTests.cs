@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
@@ -16,9 +14,6 @@ namespace Jalvolix.Tests
     public class FavoritesTests
     {
         static readonly Guid Addition = new Guid("a0d62394-a118-422d-abb3-6af115c75b25");
-
-        static void Raise(Control control, string name, object args) =>
-            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new[] { args });
 
         static T Find<T>(Control root, string accessibleName = null) where T : Control =>
             Modal.All<T>(root).First(c => accessibleName == null || c.AccessibleName == accessibleName);
@@ -43,14 +38,6 @@ namespace Jalvolix.Tests
 
         static ShelfSection Saved(string title) => ShelfRuntime.LoadShelf().Sections.SingleOrDefault(s => s.Title == title);
 
-        /// <summary>A right click at the canvas point; the canvas keeps the menu it shows.</summary>
-        static ContextMenuStrip Menu(GH_Canvas canvas, PointF at)
-        {
-            Mouse.Down(canvas, at, MouseButtons.Right);
-            Mouse.Up(canvas, at, MouseButtons.Right);
-            return (ContextMenuStrip)typeof(GH_Canvas).GetField("menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(canvas);
-        }
-
         static ToolStripItem Entry(ContextMenuStrip menu) => menu.Items.Find("JalvolixFavoriteGroup", false).SingleOrDefault();
 
         [Fact]
@@ -68,7 +55,7 @@ namespace Jalvolix.Tests
                     Find<ComboBox>(dialog, "Right icon").SelectedIndex = 0;
                     Modal.Click(dialog, "Save");
                 });
-                var menu = Menu(canvas, new PointF(group.Attributes.Bounds.Left + 10, group.Attributes.Bounds.Top + 4));
+                var menu = Mouse.Menu(canvas, new PointF(group.Attributes.Bounds.Left + 10, group.Attributes.Bounds.Top + 4));
                 Assert.Equal("Save group as a favorite…", Entry(menu).Text);
                 Entry(menu).PerformClick();
                 menu.Close();
@@ -82,10 +69,10 @@ namespace Jalvolix.Tests
                 // A lone component has no entry; two chosen together are saved as a selection.
                 var addition = document.Objects.OfType<IGH_Component>().Single(c => c.Name == "Addition");
                 var at = new PointF(addition.Attributes.Bounds.Left + 30, addition.Attributes.Bounds.Top + 10);
-                Assert.Null(Entry(Menu(canvas, at)));
+                Assert.Null(Entry(Mouse.Menu(canvas, at)));
                 document.Objects.OfType<GH_Panel>().Single().Attributes.Selected = true;
                 addition.Attributes.Selected = true;
-                menu = Menu(canvas, at);
+                menu = Mouse.Menu(canvas, at);
                 Assert.Equal("Save selection as a favorite group…", Entry(menu).Text);
                 menu.Close();
             }
@@ -151,7 +138,7 @@ namespace Jalvolix.Tests
                 Assert.Equal("Renamed", Saved("Test tab").Items.Single().Name);
 
                 int count = document.ObjectCount;
-                Raise(grid.CellFor(item), "OnDoubleClick", EventArgs.Empty);
+                Modal.Raise(grid.CellFor(item), "OnDoubleClick", EventArgs.Empty);
                 Assert.Equal(count + 3, document.ObjectCount);
                 var view = Host.Editor.Canvas.Viewport.VisibleRegion;
                 var centre = new PointF(view.Left + view.Width / 2, view.Top + view.Height / 2);
@@ -171,14 +158,19 @@ namespace Jalvolix.Tests
             return Find<FavoritesGrid>(Open("Test grid"));
         }
 
-        /// <summary>A press on one cell carried to the left or right half of another, as the mouse does it.</summary>
+        /// <summary>A left press on the control carried to another of its points and let go there, as the mouse does it.</summary>
+        static void Press(Control control, Point from, Point to)
+        {
+            Modal.Raise(control, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+            Modal.Raise(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+            Modal.Raise(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+        }
+
+        /// <summary>A press on one cell carried to the left or right half of another.</summary>
         static void Carry(FavoritesGrid grid, object from, object to, bool after)
         {
             Control cell = grid.CellFor(from), target = grid.CellFor(to);
-            var at = new Point(target.Left - cell.Left + target.Width * (after ? 3 : 1) / 4, target.Top - cell.Top + target.Height / 2);
-            Raise(cell, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 4, 4, 0));
-            Raise(cell, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, at.X, at.Y, 0));
-            Raise(cell, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+            Press(cell, new Point(4, 4), new Point(target.Left - cell.Left + target.Width * (after ? 3 : 1) / 4, target.Top - cell.Top + target.Height / 2));
         }
 
         [Fact]
@@ -206,7 +198,7 @@ namespace Jalvolix.Tests
                 grid.SelectCell(items[1]);
                 grid.Extend(items[2]);
                 Assert.Equal(new[] { items[1], items[2] }, grid.SelectedItems);
-                Raise(grid.CellFor(items[2]), "OnKeyDown", new KeyEventArgs(Keys.Delete));
+                Modal.Raise(grid.CellFor(items[2]), "OnKeyDown", new KeyEventArgs(Keys.Delete));
                 Assert.Equal(new[] { "a1" }, Saved("Test grid A").Items.Select(i => i.Name));
                 Assert.Empty(Saved("Test grid B").Items);
 
@@ -227,13 +219,7 @@ namespace Jalvolix.Tests
             try
             {
                 var list = Find<DragList>(Open(""));
-                void Carry(int row, Point to)
-                {
-                    var from = list.GetItemRectangle(row);
-                    Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, from.Top + 2, 0));
-                    Raise(list, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
-                    Raise(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
-                }
+                void Carry(int row, Point to) => Press(list, new Point(10, list.GetItemRectangle(row).Top + 2), to);
                 // The lower half of row 2 is the seam under it; above the list, the seam over the top row.
                 Carry(0, new Point(10, list.GetItemRectangle(2).Bottom - 2));
                 Assert.Equal(new[] { order[1], order[2], order[0], order[3] }, ShelfRuntime.Shelf.Sections.Take(4));

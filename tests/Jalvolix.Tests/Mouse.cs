@@ -29,6 +29,14 @@ namespace Jalvolix.Tests
             Up(canvas, to, button);
         }
 
+        /// <summary>A right click at the canvas point; the canvas keeps the menu it shows.</summary>
+        internal static ContextMenuStrip Menu(GH_Canvas canvas, PointF at)
+        {
+            Down(canvas, at, MouseButtons.Right);
+            Up(canvas, at, MouseButtons.Right);
+            return (ContextMenuStrip)typeof(GH_Canvas).GetField("menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(canvas);
+        }
+
         private static void Raise(GH_Canvas canvas, string name, PointF at, MouseButtons button, int clicks)
         {
             var point = Point.Round(canvas.Viewport.CanvasToControl(at));

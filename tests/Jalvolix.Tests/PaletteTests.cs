@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
@@ -15,9 +14,6 @@ namespace Jalvolix.Tests
     {
         static IGH_Param Result(GH_Document document) =>
             document.Objects.OfType<IGH_Component>().First(c => c.Name == "Addition").Params.Output[0];
-
-        static void Raise(Control control, string name, object args) =>
-            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new[] { args });
 
         static T Part<T>(Control root) where T : Control =>
             root.Controls.OfType<T>().First();
@@ -57,7 +53,7 @@ namespace Jalvolix.Tests
                 Assert.NotNull(grid.CellFor(ShelfRuntime.Shelf.Sections.First(s => s.Title == "Parameters and lists")));
                 var search = Part<SearchBox>(palette);
                 search.Text = "Number";
-                Raise(search, "OnKeyDown", new KeyEventArgs(Keys.Return));
+                Modal.Raise(search, "OnKeyDown", new KeyEventArgs(Keys.Return));
                 Assert.Null(Palette());
                 var number = document.Objects.OfType<Param_Number>().Last();
                 Assert.Equal(new[] { source }, number.Sources);
@@ -67,7 +63,7 @@ namespace Jalvolix.Tests
                 grid = Part<FavoritesGrid>(palette);
                 var preset = ShelfRuntime.Shelf.Sections.SelectMany(s => s.Items).First(i => i.Name == "Panel · 0-1");
                 grid.SelectCell(preset);
-                Raise(grid.CellFor(preset), "OnDoubleClick", System.EventArgs.Empty);
+                Modal.Raise(grid.CellFor(preset), "OnDoubleClick", System.EventArgs.Empty);
                 var panel = document.Objects.OfType<GH_Panel>().Last();
                 Assert.Equal("0-1", panel.UserText);
                 Assert.Equal(new[] { source }, panel.Sources);
@@ -76,7 +72,7 @@ namespace Jalvolix.Tests
                 palette = Release(canvas, source, 320);
                 grid = Part<FavoritesGrid>(palette);
                 grid.SelectCell(group);
-                Raise(grid.CellFor(group), "OnDoubleClick", System.EventArgs.Empty);
+                Modal.Raise(grid.CellFor(group), "OnDoubleClick", System.EventArgs.Empty);
                 var copy = document.Objects.OfType<Param_Number>().Last();
                 Assert.NotSame(number, copy);
                 Assert.Equal(new[] { source }, copy.Sources);
@@ -105,7 +101,7 @@ namespace Jalvolix.Tests
             Mouse.Down(canvas, new PointF(grip.X + 30, grip.Y + 160));
             var palette = Palette();
             Assert.NotNull(palette);
-            Raise(palette, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+            Modal.Raise(palette, "OnKeyDown", new KeyEventArgs(Keys.Escape));
             Assert.Null(Palette());
             // A press elsewhere on the canvas is a click away.
             Assert.NotNull(Release(canvas, Result(document), 160));
