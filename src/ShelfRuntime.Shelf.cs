@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Json;
 using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.GUI;
@@ -48,26 +47,18 @@ namespace Jalvolix
             try
             {
                 if (!File.Exists(ShelfPath)) return new ShelfLibrary();
-                using (var stream = File.OpenRead(ShelfPath))
-                    return (ShelfLibrary)new DataContractJsonSerializer(typeof(ShelfLibrary)).ReadObject(stream)
-                        ?? throw new InvalidDataException("The shelf file is empty.");
+                return Storage.Read<ShelfLibrary>(ShelfPath) ?? throw new InvalidDataException("The shelf file is empty.");
             }
             catch (Exception error)
             {
-                // Set an unreadable shelf aside, as the colour library does, so the user's favourites
-                // are never silently replaced.
-                try { File.Copy(ShelfPath, ShelfPath + ".unreadable-" + DateTime.UtcNow.ToString("yyyyMMddHHmmss"), true); }
-                catch { }
-                RhinoApp.WriteLine("Jalvolix could not read its shelf and started from the catalogue: " + error.Message);
+                Storage.SetAside(ShelfPath, "Jalvolix could not read its shelf and started from the catalogue: " + error.Message);
                 return new ShelfLibrary();
             }
         }
 
         internal static void SaveShelf()
         {
-            Directory.CreateDirectory(Storage.DirectoryPath);
-            using (var stream = File.Create(ShelfPath))
-                new DataContractJsonSerializer(typeof(ShelfLibrary)).WriteObject(stream, Shelf);
+            Storage.Write(ShelfPath, Shelf);
         }
 
         /// <summary>The section of this exact title, added at the end when the shelf has none.</summary>

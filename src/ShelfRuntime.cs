@@ -31,6 +31,37 @@ namespace Jalvolix
                 Environment.GetEnvironmentVariable("JALVOLIX_DATA") is string folder && folder.Length > 0
                     ? folder
                     : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Brand.Name);
+
+            /// <summary>The settings and the shelf are the same kind of file: one object as JSON.</summary>
+            internal static T Read<T>(string path)
+            {
+                using (var stream = File.OpenRead(path))
+                    return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+            }
+
+            internal static void Write<T>(string path, T value)
+            {
+                Directory.CreateDirectory(DirectoryPath);
+                using (var stream = File.Create(path))
+                    new DataContractJsonSerializer(typeof(T)).WriteObject(stream, value);
+            }
+
+            /// <summary>
+            /// A file that could not be read is copied aside before the session starts afresh, so
+            /// the next save never silently replaces it.
+            /// </summary>
+            internal static void SetAside(string path, string message)
+            {
+                try
+                {
+                    // The timestamp keeps each copy distinct, so repeated failures do not
+                    // overwrite an earlier copy. Copy errors are ignored, for example when
+                    // there is no file.
+                    File.Copy(path, path + ".unreadable-" + DateTime.UtcNow.ToString("yyyyMMddHHmmss"), true);
+                }
+                catch { }
+                RhinoApp.WriteLine(message);
+            }
         }
 
         internal static ToolboxSettings Settings { get; private set; }
@@ -88,26 +119,18 @@ namespace Jalvolix
             try
             {
                 if (!File.Exists(SettingsPath)) return new ToolboxSettings();
-                using (var stream = File.OpenRead(SettingsPath))
-                    return (ToolboxSettings)new DataContractJsonSerializer(typeof(ToolboxSettings)).ReadObject(stream)
-                        ?? new ToolboxSettings();
+                return Storage.Read<ToolboxSettings>(SettingsPath) ?? new ToolboxSettings();
             }
             catch (Exception error)
             {
-                // Set an unreadable file aside, as the colour library does, so it is never silently
-                // replaced.
-                try { File.Copy(SettingsPath, SettingsPath + ".unreadable-" + DateTime.UtcNow.ToString("yyyyMMddHHmmss"), true); }
-                catch { }
-                RhinoApp.WriteLine("Jalvolix could not read its settings and started from the defaults: " + error.Message);
+                Storage.SetAside(SettingsPath, "Jalvolix could not read its settings and started from the defaults: " + error.Message);
                 return new ToolboxSettings();
             }
         }
 
         internal static void SaveToolboxSettings()
         {
-            Directory.CreateDirectory(Storage.DirectoryPath);
-            using (var stream = File.Create(SettingsPath))
-                new DataContractJsonSerializer(typeof(ToolboxSettings)).WriteObject(stream, Settings);
+            Storage.Write(SettingsPath, Settings);
         }
 
         private static void AddToolbar(GH_DocumentEditor editor)
