@@ -15,9 +15,6 @@ namespace Jalvolix
         /// </summary>
         private static void JoinCanvas(GH_DocumentEditor editor)
         {
-            // A file edited by hand can hold "Snapping": null, which the reader keeps.
-            if (Settings.Snapping == null) Settings.Snapping = new SnapSettings();
-            Settings.Snapping.Validate();
             CanvasGestures.Snapping = Settings.Snapping;
             CanvasGestures.SnapEnabled = Settings.SnapAlign;
             CanvasGestures.CutEnabled = Settings.CutWires;

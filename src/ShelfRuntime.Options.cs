@@ -17,15 +17,15 @@ namespace Jalvolix
                 options.Activate();
                 return;
             }
-            ValidateSettings();
             options = new SnapOptions(Settings, SaveToolboxSettings);
             options.FormClosed += delegate { options = null; };
             options.Show(editor);
         }
 
         /// <summary>
-        /// A file edited by hand can hold anything: the dialog's spinners throw on values outside
-        /// their range, and the layout plans on values that are no numbers.
+        /// A file edited by hand can hold anything ("Snapping": null too, which the reader keeps):
+        /// the options dialog's spinners throw on values outside their range, and the layout plans
+        /// on values that are no numbers. Once at load is enough, as only the dialog edits them later.
         /// </summary>
         private static void ValidateSettings()
         {
@@ -38,7 +38,6 @@ namespace Jalvolix
         /// <summary>The saved spacing, published at load so the full-names button and Tidy use it before the options are opened.</summary>
         private static void PublishNames()
         {
-            ValidateSettings();
             FullNames.Spacing = Settings.NameSpacing;
             FullNames.Respace = Settings.RespaceNames;
             FullNames.Reach = Settings.NameReach;

@@ -86,6 +86,7 @@ namespace Jalvolix
             if (initialized) return;
             initialized = true;
             Settings = LoadSettings();
+            ValidateSettings();
             ColourMenus.Install();
             PublishNames();
             var editor = Instances.DocumentEditor;
