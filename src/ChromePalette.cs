@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 
 namespace Jalvolix
@@ -34,18 +33,11 @@ namespace Jalvolix
             Text = dark ? Brand.LightInk : Brand.Ink;
             // A plate is raised towards the light on a dark window and sunk a little on a light
             // one, so it is seen against the window either way.
-            Raised = Mix(Window, dark ? Color.White : Color.Black, dark ? 0.12 : 0.08);
-            Line = Mix(Window, Text, 0.28);
-            Dim = Mix(Window, Text, 0.5);
+            Raised = GradientMath.Blend(Window, dark ? Color.White : Color.Black, dark ? 0.12 : 0.08);
+            Line = GradientMath.Blend(Window, Text, 0.28);
+            Dim = GradientMath.Blend(Window, Text, 0.5);
         }
 
         internal static ChromePalette From(Color window) => new ChromePalette(window);
-
-        /// <summary>The colour the share t of the way from a to b, opaque.</summary>
-        private static Color Mix(Color a, Color b, double t) =>
-            Color.FromArgb(
-                (int)Math.Round(a.R + (b.R - a.R) * t),
-                (int)Math.Round(a.G + (b.G - a.G) * t),
-                (int)Math.Round(a.B + (b.B - a.B) * t));
     }
 }
