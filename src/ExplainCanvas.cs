@@ -387,7 +387,7 @@ internal static partial class ExplainCanvas
         return p.VolatileDataCount > 0 ? p.VolatileData : null;
     }
 
-    private static System.Collections.Generic.IList<Grasshopper.Kernel.IGH_Param> Inputs(Grasshopper.Kernel.IGH_DocumentObject obj)
+    internal static System.Collections.Generic.IList<Grasshopper.Kernel.IGH_Param> Inputs(Grasshopper.Kernel.IGH_DocumentObject obj)
     {
         Grasshopper.Kernel.IGH_Component component = obj as Grasshopper.Kernel.IGH_Component;
         if (component != null) return component.Params.Input;

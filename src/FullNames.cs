@@ -102,17 +102,12 @@ namespace Jalvolix
             for (int i = 0; i < objects.Count; i++) index[objects[i].InstanceGuid] = i;
             var wires = new List<int[]>();
             for (int i = 0; i < objects.Count; i++)
-                foreach (var input in Inputs(objects[i]))
+                foreach (var input in ExplainCanvas.Inputs(objects[i]))
                     foreach (var source in input.Sources)
                         if (source.Attributes != null && index.TryGetValue(source.Attributes.GetTopLevel.DocObject.InstanceGuid, out int from))
                             wires.Add(new[] { from, i });
             return wires;
         }
-
-        private static IEnumerable<IGH_Param> Inputs(IGH_DocumentObject obj) =>
-            obj is IGH_Component component ? component.Params.Input
-            : obj is IGH_Param param ? new[] { param }
-            : Enumerable.Empty<IGH_Param>();
 
         /// <summary>A plan's float noise is no move worth an undo step.</summary>
         private static void Move(GH_UndoRecord record, IGH_DocumentObject obj, float x)
@@ -134,7 +129,7 @@ namespace Jalvolix
                 if (obj.Attributes != null)
                     text.Append('@').Append(obj.Attributes.Pivot.X.ToString("R", CultureInfo.InvariantCulture))
                         .Append(',').Append(obj.Attributes.Pivot.Y.ToString("R", CultureInfo.InvariantCulture));
-                foreach (var input in Inputs(obj))
+                foreach (var input in ExplainCanvas.Inputs(obj))
                     foreach (var source in input.Sources) text.Append(' ').Append(source.InstanceGuid).Append('>').Append(input.InstanceGuid);
             }
             return text.ToString();
