@@ -23,15 +23,15 @@ namespace Jalvolix.Tests
             var window = Open();
             try
             {
-                var search = Find<SearchBox>(window);
-                var list = Find<ListView>(window);
+                var search = Modal.All<SearchBox>(window).First();
+                var list = Modal.All<ListView>(window).First();
                 search.Text = "maths";
                 Assert.Equal(new[] { "Addition", "Power of 10" }, Names(list));
                 search.Text = "panel";
                 Assert.Equal(new[] { "Panel" }, Names(list));
 
                 search.Text = "";
-                Find<ComboBox>(window).SelectedIndex = 2;
+                Modal.All<ComboBox>(window).First().SelectedIndex = 2;
                 Assert.Equal("Number", Names(list)[0]);
                 Assert.EndsWith("KB", list.Items[0].SubItems[3].Text);
 
@@ -58,9 +58,9 @@ namespace Jalvolix.Tests
             try
             {
                 answer.Start();
-                Find<ComboBox>(window).SelectedIndex = 1;
+                Modal.All<ComboBox>(window).First().SelectedIndex = 1;
                 Assert.Equal(GH_ProfilerMode.ExecutionTime, document.Profiler);
-                var rows = Find<ListView>(window).Items.Cast<ListViewItem>().ToList();
+                var rows = Modal.All<ListView>(window).First().Items.Cast<ListViewItem>().ToList();
                 Assert.All(rows, r => Assert.EndsWith(" ms", r.SubItems[2].Text));
                 var times = rows.Select(r => ((FinderEntry)r.Tag).Milliseconds).ToList();
                 Assert.Equal(times.OrderByDescending(t => t), times);
@@ -118,9 +118,6 @@ namespace Jalvolix.Tests
             Application.DoEvents();
             return Application.OpenForms.OfType<FinderWindow>().Single();
         }
-
-        static T Find<T>(Control root) where T : Control =>
-            root.Controls.Cast<Control>().Select(c => c as T ?? Find<T>(c)).FirstOrDefault(c => c != null);
 
         static string[] Names(ListView list) => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
     }

@@ -70,20 +70,20 @@ namespace Jalvolix.Tests
                         if (form.Text == "Canvas")
                         {
                             timer.Stop();
-                            Descendants(form).OfType<TextBox>().Single(t => t.GetType() == typeof(TextBox)).Text = "#336699";
+                            Modal.All<TextBox>(form).Single(t => t.GetType() == typeof(TextBox)).Text = "#336699";
                             form.DialogResult = DialogResult.OK;
                         }
                 };
                 timer.Start();
-                Descendants(page).OfType<Button>().First(b => b.Text == "Edit…").PerformClick();
+                Modal.All<Button>(page).First(b => b.Text == "Edit…").PerformClick();
                 timer.Dispose();
 
                 Assert.Equal("custom", DarkMode.Mode);
                 Assert.Equal(Color.FromArgb(0x33, 0x66, 0x99).ToArgb(), GH_Skin.canvas_back.ToArgb());
-                Assert.True(Descendants(page).OfType<RadioButton>().Single(r => r.Text == "Grasshopper Style").Checked);
+                Assert.True(Modal.All<RadioButton>(page).Single(r => r.Text == "Grasshopper Style").Checked);
                 Assert.Equal("custom", ShelfRuntime.LoadSettings().Mode);
 
-                Descendants(page).OfType<RadioButton>().Single(r => r.Text == "Light").Checked = true;
+                Modal.All<RadioButton>(page).Single(r => r.Text == "Light").Checked = true;
                 Assert.Equal(LightCanvas.ToArgb(), GH_Skin.canvas_back.ToArgb());
             }
             finally
@@ -211,15 +211,6 @@ namespace Jalvolix.Tests
             {
                 DarkMode.Restore(light);
                 ShelfRuntime.UseTheme("light");
-            }
-        }
-
-        private static IEnumerable<Control> Descendants(Control root)
-        {
-            foreach (Control child in root.Controls)
-            {
-                yield return child;
-                foreach (Control inner in Descendants(child)) yield return inner;
             }
         }
     }

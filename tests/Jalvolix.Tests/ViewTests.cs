@@ -20,7 +20,7 @@ namespace Jalvolix.Tests
             Assert.Equal(Host.Editor.Canvas.Bounds.Top, pane.Top);
             Assert.Equal(Host.Editor.Canvas.Bounds.Right, pane.Left);
 
-            var box = Find<TextBox>(pane);
+            var box = Modal.All<TextBox>(pane).First();
             box.Focus();
             box.Text = "li";
             var popup = Application.OpenForms.OfType<SuggestionPopup>().Single();
@@ -33,19 +33,19 @@ namespace Jalvolix.Tests
             Key(box, Keys.Enter);
             Assert.Equal(chosen, RhinoApp.CommandHistory.Last());
             Assert.False(popup.Visible);
-            var labels = Find<FlowLayoutPanel>(pane).Controls.Cast<Label>().ToList();
+            var labels = Modal.All<FlowLayoutPanel>(pane).First().Controls.Cast<Label>().ToList();
             Assert.Equal("Start of", labels[0].Text.Substring(0, 8));
             Assert.Contains("Normal", labels.Select(l => l.Text));
 
             Invoke(labels.First(l => l.Text == "BothSides"), "OnClick", EventArgs.Empty);
             Assert.Equal("BothSides", RhinoApp.CommandHistory.Last());
-            Assert.Equal(new[] { "Command:" }, Find<FlowLayoutPanel>(pane).Controls.Cast<Label>().Select(l => l.Text));
+            Assert.Equal(new[] { "Command:" }, Modal.All<FlowLayoutPanel>(pane).First().Controls.Cast<Label>().Select(l => l.Text));
         }
 
         [Fact]
         public void SpaceSubmitsOutsideQuotesAndAliasesAreRememberedByTheirCommand()
         {
-            var box = Find<TextBox>(Pane());
+            var box = Modal.All<TextBox>(Pane()).First();
             box.Text = "\"a";
             int asked = RhinoApp.CommandHistory.Count;
             Key(box, Keys.Space);
@@ -67,7 +67,7 @@ namespace Jalvolix.Tests
         [Fact]
         public void PopupStepsWrappingAndReportsTheClickedRow()
         {
-            var box = Find<TextBox>(Pane());
+            var box = Modal.All<TextBox>(Pane()).First();
             using (var popup = new SuggestionPopup())
             {
                 var list = CommandSuggestions.Rank(new[] { "Line", "Lines", "LineType" }, "lin", null, 10);
@@ -108,8 +108,5 @@ namespace Jalvolix.Tests
 
         static void Invoke(Control control, string method, EventArgs e) =>
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
-
-        static T Find<T>(Control root) where T : Control =>
-            root.Controls.Cast<Control>().Select(c => c as T ?? Find<T>(c)).FirstOrDefault(c => c != null);
     }
 }
