@@ -89,7 +89,6 @@ namespace Jalvolix
 
         public Logic(OpGraph graph, Language language)
         {
-            if (graph == null) throw new ArgumentNullException("graph");
             this.graph = graph;
             es = language == Language.Spanish;
         }
@@ -110,7 +109,7 @@ namespace Jalvolix
         {
             Fact fact;
             if (facts.TryGetValue(node, out fact)) return fact;
-            fact = Valid(node) && Acts(graph.Nodes[node]) ? Build(node) : null;
+            fact = Acts(graph.Nodes[node]) ? Build(node) : null;
             facts[node] = fact;
             return fact;
         }
@@ -142,7 +141,7 @@ namespace Jalvolix
             int sort;
             if (folded.TryGetValue(m, out sort) && sort != fact.Node) fact.Covers.Add(sort);
             if (!spelled.Contains(m.Rel)) return;
-            if (m.Node >= 0 && m.Node != fact.Node && Valid(m.Node) && Acts(graph.Nodes[m.Node])) fact.Covers.Add(m.Node);
+            if (m.Node >= 0 && m.Node != fact.Node && Acts(graph.Nodes[m.Node])) fact.Covers.Add(m.Node);
             Cover(fact, m.Of, depth + 1);
             Cover(fact, m.By, depth + 1);
             Cover(fact, m.Per, depth + 1);
@@ -229,7 +228,7 @@ namespace Jalvolix
             if (plans.TryGetValue(node, out plan)) return plan;
             OpNode op = graph.Nodes[node];
             plan = new Plan();
-            OpKnowledge.Entry entry = Acts(op) ? OpKnowledge.Find(op) : null;
+            OpKnowledge.Entry entry = OpKnowledge.Find(op);
             if (entry != null)
             {
                 plan.Entry = entry;
@@ -314,11 +313,8 @@ namespace Jalvolix
         /// </summary>
         public string Say(Fact fact, Telling tell)
         {
-            if (fact == null) return null;
-            if (tell == null) return es ? fact.Es : fact.En;
             if (tell.Title) return es ? fact.TitleEs : fact.TitleEn;
-            Plan plan;
-            if (!plans.TryGetValue(fact.Node, out plan)) return es ? fact.Es : fact.En;
+            Plan plan = PlanOf(fact.Node);
             return Fill(plan, fact, es ? plan.Es : plan.En, es, tell, false);
         }
 
@@ -340,7 +336,6 @@ namespace Jalvolix
             text = Explainer.Tidy(text);
             if (f.Clitic != null) text = f.Clitic + " " + text;
             if (spanish) text = Regex.Replace(Regex.Replace(text, @"\bde el\b", "del"), @"\ba el\b", "al");
-            if (tell != null) tell.Clitic = f.Clitic;
             return text;
         }
 
@@ -476,7 +471,6 @@ namespace Jalvolix
         /// <summary>What comes out of one output of a node; never null, and its Key is a noun key.</summary>
         public Meaning Out(int node, int output)
         {
-            if (!Valid(node)) return new Meaning();
             long id = ((long)node << 32) | (uint)output;
             Meaning m;
             if (outs.TryGetValue(id, out m)) return m;
