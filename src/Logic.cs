@@ -68,8 +68,6 @@ namespace Jalvolix
         {
             public string En, Es, TitleEn, TitleEs;
             public int Weight;
-            public bool Inferred;
-            public string Out;
             public OpKnowledge.Entry Entry;
             public Lexicon.Verb Verb;
             public int Subject = -1;
@@ -117,7 +115,7 @@ namespace Jalvolix
         Fact Build(int node)
         {
             Plan plan = PlanOf(node);
-            var fact = new Fact { Node = node, Weight = plan.Weight, Inferred = plan.Inferred, Result = Out(node, 0) };
+            var fact = new Fact { Node = node, Weight = plan.Weight, Inferred = plan.Entry == null, Result = Out(node, 0) };
             foreach (var pair in plan.Ports)
             {
                 Meaning m = pair.Value >= 0 ? Said(node, pair.Value) : null;
@@ -203,19 +201,14 @@ namespace Jalvolix
         /// </summary>
         public List<List<int>> Ties()
         {
-            var byText = new Dictionary<string, List<int>>(StringComparer.Ordinal);
-            var order = new List<string>();
-            for (int i = 0; i < graph.Nodes.Count; i++)
-            {
-                OpNode node = graph.Nodes[i];
-                if (node.Context || node.Kind != "script") continue;
-                string text = Regex.Replace(node.Code ?? "", @"\s+", " ").Trim();
-                if (text.Length == 0) continue;
-                List<int> same;
-                if (!byText.TryGetValue(text, out same)) { byText[text] = same = new List<int>(); order.Add(text); }
-                same.Add(i);
-            }
-            return order.Select(t => byText[t]).Where(t => t.Count >= 2).ToList();
+            // GroupBy keeps the order in which each text first appears.
+            return Enumerable.Range(0, graph.Nodes.Count)
+                .Where(i => !graph.Nodes[i].Context && graph.Nodes[i].Kind == "script")
+                .Select(i => new { i, text = Regex.Replace(graph.Nodes[i].Code ?? "", @"\s+", " ").Trim() })
+                .Where(x => x.text.Length > 0)
+                .GroupBy(x => x.text, StringComparer.Ordinal)
+                .Select(g => g.Select(x => x.i).ToList())
+                .Where(t => t.Count >= 2).ToList();
         }
 
         #endregion
@@ -234,7 +227,6 @@ namespace Jalvolix
                 plan.Entry = entry;
                 plan.En = entry.En; plan.Es = entry.Es; plan.TitleEn = entry.TitleEn; plan.TitleEs = entry.TitleEs;
                 plan.Weight = entry.Weight;
-                plan.Out = entry.Out;
                 foreach (string t in new[] { entry.En, entry.Es, entry.TitleEn, entry.TitleEs })
                     foreach (Match m in slot.Matches(t ?? ""))
                         if (!plan.Ports.ContainsKey(m.Groups[2].Value)) plan.Ports[m.Groups[2].Value] = PortOf(op, m.Groups[2].Value);
@@ -245,7 +237,6 @@ namespace Jalvolix
             }
             else
             {
-                plan.Inferred = true;
                 plan.Subject = Enumerable.Range(0, op.Inputs.Count).Where(j => op.Inputs[j].Sources.Count > 0).DefaultIfEmpty(op.Inputs.Count > 0 ? 0 : -1).First();
                 plan.Ports["S"] = plan.Subject;
                 string name = Label(op).Replace("[", "").Replace("]", "").Replace("{", "").Replace("}", "");
@@ -290,14 +281,9 @@ namespace Jalvolix
         // The input a slot names: by name, then by nickname, then allowing a plural on either side.
         static int PortOf(OpNode op, string name)
         {
-            Func<Func<OpPort, bool>, int> find = test =>
-            {
-                for (int j = 0; j < op.Inputs.Count; j++) if (test(op.Inputs[j])) return j;
-                return -1;
-            };
-            int at = find(p => Same(p.Name, name));
-            if (at < 0) at = find(p => Same(p.NickName, name));
-            if (at < 0) at = find(p => Same(p.Name.TrimEnd('s'), name.TrimEnd('s')));
+            int at = op.Inputs.FindIndex(p => Same(p.Name, name));
+            if (at < 0) at = op.Inputs.FindIndex(p => Same(p.NickName, name));
+            if (at < 0) at = op.Inputs.FindIndex(p => Same(p.Name.TrimEnd('s'), name.TrimEnd('s')));
             return at;
         }
 
@@ -356,7 +342,7 @@ namespace Jalvolix
                 if (mark == "*") return "";
                 int port;
                 OpNode op = graph.Nodes[f.Fact.Node];
-                string key = f.Plan.Ports.TryGetValue(name, out port) && port >= 0 ? OpKnowledge.NounOfType(op.Inputs[port].TypeName) : OpKnowledge.NounOfType(name);
+                string key = f.Plan.Ports.TryGetValue(name, out port) && port >= 0 ? OpKnowledge.NounOfType(op.Inputs[port].TypeName) : "data";
                 if (key == "data") key = OpKnowledge.NounOfType(name);
                 return f.Title ? Words.Bare(new Meaning { Key = key }, f.Spanish) : Words.The(key, f.Spanish);
             }
@@ -522,8 +508,8 @@ namespace Jalvolix
         {
             OpNode op = graph.Nodes[node];
             string name = op.Named ? Explainer.Clean(op.NickName) : "";
-            string value = Explainer.Short(op.Value, 24);
-            Meaning m = Value(op.Value, key, node) ?? new Meaning { Key = key, Node = node, Given = true, En = Words.The(key, false), Es = Words.The(key, true) };
+            Meaning value = Value(op.Value, key, node);
+            Meaning m = value ?? new Meaning { Key = key, Node = node, Given = true, En = Words.The(key, false), Es = Words.The(key, true) };
             if (name.Length > 0)
             {
                 m.En = "«" + name + "»" + (value != null ? " (" + m.En + ")" : "");
@@ -599,9 +585,8 @@ namespace Jalvolix
         // The meaning of an input found by name, else by position.
         Meaning Arg(int node, string name, int fallback)
         {
-            OpNode op = graph.Nodes[node];
-            int at = PortOf(op, name);
-            return Said(node, at >= 0 ? at : fallback < op.Inputs.Count ? fallback : -1);
+            int at = PortOf(graph.Nodes[node], name);
+            return Said(node, at >= 0 ? at : fallback);
         }
 
         // What an operation hands out: said from what it does to what it is given.
@@ -756,10 +741,10 @@ namespace Jalvolix
         Meaning Derived(int node, int output, Plan plan, OpPort port, Meaning subject)
         {
             string key = null;
-            if (plan.Entry != null && port != null && plan.Entry.Outs.TryGetValue(port.Name, out key)) { }
-            else if (plan.Entry != null && output == 0) key = plan.Out;
-            else if (plan.Verb != null && output == 0 && plan.Verb.Participle != null) key = "=";
-            else key = OpKnowledge.NounOfType(port == null ? null : port.TypeName);
+            if (plan.Entry != null && port != null) plan.Entry.Outs.TryGetValue(port.Name, out key);
+            if (key == null && plan.Entry != null && output == 0) key = plan.Entry.Out;
+            if (key == null && plan.Verb != null && output == 0 && plan.Verb.Participle != null) key = "=";
+            if (key == null) key = OpKnowledge.NounOfType(port == null ? null : port.TypeName);
             Meaning m;
             if (key == "=")
             {
@@ -768,8 +753,7 @@ namespace Jalvolix
                 Lexicon.Verb verb = plan.Verb ?? Lexicon.Find(name);
                 // A change without a participle hands its data on as it is, so the next step can
                 // still say "them"; so does a list or tree step, which moves items, not shapes.
-                if (verb == null || verb.Participle == null || !Participles.ContainsKey(verb.Participle)
-                    || Regex.IsMatch(name, @"\b(List|Tree|Paths)$", RegexOptions.IgnoreCase)) return subject;
+                if (verb == null || verb.Participle == null || Regex.IsMatch(name, @"\b(List|Tree|Paths)$", RegexOptions.IgnoreCase)) return subject;
                 m = New(node, output, subject.Key);
                 m.Rel = "changed"; m.Detail = verb.Participle; m.Of = subject; m.One = subject.One;
                 return m;
