@@ -183,7 +183,7 @@ namespace Jalvolix
             return true;
         }
 
-        /// <summary>The plain drag: components and group windows lining up.</summary>
+        /// <summary>Its opposite: components and group windows lining up.</summary>
         void StartAlign(MouseEventArgs e)
         {
             // Ctrl and Alt drags are left to Grasshopper's own gestures.
