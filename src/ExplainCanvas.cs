@@ -341,10 +341,8 @@ internal static partial class ExplainCanvas
         // "True"/"False" are the words Logic turns into «true»/«verdadero».
         if (value is bool) return (bool)value ? "True" : "False";
         // Numbers read as sliders do: invariant culture, up to four decimals.
-        if (value is double || value is float || value is decimal)
-            return System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture).ToString("0.####", System.Globalization.CultureInfo.InvariantCulture);
-        if (value is int || value is long || value is short)
-            return System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        if (value is double) return ((double)value).ToString("0.####", System.Globalization.CultureInfo.InvariantCulture);
+        if (value is int) return ((int)value).ToString(System.Globalization.CultureInfo.InvariantCulture);
         string text = value as string;
         return string.IsNullOrWhiteSpace(text) ? null : text.Trim();
     }
