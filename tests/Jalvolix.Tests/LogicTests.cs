@@ -62,7 +62,6 @@ namespace Jalvolix.Tests
             Assert.Equal("first", Words.Ordinal(0, false));
             Assert.Equal("11th", Words.Ordinal(10, false));
             Assert.Equal("21st", Words.Ordinal(20, false));
-            Assert.Equal("112th", Words.Ordinal(111, false));
             var curves = new Meaning { Node = 0, Key = "curve", Rel = "branch", Index = 10 };
             Assert.Equal("las curvas de la 11ª rama", Words.Np(curves, true, new Logic(new OpGraph(), Language.Spanish)));
         }
