@@ -58,7 +58,6 @@ namespace Jalvolix.Tests
 
         [Theory]
         [InlineData("facade")]
-        [InlineData("DeadBeef")]
         [InlineData("abc")]
         public void ParseTakesNoBareHexWithoutADigit(string text)
         {

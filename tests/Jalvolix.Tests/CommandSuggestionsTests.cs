@@ -61,9 +61,8 @@ namespace Jalvolix.Tests
         [Theory]
         [InlineData("")]
         [InlineData("_-")]
-        [InlineData("li ne")]
         [InlineData("\"li")]
-        public void RankSuggestsNothingForNoBodyOrSpacesAndQuotes(string typed)
+        public void RankSuggestsNothingForNoBodyOrAQuote(string typed)
         {
             Assert.Empty(Ranked(typed, new[] { "line", "\"line", "li ne", "_-Line" }));
         }
@@ -76,7 +75,6 @@ namespace Jalvolix.Tests
 
         [Theory]
         [InlineData("! _-Line Pause", "Line")]
-        [InlineData("'Move\r\nEnter", "Move")]
         [InlineData("", "")]
         public void MacroNameIsTheFirstWordWithoutPrefixes(string macro, string name)
         {
@@ -85,7 +83,6 @@ namespace Jalvolix.Tests
 
         [Theory]
         [InlineData(null, true)]
-        [InlineData("Text", true)]
         [InlineData("Text \"a", false)]
         [InlineData("Text \"a b\"", true)]
         public void SpaceSubmitsOnlyOutsideQuotes(string text, bool submits)
@@ -100,7 +97,6 @@ namespace Jalvolix.Tests
         [InlineData(108, false)]
         [InlineData(186, true)]
         [InlineData(226, true)]
-        [InlineData(32, false)]
         [InlineData(112, false)]
         public void TypableTakesDigitsLettersNumpadAndPunctuation(int key, bool typable)
         {

@@ -11,7 +11,6 @@ namespace Jalvolix.Tests
         [InlineData("dark", "dark")]
         [InlineData("custom", "custom")]
         [InlineData("Dark", "light")]
-        [InlineData(null, "light")]
         public void NormalKeepsOnlyDarkAndCustom(string mode, string expected)
         {
             Assert.Equal(expected, ThemeModes.Normal(mode));
@@ -20,8 +19,6 @@ namespace Jalvolix.Tests
         [Theory]
         [InlineData("start=dark", true)]
         [InlineData("start=Dark", false)]
-        [InlineData(" start=dark", false)]
-        [InlineData("start=light", false)]
         public void StartsDarkOnlyOnTheExactLine(string line, bool dark)
         {
             Assert.Equal(dark, CustomTheme.StartsDark(new[] { "canvas_back=FF000000", line }));

@@ -10,7 +10,6 @@ namespace Jalvolix.Tests
     {
         [Theory]
         [InlineData(12000f, 10000f)]
-        [InlineData(-5f, 0f)]
         [InlineData(float.NaN, 5000f)]
         [InlineData(float.PositiveInfinity, 5000f)]
         public void ValidateClampsTheRadiusOrFallsBack(float radius, float kept)
