@@ -24,8 +24,7 @@ namespace Jalvolix
             Dock = DockStyle.Left, Width = 170, IntegralHeight = false, SelectionMode = SelectionMode.MultiExtended,
             BackColor = Ui.Surface, ForeColor = Ui.Ink, AccessibleName = "Sections, in order",
         };
-        /// <summary>The group cards drawn for this page; the component icons belong to Grasshopper.</summary>
-        private readonly List<Image> cards = new List<Image>();
+        private readonly Func<ShelfItem, Image> cellImage;
         private readonly Action<string> say;
         /// <summary>True while the section list is refilled, so its selection does not move the grid's.</summary>
         private bool filling;
@@ -33,6 +32,7 @@ namespace Jalvolix
         internal FavoritesPage(Action<string> say)
         {
             this.say = say;
+            cellImage = ShelfPalette.CellImages(this);
             BackColor = Ui.Paper;
             Padding = new Padding(10);
             search.BackColor = Ui.Surface;
@@ -80,7 +80,7 @@ namespace Jalvolix
 
         private void Rebuild(object selection, IEnumerable<ShelfItem> together)
         {
-            grid.Rebuild(Shelf, search.Text, selection, together, item => ShelfPalette.CellImage(item, cards));
+            grid.Rebuild(Shelf, search.Text, selection, together, cellImage);
             var chosen = sections.SelectedItems.Cast<ShelfSection>().ToList();
             filling = true;
             sections.BeginUpdate();
@@ -199,12 +199,6 @@ namespace Jalvolix
             RectangleF view = canvas.Viewport.VisibleRegion;
             ShelfPalette.Place(canvas, item, new PointF(view.Left + view.Width / 2, view.Top + view.Height / 2), null, false, Point.Empty);
             say("Inserted «" + item.Name + "».");
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing) foreach (Image card in cards) card.Dispose();
-            base.Dispose(disposing);
         }
     }
 }

@@ -21,8 +21,7 @@ namespace Jalvolix
         private readonly Point anchor;
         private readonly SearchBox search = new SearchBox { Dock = DockStyle.Top, Hint = "Search favorites", AccessibleName = "Search favorites" };
         private readonly FavoritesGrid grid = new FavoritesGrid { Dock = DockStyle.Fill };
-        /// <summary>The group cards drawn for this palette; the component icons belong to Grasshopper.</summary>
-        private readonly List<Image> cards = new List<Image>();
+        private readonly Func<ShelfItem, Image> cellImage;
 
         internal ShelfPalette(GH_Canvas canvas, IGH_Param source, bool fromInput, PointF position, Point anchor)
         {
@@ -31,6 +30,7 @@ namespace Jalvolix
             this.fromInput = fromInput;
             this.position = position;
             this.anchor = anchor;
+            cellImage = CellImages(this);
             Ui.Look(this, null);
             Ui.EscapeCloses(this);
             Text = "Favorites";
@@ -69,21 +69,27 @@ namespace Jalvolix
 
         private void Rebuild()
         {
-            grid.Rebuild(ShelfRuntime.Shelf, search.Text, grid.Selection, item => CellImage(item, cards));
+            grid.Rebuild(ShelfRuntime.Shelf, search.Text, grid.Selection, cellImage);
         }
 
         /// <summary>
-        /// A group shows its two-icon card, kept in <paramref name="cards"/> for its window to
-        /// dispose; any other favourite its component's own icon. The Favorites tab draws the same.
+        /// The cell images of one window's grid: a group shows its two-icon card, any other
+        /// favourite its component's own icon. The cards are drawn for that window and freed with
+        /// it; the component icons belong to Grasshopper. The Favorites tab draws the same.
         /// </summary>
-        internal static Image CellImage(ShelfItem item, List<Image> cards)
+        internal static Func<ShelfItem, Image> CellImages(Control owner)
         {
-            if (!item.IsGroup) return GroupFavorites.IconOf(item.ComponentId);
-            Bitmap card = new Bitmap(40, 24);
-            using (Graphics g = Graphics.FromImage(card))
-                GroupIcons.Draw(g, new Rectangle(0, 0, 40, 24), GroupFavorites.IconOf(item.ComponentId), GroupFavorites.IconOf(item.SecondIconId));
-            cards.Add(card);
-            return card;
+            List<Image> cards = new List<Image>();
+            owner.Disposed += delegate { foreach (Image card in cards) card.Dispose(); };
+            return item =>
+            {
+                if (!item.IsGroup) return GroupFavorites.IconOf(item.ComponentId);
+                Bitmap card = new Bitmap(40, 24);
+                using (Graphics g = Graphics.FromImage(card))
+                    GroupIcons.Draw(g, new Rectangle(0, 0, 40, 24), GroupFavorites.IconOf(item.ComponentId), GroupFavorites.IconOf(item.SecondIconId));
+                cards.Add(card);
+                return card;
+            };
         }
 
         /// <summary>Down goes into the grid; Enter takes the first favourite that matches what is typed.</summary>
@@ -141,12 +147,6 @@ namespace Jalvolix
             menu.Show(anchor);
             // An index past the list falls back to the first port, as the insertion does.
             menu.Items[1 + (preferred >= 0 && preferred < labels.Count ? preferred : 0)].Select();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing) foreach (Image card in cards) card.Dispose();
-            base.Dispose(disposing);
         }
     }
 }
