@@ -150,11 +150,17 @@ namespace Jalvolix
                 SecondIconId = icons.Count > 1 ? icons[1] : Guid.Empty,
                 Notes = "Group of " + fragment.Objects.Count(o => !(o is GH_Group)) + " · " + string.Join(", ", names),
             };
+            Limit(item);
+            return item;
+        }
+
+        /// <summary>The limits of a captured favourite's name and notes, a group's or a single one's.</summary>
+        internal static void Limit(ShelfItem item)
+        {
             // This gives 117 characters plus the ellipsis, 118 in all.
             if (item.Name.Length > 120) item.Name = item.Name.Substring(0, 117) + "…";
             // This gives 1999 characters plus the ellipsis, exactly 2000.
             if (item.Notes.Length > 2000) item.Notes = item.Notes.Substring(0, 1999) + "…";
-            return item;
         }
 
         /// <summary>Reading order (left→right, top→bottom), used by both the card and the insertion.</summary>

@@ -30,9 +30,8 @@ namespace Jalvolix
                 ComponentId = obj.ComponentGuid,
                 RecipeXml = Archive(obj),
             };
-            // The same limits as a favourite group: 117 characters and the ellipsis, 1999 and the ellipsis.
-            if (item.Name.Length > 120) item.Name = item.Name.Substring(0, 117) + "…";
-            if (item.Notes.Length > 2000) item.Notes = item.Notes.Substring(0, 1999) + "…";
+            // The same limits as a favourite group.
+            GroupFavorites.Limit(item);
             return item;
         }
 
