@@ -13,8 +13,6 @@ namespace Jalvolix.Tests
     /// <summary>J3, J4, J5: favourites saved from the canvas and the Favorites tab over the shelf.</summary>
     public class FavoritesTests
     {
-        static readonly Guid Addition = new Guid("a0d62394-a118-422d-abb3-6af115c75b25");
-
         static T Find<T>(Control root, string accessibleName = null) where T : Control =>
             Modal.All<T>(root).First(c => accessibleName == null || c.AccessibleName == accessibleName);
 
@@ -110,7 +108,7 @@ namespace Jalvolix.Tests
                 Assert.Equal(2.0, GroupFavorites.Read(items[0].RecipeXml).Objects.OfType<Param_Number>().Single().PersistentData.Items
                     .Cast<Grasshopper.Kernel.Types.GH_Number>().Single().Value);
                 Assert.False(items[1].IsRecipe);
-                Assert.Equal(Addition, items[1].ComponentId);
+                Assert.Equal(ShelfTests.Addition, items[1].ComponentId);
             }
             finally { Clear("Test singles"); }
         }
@@ -119,7 +117,7 @@ namespace Jalvolix.Tests
         public void AFavoriteGroupIsEditedInItsDialogAndInsertedAtTheMiddleOfTheView()
         {
             var document = Host.Fresh();
-            var item = GroupFavorites.Capture(document, new List<IGH_DocumentObject> { document.Objects.OfType<GH_Group>().Single() });
+            var item = ShelfTests.Powers(document);
             ShelfRuntime.Section("Test tab").Items.Add(item);
             try
             {
@@ -152,7 +150,7 @@ namespace Jalvolix.Tests
         /// <summary>Two sections of plain favourites, alone in the grid under the search.</summary>
         static FavoritesGrid Shelved(out ShelfItem[] items)
         {
-            items = new[] { "a1", "a2", "b1" }.Select(n => new ShelfItem { Name = n, ComponentId = Addition }).ToArray();
+            items = new[] { "a1", "a2", "b1" }.Select(n => new ShelfItem { Name = n, ComponentId = ShelfTests.Addition }).ToArray();
             ShelfRuntime.Section("Test grid A").Items.AddRange(items.Take(2));
             ShelfRuntime.Section("Test grid B").Items.Add(items[2]);
             return Find<FavoritesGrid>(Open("Test grid"));

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -41,8 +40,7 @@ namespace Jalvolix.Tests
             var canvas = Host.Editor.Canvas;
             var document = Host.Fresh();
             var source = Result(document);
-            var powers = document.Objects.OfType<GH_Group>().Single();
-            var group = GroupFavorites.Capture(document, new List<IGH_DocumentObject> { powers });
+            var group = ShelfTests.Powers(document);
             group.Name = "Powers";
             ShelfRuntime.Section("Palette test").Items.Add(group);
             try

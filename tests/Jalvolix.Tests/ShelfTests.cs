@@ -13,10 +13,11 @@ namespace Jalvolix.Tests
 {
     public class ShelfTests
     {
-        static readonly Guid Addition = new Guid("a0d62394-a118-422d-abb3-6af115c75b25");
+        internal static readonly Guid Addition = new Guid("a0d62394-a118-422d-abb3-6af115c75b25");
         static readonly Guid Number = new Guid("3e8ca6be-fda8-4aaf-b5c0-3c54c8bb7312");
 
-        static ShelfItem Powers(GH_Document document) =>
+        /// <summary>The example's group "Powers" captured as a favourite group.</summary>
+        internal static ShelfItem Powers(GH_Document document) =>
             GroupFavorites.Capture(document, new List<IGH_DocumentObject> { document.Objects.OfType<GH_Group>().Single() });
 
         [Fact]
