@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using Grasshopper;
+using Rhino;
 
 namespace Jalvolix
 {
@@ -33,7 +35,15 @@ namespace Jalvolix
                     // a library rather than an exception.
                     library = ColourLibrary.Defaults();
                     // Set an unreadable library aside so it is never silently replaced.
-                    ShelfRuntime.Storage.SetAside(Path, "Jalvolix could not read its colour library and started from the defaults: " + error.Message);
+                    try
+                    {
+                        // The timestamp keeps each copy distinct, so repeated failures do not
+                        // overwrite an earlier copy. Copy errors are ignored, for example when
+                        // there is no file.
+                        File.Copy(Path, Path + ".unreadable-" + DateTime.UtcNow.ToString("yyyyMMddHHmmss"), true);
+                    }
+                    catch { }
+                    RhinoApp.WriteLine("Jalvolix could not read its colour library and started from the defaults: " + error.Message);
                 }
                 return library;
             }
