@@ -312,7 +312,6 @@ namespace Grasshopper.Kernel
         {
             var properties = writer.CreateChunk("DefinitionProperties");
             properties.SetString("Name", DisplayName);
-            properties.SetInt64("Date", DateTime.Now.Ticks);
             properties.CreateChunk("Author").SetString("Company", Environment.UserDomainName);
             var definition = writer.CreateChunk("DefinitionObjects");
             definition.SetInt32("ObjectCount", list.Count);

@@ -29,14 +29,11 @@ namespace GH_IO.Types
         unset = 0,
         gh_bool = 1,
         gh_int32 = 3,
-        gh_int64 = 4,
         gh_double = 6,
         gh_guid = 9,
         gh_string = 10,
-        gh_bytearray = 20,
         gh_drawing_color = 30,
         gh_drawing_pointf = 31,
-        gh_drawing_sizef = 32,
         gh_drawing_rectanglef = 33,
     }
 
@@ -57,13 +54,10 @@ namespace GH_IO.Types
         public string _string => Value as string;
         public bool _boolean => Value is bool b && b;
         public int _int32 => Value is int i ? i : 0;
-        public long _int64 => Value is long l ? l : 0;
         public double _double => Value is double d ? d : 0;
         public Guid _guid => Value is Guid g ? g : Guid.Empty;
-        public byte[] _bytearray => Value as byte[];
         public Color _drawing_color => Value is Color c ? c : Color.Empty;
         public PointF _drawing_pointf => Value is PointF p ? p : PointF.Empty;
-        public SizeF _drawing_sizef => Value is SizeF s ? s : SizeF.Empty;
         public RectangleF _drawing_rectanglef => Value is RectangleF r ? r : RectangleF.Empty;
 
         /// <summary>The value as archive text, invariant.</summary>
@@ -76,13 +70,10 @@ namespace GH_IO.Types
                 {
                     case GH_Types.gh_bool: return _boolean ? "true" : "false";
                     case GH_Types.gh_int32: return _int32.ToString(c);
-                    case GH_Types.gh_int64: return _int64.ToString(c);
                     case GH_Types.gh_double: return _double.ToString("R", c);
                     case GH_Types.gh_guid: return _guid.ToString("D");
-                    case GH_Types.gh_bytearray: return Convert.ToBase64String(_bytearray ?? new byte[0]);
                     case GH_Types.gh_drawing_color: return _drawing_color.ToArgb().ToString(c);
                     case GH_Types.gh_drawing_pointf: return Join(_drawing_pointf.X, _drawing_pointf.Y);
-                    case GH_Types.gh_drawing_sizef: return Join(_drawing_sizef.Width, _drawing_sizef.Height);
                     case GH_Types.gh_drawing_rectanglef:
                         var r = _drawing_rectanglef;
                         return Join(r.X, r.Y, r.Width, r.Height);
@@ -105,13 +96,10 @@ namespace GH_IO.Types
             {
                 case GH_Types.gh_bool: value = text == "true"; break;
                 case GH_Types.gh_int32: value = int.Parse(text, c); break;
-                case GH_Types.gh_int64: value = long.Parse(text, c); break;
                 case GH_Types.gh_double: value = double.Parse(text, c); break;
                 case GH_Types.gh_guid: value = new Guid(text); break;
-                case GH_Types.gh_bytearray: value = Convert.FromBase64String(text); break;
                 case GH_Types.gh_drawing_color: value = Color.FromArgb(int.Parse(text, c)); break;
                 case GH_Types.gh_drawing_pointf: value = new PointF(f[0], f[1]); break;
-                case GH_Types.gh_drawing_sizef: value = new SizeF(f[0], f[1]); break;
                 case GH_Types.gh_drawing_rectanglef: value = new RectangleF(f[0], f[1], f[2], f[3]); break;
                 default: value = text; break;
             }
@@ -129,16 +117,13 @@ namespace GH_IO.Serialization
         void SetBoolean(string name, bool value);
         void SetInt32(string name, int value);
         void SetInt32(string name, int index, int value);
-        void SetInt64(string name, long value);
         void SetDouble(string name, double value);
         void SetDouble(string name, int index, double value);
         void SetGuid(string name, Guid value);
         void SetGuid(string name, int index, Guid value);
-        void SetByteArray(string name, byte[] value);
         void SetDrawingColor(string name, Color value);
         void SetDrawingColor(string name, int index, Color value);
         void SetDrawingPointF(string name, PointF value);
-        void SetDrawingSizeF(string name, SizeF value);
         void SetDrawingRectangleF(string name, RectangleF value);
         GH_IWriter CreateChunk(string name);
         GH_IWriter CreateChunk(string name, int index);
@@ -153,20 +138,16 @@ namespace GH_IO.Serialization
         bool GetBoolean(string name);
         int GetInt32(string name);
         int GetInt32(string name, int index);
-        long GetInt64(string name);
         double GetDouble(string name);
         double GetDouble(string name, int index);
         Guid GetGuid(string name);
         Guid GetGuid(string name, int index);
-        byte[] GetByteArray(string name);
         Color GetDrawingColor(string name);
         Color GetDrawingColor(string name, int index);
         PointF GetDrawingPointF(string name);
-        SizeF GetDrawingSizeF(string name);
         RectangleF GetDrawingRectangleF(string name);
         GH_IReader FindChunk(string name);
         GH_IReader FindChunk(string name, int index);
-        int ChunkCount { get; }
     }
 
     public partial interface GH_IChunk : GH_IWriter, GH_IReader
@@ -189,8 +170,6 @@ namespace GH_IO.Serialization
         public int Index { get; }
         public List<GH_Item> Items { get; } = new List<GH_Item>();
         public List<GH_IChunk> Chunks { get; } = new List<GH_IChunk>();
-        public int ItemCount => Items.Count;
-        public int ChunkCount => Chunks.Count;
 
         void Set(string name, int index, GH_Types type, object value)
         {
@@ -213,16 +192,13 @@ namespace GH_IO.Serialization
         public void SetBoolean(string name, bool value) => Set(name, -1, GH_Types.gh_bool, value);
         public void SetInt32(string name, int value) => Set(name, -1, GH_Types.gh_int32, value);
         public void SetInt32(string name, int index, int value) => Set(name, index, GH_Types.gh_int32, value);
-        public void SetInt64(string name, long value) => Set(name, -1, GH_Types.gh_int64, value);
         public void SetDouble(string name, double value) => Set(name, -1, GH_Types.gh_double, value);
         public void SetDouble(string name, int index, double value) => Set(name, index, GH_Types.gh_double, value);
         public void SetGuid(string name, Guid value) => Set(name, -1, GH_Types.gh_guid, value);
         public void SetGuid(string name, int index, Guid value) => Set(name, index, GH_Types.gh_guid, value);
-        public void SetByteArray(string name, byte[] value) => Set(name, -1, GH_Types.gh_bytearray, value ?? new byte[0]);
         public void SetDrawingColor(string name, Color value) => Set(name, -1, GH_Types.gh_drawing_color, value);
         public void SetDrawingColor(string name, int index, Color value) => Set(name, index, GH_Types.gh_drawing_color, value);
         public void SetDrawingPointF(string name, PointF value) => Set(name, -1, GH_Types.gh_drawing_pointf, value);
-        public void SetDrawingSizeF(string name, SizeF value) => Set(name, -1, GH_Types.gh_drawing_sizef, value);
         public void SetDrawingRectangleF(string name, RectangleF value) => Set(name, -1, GH_Types.gh_drawing_rectanglef, value);
 
         public GH_IWriter CreateChunk(string name) => CreateChunk(name, -1);
@@ -241,16 +217,13 @@ namespace GH_IO.Serialization
         public bool GetBoolean(string name) => Get(name, -1, GH_Types.gh_bool)._boolean;
         public int GetInt32(string name) => Get(name, -1, GH_Types.gh_int32)._int32;
         public int GetInt32(string name, int index) => Get(name, index, GH_Types.gh_int32)._int32;
-        public long GetInt64(string name) => Get(name, -1, GH_Types.gh_int64)._int64;
         public double GetDouble(string name) => Get(name, -1, GH_Types.gh_double)._double;
         public double GetDouble(string name, int index) => Get(name, index, GH_Types.gh_double)._double;
         public Guid GetGuid(string name) => Get(name, -1, GH_Types.gh_guid)._guid;
         public Guid GetGuid(string name, int index) => Get(name, index, GH_Types.gh_guid)._guid;
-        public byte[] GetByteArray(string name) => Get(name, -1, GH_Types.gh_bytearray)._bytearray;
         public Color GetDrawingColor(string name) => Get(name, -1, GH_Types.gh_drawing_color)._drawing_color;
         public Color GetDrawingColor(string name, int index) => Get(name, index, GH_Types.gh_drawing_color)._drawing_color;
         public PointF GetDrawingPointF(string name) => Get(name, -1, GH_Types.gh_drawing_pointf)._drawing_pointf;
-        public SizeF GetDrawingSizeF(string name) => Get(name, -1, GH_Types.gh_drawing_sizef)._drawing_sizef;
         public RectangleF GetDrawingRectangleF(string name) => Get(name, -1, GH_Types.gh_drawing_rectanglef)._drawing_rectanglef;
 
         public GH_IReader FindChunk(string name) => FindChunk(name, -1);
@@ -268,46 +241,10 @@ namespace GH_IO.Serialization
                 writer.Write(item.Name);
                 writer.Write(item.Index);
                 writer.Write((int)item.Type);
-                if (item.Type == GH_Types.gh_bytearray)
-                {
-                    writer.Write(item._bytearray.Length);
-                    writer.Write(item._bytearray);
-                }
-                else writer.Write(item.Text);
+                writer.Write(item.Text);
             }
             writer.Write(Chunks.Count);
             foreach (GH_Chunk chunk in Chunks) chunk.Write(writer);
-        }
-
-        public void Read(BinaryReader reader)
-        {
-            string name = reader.ReadString();
-            int index = reader.ReadInt32();
-            if (name != Name || index != Index) throw new InvalidDataException("Expected chunk " + Name + " but found " + name + ".");
-            Fill(this, reader);
-        }
-
-        static void Fill(GH_Chunk chunk, BinaryReader reader)
-        {
-            chunk.Items.Clear();
-            chunk.Chunks.Clear();
-            int items = reader.ReadInt32();
-            for (int i = 0; i < items; i++)
-            {
-                string name = reader.ReadString();
-                int index = reader.ReadInt32();
-                var type = (GH_Types)reader.ReadInt32();
-                chunk.Items.Add(type == GH_Types.gh_bytearray
-                    ? new GH_Item(name, index, type, reader.ReadBytes(reader.ReadInt32()))
-                    : GH_Item.Parse(name, index, type, reader.ReadString()));
-            }
-            int chunks = reader.ReadInt32();
-            for (int i = 0; i < chunks; i++)
-            {
-                var child = new GH_Chunk(reader.ReadString(), reader.ReadInt32());
-                Fill(child, reader);
-                chunk.Chunks.Add(child);
-            }
         }
 
         internal XElement ToXml(string tag)
@@ -360,19 +297,7 @@ namespace GH_IO.Serialization
             }
         }
 
-        public void Deserialize_Binary(byte[] data)
-        {
-            using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8)) Read(reader);
-        }
-
         public string Serialize_Xml() => ToXml("chunk").ToString();
-
-        public void Deserialize_Xml(string xml)
-        {
-            var read = FromXml(XElement.Parse(xml));
-            Items.Clear(); Chunks.Clear();
-            Items.AddRange(read.Items); Chunks.AddRange(read.Chunks);
-        }
     }
 
     /// <summary>A whole archive: one root chunk whose top-level chunks hold what was stored.</summary>
@@ -382,16 +307,13 @@ namespace GH_IO.Serialization
 
         public GH_Chunk GetRootNode => root;
 
-        /// <summary>Starts an empty archive; the flag says whether the old root is dropped even when it has content.</summary>
+        /// <summary>Starts an empty archive when the flag says to drop what the old root holds.</summary>
         public void CreateNewRoot(bool discard)
         {
-            if (discard || root.ItemCount + root.ChunkCount == 0) root = new GH_Chunk("Root");
+            if (discard) root = new GH_Chunk("Root");
         }
 
         public GH_IWriter CreateTopLevelNode(string name) => root.CreateChunk(name);
-
-        /// <summary>Writes an object into a new top-level chunk of this name.</summary>
-        public bool AppendObject(GH_ISerializable obj, string name) => obj != null && obj.Write(root.CreateChunk(name));
 
         /// <summary>Reads the top-level chunk of this name into the object (a document receives the objects).</summary>
         public bool ExtractObject(GH_ISerializable obj, string name)
@@ -411,29 +333,6 @@ namespace GH_IO.Serialization
                 var element = XDocument.Parse(xml).Root;
                 if (element == null || element.Name != "Archive") return false;
                 root = GH_Chunk.FromXml(element);
-                return true;
-            }
-            catch (Exception) { return false; }
-        }
-
-        public byte[] Serialize_Binary()
-        {
-            using (var stream = new MemoryStream())
-            using (var writer = new BinaryWriter(stream, Encoding.UTF8))
-            {
-                root.Write(writer);
-                writer.Flush();
-                return stream.ToArray();
-            }
-        }
-
-        public bool Deserialize_Binary(byte[] data)
-        {
-            try
-            {
-                var read = new GH_Chunk("Root");
-                using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8)) read.Read(reader);
-                root = read;
                 return true;
             }
             catch (Exception) { return false; }
