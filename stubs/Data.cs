@@ -50,15 +50,6 @@ namespace Grasshopper.Kernel.Types
         public override bool Read(GH_IReader reader) { Value = reader.GetDouble("number"); return true; }
     }
 
-    public partial class GH_Integer : GH_Goo<int>
-    {
-        public GH_Integer() { }
-        public GH_Integer(int value) : base(value) { }
-        public override string TypeName => "Integer";
-        public override bool Write(GH_IWriter writer) { writer.SetInt32("integer", Value); return true; }
-        public override bool Read(GH_IReader reader) { Value = reader.GetInt32("integer"); return true; }
-    }
-
     public partial class GH_String : GH_Goo<string>
     {
         public GH_String() { }
@@ -148,8 +139,6 @@ namespace Grasshopper.Kernel.Types
             if (data != null && gooType.IsInstanceOfType(data)) return (IGH_Goo)data;
             if (gooType == typeof(GH_Number) || gooType == typeof(IGH_Goo) && Unwrap(data) is double)
                 return ToDouble(data, out double d) ? new GH_Number(d) : null;
-            if (gooType == typeof(GH_Integer))
-                return ToDouble(data, out double n) && Math.Abs(n - Math.Round(n)) < 1e-9 ? new GH_Integer((int)Math.Round(n)) : null;
             if (gooType == typeof(GH_Colour) || gooType == typeof(IGH_Goo) && Unwrap(data) is Color)
                 return ToColour(data, out Color c) ? new GH_Colour(c) : null;
             if (gooType == typeof(GH_Boolean) || gooType == typeof(IGH_Goo) && Unwrap(data) is bool)
@@ -168,7 +157,6 @@ namespace Grasshopper.Kernel.Data
     public partial interface IGH_Structure
     {
         int DataCount { get; }
-        bool IsEmpty { get; }
         IEnumerable<IGH_Goo> AllData(bool skipNulls);
         void Clear();
     }
@@ -179,8 +167,6 @@ namespace Grasshopper.Kernel.Data
         readonly List<T> items = new List<T>();
 
         public int DataCount => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public T this[int index] => items[index];
         public void Append(T item) => items.Add(item);
         public void AppendRange(IEnumerable<T> range) => items.AddRange(range);
         public void Clear() => items.Clear();

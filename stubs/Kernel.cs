@@ -17,9 +17,9 @@ namespace Grasshopper.Kernel
 {
     public enum GH_LoadingInstruction { Proceed, Abort }
     public enum GH_ProfilerMode { None, ExecutionTime }
-    public enum GH_SolutionPhase { Blank, Collecting, Computing, Computed, Failed }
+    public enum GH_SolutionPhase { Blank, Computing, Computed, Failed }
     public enum GH_DataMapping { None, Flatten, Graft }
-    public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
+    public enum GH_RuntimeMessageLevel { Blank, Warning, Error }
 
     /// <summary>What a plug-in assembly says about itself.</summary>
     public abstract partial class GH_AssemblyInfo
@@ -188,9 +188,6 @@ namespace Grasshopper.Kernel
 
         public GH_RuntimeMessageLevel RuntimeMessageLevel =>
             messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : messages.Max(m => m.Key);
-
-        public IEnumerable<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
-            messages.Where(m => m.Key == level).Select(m => m.Value);
 
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text) =>
             messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));

@@ -25,7 +25,6 @@ namespace Grasshopper.Kernel
         IGH_Structure VolatileData { get; }
         int VolatileDataCount { get; }
         string TypeName { get; }
-        Type Type { get; }
         bool Reverse { get; set; }
         bool Simplify { get; set; }
         GH_DataMapping DataMapping { get; set; }
@@ -52,10 +51,8 @@ namespace Grasshopper.Kernel
         public IList<IGH_Param> Recipients => recipients.AsReadOnly();
         public int SourceCount => sources.Count;
         public IGH_Structure VolatileData => data;
-        public GH_Structure<T> VolatileDataTyped => data;
         public int VolatileDataCount => data.DataCount;
         public virtual string TypeName => typeof(T).Name.StartsWith("GH_") ? typeof(T).Name.Substring(3) : typeof(T).Name;
-        public Type Type => typeof(T);
         public bool Reverse { get; set; }
         public bool Simplify { get; set; }
         public GH_DataMapping DataMapping { get; set; }
@@ -249,9 +246,6 @@ namespace Grasshopper.Kernel
 
         internal GH_ParamManager(GH_Component owner, List<IGH_Param> list) { this.owner = owner; this.list = list; }
 
-        public int ParamCount => list.Count;
-        public IGH_Param this[int index] => list[index];
-
         public int AddParameter(IGH_Param param, string name, string nickName, string description)
         {
             if (param is GH_DocumentObject o)
@@ -271,9 +265,6 @@ namespace Grasshopper.Kernel
 
         public int AddColourParameter(string name, string nickName, string description) =>
             AddParameter(new Param_Colour(), name, nickName, description);
-
-        public int AddTextParameter(string name, string nickName, string description) =>
-            AddParameter(new Param_String(), name, nickName, description);
     }
 
     public partial class GH_InputParamManager : GH_ParamManager
@@ -289,7 +280,6 @@ namespace Grasshopper.Kernel
     /// <summary>One iteration's view of a component's inputs and outputs.</summary>
     public partial interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool SetData(int index, object data);
     }
@@ -418,11 +408,5 @@ namespace Grasshopper.Kernel.Parameters
     {
         public Param_Colour() : base("Colour", "Col", "Contains a collection of colours", "Params", "Primitive") { }
         public override Guid ComponentGuid => new Guid("b3f1a4c2-6d0e-4b8a-9e57-2c1d8f04a613");
-    }
-
-    public partial class Param_String : GH_PersistentParam<GH_String>
-    {
-        public Param_String() : base("Text", "Txt", "Contains a collection of text", "Params", "Primitive") { }
-        public override Guid ComponentGuid => new Guid("5e2c7d90-1f3b-4a6e-8c4d-97b0a2e5f318");
     }
 }

@@ -72,7 +72,7 @@ namespace Grasshopper.Kernel
         {
             foreach (var type in new[]
             {
-                typeof(Param_Number), typeof(Param_Colour), typeof(Param_String), typeof(GH_Panel), typeof(GH_Group),
+                typeof(Param_Number), typeof(Param_Colour), typeof(GH_Panel), typeof(GH_Group),
                 typeof(GH_Scribble), typeof(GH_NumberSlider), typeof(GH_MultiDimensionalSlider), typeof(GH_BooleanToggle),
                 typeof(GH_ButtonObject), typeof(GH_ValueList), typeof(GH_ColourSwatch), typeof(GH_GradientControl),
                 typeof(GH_Markup), typeof(GH_Cluster),
