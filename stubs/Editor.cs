@@ -35,13 +35,12 @@ namespace Grasshopper.GUI
             Canvas = new GH_Canvas { Dock = DockStyle.Fill };
             Ribbon = new GH_Ribbon(Canvas) { Dock = DockStyle.Top };
             ToolArea = new ToolStripPanel { Dock = DockStyle.Top };
-            MainMenu = new MenuStrip { Dock = DockStyle.Top };
-            MainMenuStrip = MainMenu;
+            MainMenuStrip = new MenuStrip { Dock = DockStyle.Top };
             BuildMenu();
             Controls.Add(Canvas);
             Controls.Add(Ribbon);
             Controls.Add(ToolArea);
-            Controls.Add(MainMenu);
+            Controls.Add(MainMenuStrip);
             Instances.DocumentEditor = this;
             Instances.ActiveCanvas = Canvas;
             FormClosed += (sender, e) =>
@@ -55,7 +54,6 @@ namespace Grasshopper.GUI
         public GH_Ribbon Ribbon { get; }
         /// <summary>Where plug-ins add their ToolStrips, under the main menu.</summary>
         public ToolStripPanel ToolArea { get; }
-        public MenuStrip MainMenu { get; }
 
         void BuildMenu()
         {
@@ -96,7 +94,7 @@ namespace Grasshopper.GUI
                 Canvas.Viewport.Focus(document.Objects.Select(o => o.Attributes));
                 Canvas.Invalidate();
             }));
-            MainMenu.Items.AddRange(new ToolStripItem[] { file, edit, view });
+            MainMenuStrip.Items.AddRange(new ToolStripItem[] { file, edit, view });
         }
     }
 }

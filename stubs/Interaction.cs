@@ -94,9 +94,7 @@ namespace Grasshopper.GUI.Canvas.Interaction
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e);
-        GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e);
-        GH_ObjectResponse RespondToKeyUp(GH_Canvas sender, KeyEventArgs e);
         /// <summary>Called once when the canvas lets the interaction go.</summary>
         void Destroy();
     }
@@ -119,10 +117,8 @@ namespace Grasshopper.GUI.Canvas.Interaction
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Release;
-        public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) =>
             e.KeyCode == Keys.Escape ? GH_ObjectResponse.Release : GH_ObjectResponse.Ignore;
-        public virtual GH_ObjectResponse RespondToKeyUp(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
 
         public virtual void Destroy() => Destroyed = true;
     }

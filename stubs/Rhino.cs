@@ -24,7 +24,6 @@ namespace Rhino
         public static IList<string> CommandHistory => history.AsReadOnly();
 
         public static void WriteLine(string message) => Console.WriteLine(message);
-        public static void WriteLine(string format, params object[] args) => Console.WriteLine(format, args);
 
         /// <summary>Runs a command: the stand-in makes no geometry, it records what it was asked and reports what it ran.</summary>
         public static bool RunScript(string script, bool echo)

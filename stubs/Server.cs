@@ -80,7 +80,6 @@ namespace Grasshopper.Kernel
         }
 
         public IList<IGH_ObjectProxy> ObjectProxies => proxies.AsReadOnly();
-        public IList<GH_AssemblyInfo> Libraries => libraries.AsReadOnly();
         /// <summary>Raised when object types are added, so toolbars can show them.</summary>
         public event EventHandler ProxiesChanged;
 

@@ -23,7 +23,6 @@ namespace Grasshopper.Kernel.Undo
         public GH_UndoRecord(string name) { Name = name; }
 
         public string Name { get; }
-        public IList<IGH_UndoAction> Actions => actions.AsReadOnly();
         public int ActionCount => actions.Count;
         public void AddAction(IGH_UndoAction action) => actions.Add(action ?? throw new ArgumentNullException(nameof(action)));
 
@@ -82,13 +81,6 @@ namespace Grasshopper.Kernel.Undo
             undo.Push(record);
             Changed?.Invoke(this, EventArgs.Empty);
             return true;
-        }
-
-        public void Clear()
-        {
-            undo.Clear();
-            redo.Clear();
-            Changed?.Invoke(this, EventArgs.Empty);
         }
     }
 
