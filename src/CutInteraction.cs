@@ -83,9 +83,8 @@ namespace Jalvolix
         void Cut(GH_Canvas sender, PointF a, PointF b)
         {
             float tolerance = 2f / Math.Max(0.05f, sender.Viewport.Zoom);
-            // Wires end on inputs: a component's inputs and floating parameters, the ports a wire
-            // from an output reaches.
-            var targets = sender.Document.Objects.SelectMany(o => Recipes.Ports(o, false)).ToList();
+            // Wires end on inputs: a component's inputs and floating parameters.
+            var targets = sender.Document.Objects.SelectMany(ExplainCanvas.Inputs).ToList();
             foreach (var target in targets)
                 foreach (var source in target.Sources.ToList())
                 {
