@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.GUI;

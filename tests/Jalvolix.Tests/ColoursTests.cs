@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Grasshopper.Kernel.Special;
-using Jalvolix;
 using Xunit;
 
 namespace Jalvolix.Tests

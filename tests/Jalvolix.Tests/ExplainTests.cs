@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
-using Jalvolix.Example;
 using Xunit;
 
 namespace Jalvolix.Tests
