@@ -134,10 +134,16 @@ namespace Grasshopper.Kernel.Undo.Actions
 
         public GH_AddObjectAction(IGH_DocumentObject obj) { this.obj = obj ?? throw new ArgumentNullException(nameof(obj)); }
 
-        public void Undo(GH_Document document)
+        /// <summary>Notes the object's place in the drawing order and its wires, so putting it back restores both.</summary>
+        internal void Remember(GH_Document document)
         {
             index = document.Objects.IndexOf(obj);
             wires = new GH_WireSnapshot(obj);
+        }
+
+        public void Undo(GH_Document document)
+        {
+            Remember(document);
             document.RemoveObject(obj, false);
         }
 
@@ -148,32 +154,20 @@ namespace Grasshopper.Kernel.Undo.Actions
         }
     }
 
-    /// <summary>Undoes the removal of an object: created before it is removed, it puts it back with its wires.</summary>
+    /// <summary>Undoes the removal of an object: the adding of it run backwards, created before it is removed so it puts it back with its wires.</summary>
     public partial class GH_RemoveObjectAction : IGH_UndoAction
     {
-        readonly IGH_DocumentObject obj;
-        int index;
-        GH_WireSnapshot wires;
+        readonly GH_AddObjectAction added;
 
         public GH_RemoveObjectAction(IGH_DocumentObject obj)
         {
-            this.obj = obj ?? throw new ArgumentNullException(nameof(obj));
-            index = obj.OnPingDocument()?.Objects.IndexOf(obj) ?? int.MaxValue;
-            wires = new GH_WireSnapshot(obj);
+            added = new GH_AddObjectAction(obj);
+            var document = obj.OnPingDocument();
+            if (document != null) added.Remember(document);
         }
 
-        public void Undo(GH_Document document)
-        {
-            document.AddObject(obj, false, index < 0 ? int.MaxValue : index);
-            wires.Restore(document);
-        }
-
-        public void Redo(GH_Document document)
-        {
-            index = document.Objects.IndexOf(obj);
-            wires = new GH_WireSnapshot(obj);
-            document.RemoveObject(obj, false);
-        }
+        public void Undo(GH_Document document) => added.Redo(document);
+        public void Redo(GH_Document document) => added.Undo(document);
     }
 
     /// <summary>Undoes a change to a parameter's wires: created before the change, it swaps the sources back.</summary>
