@@ -292,7 +292,10 @@ namespace Grasshopper.Kernel
 
         public int Iteration { get; }
 
-        /// <summary>Item i of the input, or its last item when the input is shorter (the longest list rules).</summary>
+        /// <summary>
+        /// Item i of the input, or its last item when the input is shorter (the longest list rules).
+        /// Inputs already hold their own kind of goo (they cast what they collect), so the value is the goo or what it carries.
+        /// </summary>
         public bool GetData<T>(int index, ref T destination)
         {
             var data = component.Params.Input[index].VolatileData.AllData(false).ToList();
@@ -300,16 +303,8 @@ namespace Grasshopper.Kernel
             var goo = data[Math.Min(Iteration, data.Count - 1)];
             if (goo == null) return false;
             if (goo is T same) { destination = same; return true; }
-            object value = null;
-            bool ok;
-            if (typeof(T) == typeof(double)) { ok = GH_Convert.ToDouble(goo, out double d); value = d; }
-            else if (typeof(T) == typeof(int)) { ok = GH_Convert.ToDouble(goo, out double d); value = (int)Math.Round(d); }
-            else if (typeof(T) == typeof(string)) { ok = GH_Convert.ToString(goo, out string s); value = s; }
-            else if (typeof(T) == typeof(bool)) { ok = GH_Convert.ToBoolean(goo, out bool b); value = b; }
-            else if (typeof(T) == typeof(Color)) { ok = GH_Convert.ToColour(goo, out Color c); value = c; }
-            else { value = goo.ScriptVariable(); ok = value is T; }
-            if (!ok) return false;
-            destination = (T)value;
+            if (!(goo.ScriptVariable() is T value)) return false;
+            destination = value;
             return true;
         }
 
