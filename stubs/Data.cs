@@ -46,8 +46,8 @@ namespace Grasshopper.Kernel.Types
         public GH_Number(double value) : base(value) { }
         public override string TypeName => "Number";
         public override string ToString() => Value.ToString("0.######", CultureInfo.InvariantCulture);
-        public override bool Write(GH_IWriter writer) { writer.SetDouble("number", Value); return true; }
-        public override bool Read(GH_IReader reader) { Value = reader.GetDouble("number"); return true; }
+        public override bool Write(GH_IWriter writer) { writer.SetDouble("Number", Value); return true; }
+        public override bool Read(GH_IReader reader) { Value = reader.GetDouble("Number"); return true; }
     }
 
     public partial class GH_String : GH_Goo<string>
@@ -55,8 +55,8 @@ namespace Grasshopper.Kernel.Types
         public GH_String() { }
         public GH_String(string value) : base(value) { }
         public override string TypeName => "Text";
-        public override bool Write(GH_IWriter writer) { writer.SetString("string", Value); return true; }
-        public override bool Read(GH_IReader reader) { Value = reader.GetString("string"); return true; }
+        public override bool Write(GH_IWriter writer) { writer.SetString("Text", Value); return true; }
+        public override bool Read(GH_IReader reader) { Value = reader.GetString("Text"); return true; }
     }
 
     public partial class GH_Boolean : GH_Goo<bool>
@@ -65,8 +65,8 @@ namespace Grasshopper.Kernel.Types
         public GH_Boolean(bool value) : base(value) { }
         public override string TypeName => "Boolean";
         public override string ToString() => Value ? "True" : "False";
-        public override bool Write(GH_IWriter writer) { writer.SetBoolean("boolean", Value); return true; }
-        public override bool Read(GH_IReader reader) { Value = reader.GetBoolean("boolean"); return true; }
+        public override bool Write(GH_IWriter writer) { writer.SetBoolean("Boolean", Value); return true; }
+        public override bool Read(GH_IReader reader) { Value = reader.GetBoolean("Boolean"); return true; }
     }
 
     public partial class GH_Colour : GH_Goo<Color>
@@ -78,8 +78,8 @@ namespace Grasshopper.Kernel.Types
         public override string ToString() => Value.A == 255
             ? Value.R + "," + Value.G + "," + Value.B
             : Value.A + "," + Value.R + "," + Value.G + "," + Value.B;
-        public override bool Write(GH_IWriter writer) { writer.SetDrawingColor("color", Value); return true; }
-        public override bool Read(GH_IReader reader) { Value = reader.GetDrawingColor("color"); return true; }
+        public override bool Write(GH_IWriter writer) { writer.SetDrawingColor("Colour", Value); return true; }
+        public override bool Read(GH_IReader reader) { Value = reader.GetDrawingColor("Colour"); return true; }
     }
 
     /// <summary>Turns one kind of value into another, the way parameters accept what arrives on a wire.</summary>

@@ -318,7 +318,7 @@ namespace Grasshopper.Kernel
             for (int i = 0; i < list.Count; i++)
             {
                 var chunk = definition.CreateChunk("Object", i);
-                chunk.SetGuid("GUID", list[i].ComponentGuid);
+                chunk.SetGuid("ComponentGuid", list[i].ComponentGuid);
                 chunk.SetString("Name", list[i].Name);
                 chunk.SetString("TypeName", list[i].GetType().FullName);
                 if (!list[i].Write(chunk.CreateChunk("Container"))) return false;
@@ -337,12 +337,12 @@ namespace Grasshopper.Kernel
             {
                 var chunk = definition.FindChunk("Object", i);
                 if (chunk == null) return false;
-                var proxy = Instances.ComponentServer.EmitObjectProxy(chunk.GetGuid("GUID"));
+                var proxy = Instances.ComponentServer.EmitObjectProxy(chunk.GetGuid("ComponentGuid"));
                 var type = proxy?.Type ?? GH_TypeLookup.Find(chunk.GetString("TypeName"));
                 IGH_DocumentObject obj;
                 if (type == null)
                 {
-                    obj = new Components.GH_PlaceholderComponent(chunk.GetGuid("GUID"), chunk.GetString("Name"), chunk.FindChunk("Container"));
+                    obj = new Components.GH_PlaceholderComponent(chunk.GetGuid("ComponentGuid"), chunk.GetString("Name"), chunk.FindChunk("Container"));
                     obj.CreateAttributes();
                     var attributes = chunk.FindChunk("Container")?.FindChunk("Attributes");
                     if (attributes != null) obj.Attributes.Read(attributes);

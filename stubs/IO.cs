@@ -23,18 +23,20 @@ namespace GH_IO
 
 namespace GH_IO.Types
 {
-    /// <summary>The kinds of value an item holds. The code of gh_string is 10, as archives name it.</summary>
+    /// <summary>
+    /// The kinds of value an item holds, written with their codes. gh_string is 10 because the
+    /// group favourites find the items they blank by type_code 10; the other codes just count on.
+    /// </summary>
     public enum GH_Types
     {
-        unset = 0,
-        gh_bool = 1,
-        gh_int32 = 3,
-        gh_double = 6,
-        gh_guid = 9,
+        gh_bool,
+        gh_int32,
+        gh_double,
+        gh_guid,
         gh_string = 10,
-        gh_drawing_color = 30,
-        gh_drawing_pointf = 31,
-        gh_drawing_rectanglef = 33,
+        gh_drawing_color,
+        gh_drawing_pointf,
+        gh_drawing_rectanglef,
     }
 
     /// <summary>One named (and optionally indexed) value of a chunk.</summary>

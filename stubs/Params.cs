@@ -373,8 +373,8 @@ namespace Grasshopper.Kernel
         {
             base.Write(writer);
             writer.SetBoolean("Hidden", Hidden);
-            for (int i = 0; i < Params.Input.Count; i++) Params.Input[i].Write(writer.CreateChunk("param_input", i));
-            for (int i = 0; i < Params.Output.Count; i++) Params.Output[i].Write(writer.CreateChunk("param_output", i));
+            for (int i = 0; i < Params.Input.Count; i++) Params.Input[i].Write(writer.CreateChunk("Input", i));
+            for (int i = 0; i < Params.Output.Count; i++) Params.Output[i].Write(writer.CreateChunk("Output", i));
             return true;
         }
 
@@ -382,8 +382,8 @@ namespace Grasshopper.Kernel
         {
             base.Read(reader);
             if (reader.ItemExists("Hidden")) Hidden = reader.GetBoolean("Hidden");
-            for (int i = 0; i < Params.Input.Count; i++) { var c = reader.FindChunk("param_input", i); if (c != null) Params.Input[i].Read(c); }
-            for (int i = 0; i < Params.Output.Count; i++) { var c = reader.FindChunk("param_output", i); if (c != null) Params.Output[i].Read(c); }
+            for (int i = 0; i < Params.Input.Count; i++) { var c = reader.FindChunk("Input", i); if (c != null) Params.Input[i].Read(c); }
+            for (int i = 0; i < Params.Output.Count; i++) { var c = reader.FindChunk("Output", i); if (c != null) Params.Output[i].Read(c); }
             Params.RepairParamAssociations();
             Attributes?.PerformLayout();
             return true;
