@@ -14,9 +14,6 @@ namespace Jalvolix.Tests
         static IGH_Param Result(GH_Document document) =>
             document.Objects.OfType<IGH_Component>().First(c => c.Name == "Addition").Params.Output[0];
 
-        static T Part<T>(Control root) where T : Control =>
-            root.Controls.OfType<T>().First();
-
         /// <summary>The palette the canvas opened once the release was handled, the way the message loop runs it.</summary>
         static ShelfPalette Palette()
         {
@@ -47,9 +44,9 @@ namespace Jalvolix.Tests
             {
                 // A plain favourite: typed and taken with Enter.
                 var palette = Release(canvas, source, 120);
-                var grid = Part<FavoritesGrid>(palette);
+                var grid = Modal.All<FavoritesGrid>(palette).Single();
                 Assert.NotNull(grid.CellFor(ShelfRuntime.Shelf.Sections.First(s => s.Title == "Parameters and lists")));
-                var search = Part<SearchBox>(palette);
+                var search = Modal.All<SearchBox>(palette).Single();
                 search.Text = "Number";
                 Modal.Raise(search, "OnKeyDown", new KeyEventArgs(Keys.Return));
                 Assert.Null(Palette());
@@ -58,7 +55,7 @@ namespace Jalvolix.Tests
 
                 // A recipe: double-clicked, it comes back with its own text.
                 palette = Release(canvas, source, 220);
-                grid = Part<FavoritesGrid>(palette);
+                grid = Modal.All<FavoritesGrid>(palette).Single();
                 var preset = ShelfRuntime.Shelf.Sections.SelectMany(s => s.Items).First(i => i.Name == "Panel · 0-1");
                 grid.SelectCell(preset);
                 Modal.Raise(grid.CellFor(preset), "OnDoubleClick", System.EventArgs.Empty);
@@ -68,7 +65,7 @@ namespace Jalvolix.Tests
 
                 // A group: its one free input takes the wire; the rest stays wired inside it.
                 palette = Release(canvas, source, 320);
-                grid = Part<FavoritesGrid>(palette);
+                grid = Modal.All<FavoritesGrid>(palette).Single();
                 grid.SelectCell(group);
                 Modal.Raise(grid.CellFor(group), "OnDoubleClick", System.EventArgs.Empty);
                 var copy = document.Objects.OfType<Param_Number>().Last();
