@@ -10,8 +10,6 @@ namespace Grasshopper.GUI.Gradient
 {
     public partial class GH_Grip
     {
-        public GH_Grip(double parameter, Color colour) : this(parameter, colour, colour) { }
-
         public GH_Grip(double parameter, Color left, Color right)
         {
             Parameter = parameter; ColourLeft = left; ColourRight = right;

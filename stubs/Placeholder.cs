@@ -37,13 +37,16 @@ namespace Grasshopper.Kernel.Components
         protected override void SolveInstance(IGH_DataAccess DA) =>
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is missing and cannot run.");
 
-        /// <summary>Writes back what was archived, at its current place.</summary>
+        /// <summary>Writes back what was archived, at its current place: the archived attributes give way to the current ones.</summary>
         public override bool Write(GH_IWriter writer)
         {
             if (archived == null) return base.Write(writer);
-            if (writer is GH_Chunk target) Copy(archived, target);
-            var attributes = writer.FindChunkFor("Attributes");
-            if (attributes != null && Attributes != null) Attributes.Write(attributes);
+            if (writer is GH_Chunk target)
+            {
+                Copy(archived, target);
+                target.Chunks.RemoveAll(c => c.Name == "Attributes");
+                Attributes?.Write(target.CreateChunk("Attributes"));
+            }
             return true;
         }
 
@@ -56,20 +59,6 @@ namespace Grasshopper.Kernel.Components
                 var copy = (GH_Chunk)to.CreateChunk(chunk.Name, chunk.Index);
                 Copy(chunk, copy);
             }
-        }
-    }
-
-    internal static class GH_ChunkExtensions
-    {
-        /// <summary>A child chunk of a writer, emptied so it can be written again.</summary>
-        internal static GH_IWriter FindChunkFor(this GH_IWriter writer, string name)
-        {
-            if (!(writer is GH_Chunk chunk)) return null;
-            var found = chunk.Chunks.Cast<GH_Chunk>().FirstOrDefault(c => c.Name == name && c.Index < 0);
-            if (found == null) return null;
-            found.Items.Clear();
-            found.Chunks.Clear();
-            return found;
         }
     }
 }
