@@ -340,7 +340,8 @@ namespace Grasshopper.Kernel
                 var proxy = Instances.ComponentServer.EmitObjectProxy(chunk.GetGuid("ComponentGuid"));
                 var type = proxy?.Type ?? GH_TypeLookup.Find(chunk.GetString("TypeName"));
                 IGH_DocumentObject obj;
-                if (type == null)
+                // A placeholder saved again is read as one again, so what it keeps survives every round.
+                if (type == null || type == typeof(Components.GH_PlaceholderComponent))
                 {
                     obj = new Components.GH_PlaceholderComponent(chunk.GetGuid("ComponentGuid"), chunk.GetString("Name"), chunk.FindChunk("Container"));
                     obj.CreateAttributes();

@@ -13,8 +13,6 @@ namespace Grasshopper.Kernel.Components
         readonly Guid missing;
         GH_LooseChunk archived;
 
-        public GH_PlaceholderComponent() : this(Guid.Empty, "Missing object", null) { }
-
         public GH_PlaceholderComponent(Guid componentGuid, string name, GH_IReader archived)
             : base(name, name, "An object this host does not have", "Params", "Util")
         {
