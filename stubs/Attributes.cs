@@ -13,7 +13,6 @@ namespace Grasshopper.Kernel
         IGH_DocumentObject DocObject { get; }
         IGH_Attributes Parent { get; set; }
         IGH_Attributes GetTopLevel { get; }
-        bool IsTopLevel { get; }
         RectangleF Bounds { get; set; }
         PointF Pivot { get; set; }
         bool Selected { get; set; }

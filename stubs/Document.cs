@@ -18,15 +18,9 @@ namespace Grasshopper.Kernel
 {
     public partial class GH_DocObjectEventArgs : EventArgs
     {
-        public GH_DocObjectEventArgs(GH_Document document, IEnumerable<IGH_DocumentObject> objects)
-        {
-            Document = document;
-            Objects = objects.ToList();
-        }
+        public GH_DocObjectEventArgs(IEnumerable<IGH_DocumentObject> objects) { Objects = objects.ToList(); }
 
-        public GH_Document Document { get; }
         public List<IGH_DocumentObject> Objects { get; }
-        public int ObjectCount => Objects.Count;
     }
 
     public partial class GH_Document : GH_ISerializable
@@ -69,7 +63,7 @@ namespace Grasshopper.Kernel
                 record.AddAction(new GH_AddObjectAction(obj));
                 UndoUtil.RecordEvent(record);
             }
-            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(new[] { obj }));
             return true;
         }
 
@@ -96,7 +90,7 @@ namespace Grasshopper.Kernel
                 ((GH_DocumentObject)obj).m_document = null;
             }
             if (record != null) UndoUtil.RecordEvent(record);
-            ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(this, removing));
+            ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(removing));
             return removing.Count;
         }
 
@@ -235,7 +229,7 @@ namespace Grasshopper.Kernel
                 obj.m_document = this;
                 objects.Add(obj);
             }
-            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, incoming));
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(incoming));
         }
 
         /// <summary>Marks every object as needing a new solution.</summary>
@@ -359,7 +353,7 @@ namespace Grasshopper.Kernel
                 read.Add(obj);
             }
             ResolveSources();
-            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, read));
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(read));
             return true;
         }
     }
