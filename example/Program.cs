@@ -65,7 +65,6 @@ namespace Jalvolix.Example
         {
             obj.CreateAttributes();
             obj.Attributes.Pivot = new PointF(x, y);
-            obj.Attributes.ExpireLayout();
             document.AddObject(obj, false, document.ObjectCount);
             return obj;
         }
