@@ -2,7 +2,6 @@
 // The document: its objects in drawing order, hit testing, selection, solutions, undo and archiving.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;

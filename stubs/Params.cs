@@ -2,9 +2,6 @@
 // Parameters (wired through Sources and Recipients) and components that a program can subclass.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
-using System.Drawing;
 using System.Linq;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Attributes;

@@ -3,7 +3,6 @@
 using System;
 using System.Linq;
 using GH_IO.Serialization;
-using GH_IO.Types;
 
 namespace Grasshopper.Kernel.Components
 {

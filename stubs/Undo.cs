@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using GH_IO.Serialization;
-using Grasshopper.Kernel.Undo.Actions;
 
 namespace Grasshopper.Kernel.Undo
 {
