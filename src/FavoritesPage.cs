@@ -57,7 +57,7 @@ namespace Jalvolix
             };
             new ListDrag(sections, (moved, at) => Ui.Safe(() => MoveSections(moved, at)));
 
-            var bar = Ui.Bar(Ui.Button("Add selected…", Capture, true), Ui.Button("Edit…", Edit),
+            var bar = Ui.Bar(Ui.Button("Add selected…", AddSelected, true), Ui.Button("Edit…", Edit),
                 Ui.Button("Delete", Delete), Ui.Button("Insert", Insert));
             bar.Dock = DockStyle.Bottom;
             bar.Padding = new Padding(0, 8, 0, 0);
@@ -155,7 +155,7 @@ namespace Jalvolix
                 return;
             }
             var home = SectionOf(item);
-            string chosenSection = ShelfRuntime.AskGroup(FindForm(), "Jalvolix · Edit favorite group", item, item.InputIndex, item.OutputIndex, home.Title);
+            string chosenSection = ShelfRuntime.AskGroup(FindForm(), "Jalvolix · Edit favorite group", item, home.Title);
             if (chosenSection == null) return;
             if (chosenSection != home.Title)
             {
@@ -170,7 +170,7 @@ namespace Jalvolix
         /// The one component selected on the canvas becomes a favourite, filed where the grid's
         /// choice is; with settings of its own it can keep them as a recipe.
         /// </summary>
-        private void Capture()
+        private void AddSelected()
         {
             var chosen = Instances.ActiveCanvas?.Document?.SelectedObjects() ?? new List<IGH_DocumentObject>();
             if (chosen.Count != 1 || chosen[0] is GH_Group)

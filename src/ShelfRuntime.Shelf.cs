@@ -113,7 +113,7 @@ namespace Jalvolix
                 ShelfItem item = GroupFavorites.Capture(chosen.Select(o => o.OnPingDocument()).FirstOrDefault(d => d != null), chosen);
                 // New groups join the last section of groups, so they gather in one place.
                 string section = Shelf.Sections.LastOrDefault(s => s.HoldsGroups)?.Title ?? "Favorites";
-                string chosenSection = AskGroup(Instances.DocumentEditor, "Jalvolix · Save favorite group", item, 0, 0, section);
+                string chosenSection = AskGroup(Instances.DocumentEditor, "Jalvolix · Save favorite group", item, section);
                 if (chosenSection == null) return;
                 Section(chosenSection).Items.Add(item);
                 SaveShelf();
@@ -124,11 +124,11 @@ namespace Jalvolix
         /// The group dialog over a favourite group, for saving it and for editing it later: on OK its
         /// answers are stored in the item and the chosen section's title comes back, else null.
         /// </summary>
-        internal static string AskGroup(IWin32Window owner, string title, ShelfItem item, int input, int output, string section)
+        internal static string AskGroup(IWin32Window owner, string title, ShelfItem item, string section)
         {
             using (var dialog = new GroupDialog(title, item.Name, item.Notes,
                 GroupFavorites.Parts(GroupFavorites.Read(item.GroupXml)), item.ComponentId, item.SecondIconId,
-                GroupFavorites.PortLabels(item, false), GroupFavorites.PortLabels(item, true), input, output,
+                GroupFavorites.PortLabels(item, false), GroupFavorites.PortLabels(item, true), item.InputIndex, item.OutputIndex,
                 Shelf.Sections.Select(s => s.Title).ToList(), section))
             {
                 if (dialog.ShowDialog(owner) != DialogResult.OK) return null;

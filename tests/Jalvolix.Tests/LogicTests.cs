@@ -39,6 +39,17 @@ namespace Jalvolix.Tests
         }
 
         [Fact]
+        public void ADefinitionWithoutOperationsSaysSoInBothLanguages()
+        {
+            var document = Program.Document();
+            foreach (var obj in document.Objects.Where(o => !(o is Grasshopper.Kernel.Parameters.Param_Number)).ToList())
+                document.RemoveObject(obj, false);
+            var graph = ExplainCanvas.Read(document, false).Graph;
+            Assert.Contains("This definition has no operations.", Explainer.Analyse(graph, Language.English).Overview);
+            Assert.Contains("Esta definición no tiene ninguna operación.", Explainer.Analyse(graph, Language.Spanish).Overview);
+        }
+
+        [Fact]
         public void PickPhraseNamesTheMeasure()
         {
             var logic = new Logic(new OpGraph(), Language.English);
