@@ -392,13 +392,13 @@ namespace Grasshopper.Kernel.Parameters
 {
     public partial class Param_Number : GH_PersistentParam<GH_Number>
     {
-        public Param_Number() : base("Number", "Num", "Contains a collection of numbers", "Params", "Primitive") { }
+        public Param_Number() : base("Number", "Num", "Holds numbers", "Params", "Primitive") { }
         public override Guid ComponentGuid => new Guid("3e8ca6be-fda8-4aaf-b5c0-3c54c8bb7312");
     }
 
     public partial class Param_Colour : GH_PersistentParam<GH_Colour>
     {
-        public Param_Colour() : base("Colour", "Col", "Contains a collection of colours", "Params", "Primitive") { }
+        public Param_Colour() : base("Colour", "Col", "Holds colours", "Params", "Primitive") { }
         public override Guid ComponentGuid => new Guid("b3f1a4c2-6d0e-4b8a-9e57-2c1d8f04a613");
     }
 }
