@@ -19,24 +19,29 @@ namespace Jalvolix.Example
         public static void Main()
         {
             Application.EnableVisualStyles();
-            var editor = Open();
             Load();
-            Application.Run(editor);
+            Application.Run(Open());
         }
 
-        /// <summary>The editor on a document of wired objects, as Grasshopper shows a saved file.</summary>
+        /// <summary>
+        /// The editor on a document of wired objects, as Grasshopper shows a saved file; its canvas
+        /// tells the plug-ins loaded before it that it is there.
+        /// </summary>
         public static GH_DocumentEditor Open()
         {
-            Instances.ComponentServer.Register<PowerOfTen>();
-            Instances.ComponentServer.Register<Addition>();
             var editor = new GH_DocumentEditor();
             editor.Canvas.Document = Document();
             return editor;
         }
 
-        /// <summary>Loads the plug-in from its file and runs its priority, as Grasshopper does.</summary>
+        /// <summary>
+        /// Loads the components, then the plug-in from its file and runs its priority, as Grasshopper
+        /// does before it makes its editor.
+        /// </summary>
         public static GH_LoadingInstruction Load()
         {
+            Instances.ComponentServer.Register<PowerOfTen>();
+            Instances.ComponentServer.Register<Addition>();
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalvolix.dll");
             return Instances.ComponentServer.LoadAssembly(Assembly.LoadFrom(file));
         }
@@ -75,8 +80,8 @@ namespace Jalvolix.Example
     {
         public PowerOfTen() : base("Power of 10", "10ⁿ", "Raises 10 to a number", "Maths", "Operators") { }
         public override Guid ComponentGuid => new Guid("2ebb82ef-1f90-4ac9-9a71-1fe0f4ef7044");
-        protected override void RegisterInputParams(GH_InputParamManager pManager) => pManager.AddNumberParameter("Value", "V", "The exponent", 1);
-        protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("Result", "R", "10 to the power of the value");
+        protected override void RegisterInputParams(GH_InputParamManager pManager) => pManager.AddNumberParameter("Value", "V", "The exponent", GH_ParamAccess.item, 1);
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("Result", "R", "10 to the power of the value", GH_ParamAccess.item);
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             double value = 0;
@@ -91,10 +96,10 @@ namespace Jalvolix.Example
         public override Guid ComponentGuid => new Guid("a0d62394-a118-422d-abb3-6af115c75b25");
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            pManager.AddNumberParameter("A", "A", "First number", 0);
-            pManager.AddNumberParameter("B", "B", "Second number", 0);
+            pManager.AddNumberParameter("A", "A", "First number", GH_ParamAccess.item, 0);
+            pManager.AddNumberParameter("B", "B", "Second number", GH_ParamAccess.item, 0);
         }
-        protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("Result", "R", "A plus B");
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("Result", "R", "A plus B", GH_ParamAccess.item);
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             double a = 0, b = 0;

@@ -87,7 +87,7 @@ namespace Jalvolix
 
         public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            var offset = new PointF(e.CanvasX - m_origin.X, e.CanvasY - m_origin.Y);
+            var offset = new PointF(e.CanvasX - CanvasPointDown.X, e.CanvasY - CanvasPointDown.Y);
             guideX = guideY = null;
             var snapping = CanvasGestures.Snapping;
             used = group ? snapping.Groups.ForDrag() : snapping;

@@ -98,7 +98,7 @@ namespace Jalvolix
         /// <summary>Whether the segment crosses the wire along the curve the canvas draws it on.</summary>
         static bool Crossed(PointF a, PointF b, PointF from, PointF to, float tolerance)
         {
-            using (var path = GH_Painter.ConnectionPath(from, to))
+            using (var path = GH_Painter.ConnectionPath(to, from, GH_WireDirection.left, GH_WireDirection.right))
             {
                 path.Flatten();
                 var points = path.PathPoints;

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Grasshopper;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
@@ -33,7 +34,7 @@ namespace Jalvolix
         private static Dictionary<Guid, PointF> previous;
         private static string left;
 
-        internal static bool On => GH_Canvas.DrawFullNames;
+        internal static bool On => CentralSettings.CanvasFullNames;
 
         /// <summary>
         /// Switches the host's names; with Respace the objects then make room for the wider (or
@@ -44,7 +45,7 @@ namespace Jalvolix
             var document = canvas?.Document;
             if (document == null)
             {
-                GH_Canvas.DrawFullNames = !On;
+                CentralSettings.CanvasFullNames = !On;
                 return;
             }
             var objects = Placed(document);
@@ -56,8 +57,14 @@ namespace Jalvolix
             }).ToList();
             var places = objects.ToDictionary(o => o.InstanceGuid, o => o.Attributes.Pivot);
             var back = previous != null && left == State(document) ? previous : null;
-            // The host lays every box out again from the name it shows now.
-            GH_Canvas.DrawFullNames = !On;
+            // The host only redraws on the switch, so the boxes are laid out again here, from the
+            // name they show now, before their new sizes are read.
+            CentralSettings.CanvasFullNames = !On;
+            foreach (var obj in document.Objects)
+            {
+                obj.Attributes?.ExpireLayout();
+                obj.Attributes?.PerformLayout();
+            }
             previous = null;
             if (!Respace) return;
             var record = new GH_UndoRecord(On ? "Draw full names" : "Draw nicknames");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Grasshopper;
 using Grasshopper.GUI;
 using Rhino;
 using Rhino.ApplicationSettings;
@@ -74,8 +75,8 @@ namespace Jalvolix
             var added = new RhinoViewportPane(editor);
             editor.Controls.Add(added);
             // Docking runs from the back of the z-order: just in front of the canvas, the pane
-            // docks after the menu, tool area and ribbon, beside the canvas that fills the rest.
-            editor.Controls.SetChildIndex(added, editor.Controls.GetChildIndex(editor.Canvas) + 1);
+            // docks after the menu, toolbar and ribbon, beside the canvas that fills the rest.
+            editor.Controls.SetChildIndex(added, editor.Controls.GetChildIndex(Instances.ActiveCanvas) + 1);
             return true;
         }
 
@@ -95,7 +96,7 @@ namespace Jalvolix
         {
             var alias = CommandAliasList.GetNames();
             aliases = new HashSet<string>(alias, StringComparer.OrdinalIgnoreCase);
-            names = CommandSuggestions.Build(Command.GetCommandNames(false), Command.GetCommandNames(true), alias);
+            names = CommandSuggestions.Build(Command.GetCommandNames(false, true), Command.GetCommandNames(true, true), alias);
             ShowPrompt();
         }
 
@@ -103,7 +104,7 @@ namespace Jalvolix
         {
             return Visible && focus != IntPtr.Zero
                 && ((viewport.IsHandleCreated && focus == viewport.Handle)
-                    || (editor.Canvas.IsHandleCreated && focus == editor.Canvas.Handle));
+                    || (Instances.ActiveCanvas.IsHandleCreated && focus == Instances.ActiveCanvas.Handle));
         }
 
         /// <summary>Keys typed over the view carry on in the box, as if it had had focus all along.</summary>

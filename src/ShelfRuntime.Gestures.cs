@@ -1,4 +1,5 @@
 using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
 
 namespace Jalvolix
 {
@@ -11,17 +12,22 @@ namespace Jalvolix
 
         /// <summary>
         /// Publishes the saved snapping before any gesture reads it, so a restart does not run on the
-        /// defaults until the options are opened; then hooks the canvas and the resize border.
+        /// defaults until the options are opened; then patches the resize border.
         /// </summary>
-        private static void JoinCanvas(GH_DocumentEditor editor)
+        private static void PublishSnapping()
         {
             CanvasGestures.Snapping = Settings.Snapping;
             CanvasGestures.SnapEnabled = Settings.SnapAlign;
             CanvasGestures.CutEnabled = Settings.CutWires;
             // Install reports its own Failure on Rhino's command line.
             ResizeSnap.Install();
+        }
+
+        /// <summary>Hooks the editor's canvas, for as long as the editor is open.</summary>
+        private static void JoinCanvas(GH_DocumentEditor editor, GH_Canvas canvas)
+        {
+            var gestures = Gestures = new CanvasGestures(canvas);
             if (editor == null) return;
-            var gestures = Gestures = new CanvasGestures(editor.Canvas);
             // Grasshopper unloads its plug-ins with the editor: nothing is left hooked or patched.
             editor.FormClosed += delegate
             {

@@ -24,10 +24,10 @@ namespace Jalvolix
         private static string ShelfPath => Path.Combine(Storage.DirectoryPath, "shelf.jalvolix.json");
 
         /// <summary>
-        /// Loads the shelf, brings it up to the catalogue and cleans its archives, and hooks the
-        /// canvas so a wire dragged from a grip can end in the palette.
+        /// Loads the shelf, brings it up to the catalogue and cleans its archives; the editor's
+        /// canvas is hooked later (WireStarted), so a wire dragged from a grip can end in the palette.
         /// </summary>
-        private static void JoinShelf(GH_DocumentEditor editor)
+        private static void StartShelf()
         {
             Enabled = Settings.WireRelease;
             Shelf = LoadShelf();
@@ -39,7 +39,6 @@ namespace Jalvolix
                 try { SaveShelf(); }
                 catch (Exception error) { RhinoApp.WriteLine("Jalvolix could not save its shelf: " + error.Message); }
             }
-            if (editor != null) editor.Canvas.MouseDown += WireStarted;
         }
 
         internal static ShelfLibrary LoadShelf()
@@ -72,14 +71,19 @@ namespace Jalvolix
         /// <summary>
         /// The canvas has just started its own wire for a press on a grip; Jalvolix's wire takes its
         /// place before the mouse moves, and connects the same way unless it is let go on empty canvas.
+        /// The host's wire does not say where it started, so the pressed grip is found again: an
+        /// input when the press is nearer the parameter's input grip than its output grip.
         /// </summary>
         private static void WireStarted(object sender, MouseEventArgs e)
         {
             var canvas = (GH_Canvas)sender;
             // Exact type, so only the host's own wire is replaced, never one already Jalvolix's.
             if (!Enabled || !(canvas.ActiveInteraction is GH_WireInteraction wire) || wire.GetType() != typeof(GH_WireInteraction)) return;
-            var owner = wire.Source.Attributes.GetTopLevel.Bounds;
-            canvas.ActiveInteraction = new ShelfWireInteraction(canvas, new GH_CanvasMouseEvent(canvas.Viewport, e), wire.Source, wire.FromInput, owner);
+            var press = new GH_CanvasMouseEvent(canvas.Viewport, e);
+            var grip = canvas.Document.FindAttributeByGrip(press.CanvasLocation, false, true, true, ShelfWireInteraction.GripReach);
+            if (!(grip?.DocObject is IGH_Param source)) return;
+            bool fromInput = Distance(press.CanvasLocation, grip.InputGrip) < Distance(press.CanvasLocation, grip.OutputGrip);
+            canvas.ActiveInteraction = new ShelfWireInteraction(canvas, press, source, fromInput, grip.GetTopLevel.Bounds);
         }
 
         /// <summary>The palette at the cursor, for a wire let go from <paramref name="source"/>.</summary>

@@ -5,6 +5,7 @@ using System.Runtime.Serialization.Json;
 using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
 using Rhino;
 
 namespace Jalvolix
@@ -78,8 +79,9 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// Runs once however often Grasshopper loads the assembly; every later part joins the
-        /// editor from here.
+        /// Runs once however often Grasshopper loads the assembly. Grasshopper loads its plug-ins
+        /// before it makes its editor, so the data and the patches come at once and the rest joins
+        /// the editor when its canvas is made, or now when it already is.
         /// </summary>
         internal static void Initialize()
         {
@@ -89,9 +91,19 @@ namespace Jalvolix
             ValidateSettings();
             ColourMenus.Install();
             PublishNames();
+            StartShelf();
+            PublishSnapping();
+            if (Instances.ActiveCanvas != null) JoinEditor(Instances.ActiveCanvas);
+            else Instances.CanvasCreated += JoinEditor;
+        }
+
+        /// <summary>The toolbar, the canvas hooks and the theme, once, on the editor's main canvas.</summary>
+        private static void JoinEditor(GH_Canvas canvas)
+        {
+            Instances.CanvasCreated -= JoinEditor;
             var editor = Instances.DocumentEditor;
-            JoinShelf(editor);
-            JoinCanvas(editor);
+            canvas.MouseDown += WireStarted;
+            JoinCanvas(editor, canvas);
             if (editor != null) AddToolbar(editor);
             StartTheme();
         }
@@ -147,7 +159,10 @@ namespace Jalvolix
             fullNamesButton = Button(Brand.FullNames, "Draw full names", SwitchNames);
             Button(Brand.Explain, "Explain definition", () => new ExplainDialog(Instances.ActiveCanvas, Settings, SaveToolboxSettings).Show(editor));
             theme = Button(Brand.Sun, "Light or dark", () => UseTheme(DarkMode.On ? ThemeModes.Light : ThemeModes.Dark));
-            editor.ToolArea.Join(toolbar);
+            // Docking runs from the back of the z-order: just in front of the menu, the toolbar
+            // docks right under it.
+            editor.Controls.Add(toolbar);
+            if (editor.MainMenuStrip != null) editor.Controls.SetChildIndex(toolbar, editor.Controls.GetChildIndex(editor.MainMenuStrip));
             RefreshToolbar();
         }
 

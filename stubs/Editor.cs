@@ -1,5 +1,5 @@
 // Stand-in for the host (Grasshopper / Rhino), written from Jalvolix's calls: not the real product.
-// The editor window: main menu, a tool area for plug-in toolbars, the component ribbon and the canvas.
+// The editor window: main menu, the component ribbon and the canvas.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -25,7 +25,7 @@ namespace Grasshopper.GUI
         }
     }
 
-    /// <summary>The editor: a window holding the menu, a tool area, the ribbon and the canvas.</summary>
+    /// <summary>The editor: a window holding the menu, the ribbon and the canvas.</summary>
     public partial class GH_DocumentEditor : Form
     {
         public GH_DocumentEditor()
@@ -34,12 +34,10 @@ namespace Grasshopper.GUI
             ClientSize = new Size(1100, 720);
             Canvas = new GH_Canvas { Dock = DockStyle.Fill };
             Ribbon = new GH_Ribbon(Canvas) { Dock = DockStyle.Top };
-            ToolArea = new ToolStripPanel { Dock = DockStyle.Top };
             MainMenuStrip = new MenuStrip { Dock = DockStyle.Top };
             BuildMenu();
             Controls.Add(Canvas);
             Controls.Add(Ribbon);
-            Controls.Add(ToolArea);
             Controls.Add(MainMenuStrip);
             Instances.DocumentEditor = this;
             Instances.ActiveCanvas = Canvas;
@@ -48,12 +46,11 @@ namespace Grasshopper.GUI
                 if (Instances.DocumentEditor == this) Instances.DocumentEditor = null;
                 if (Instances.ActiveCanvas == Canvas) Instances.ActiveCanvas = null;
             };
+            Instances.OnCanvasCreated(Canvas);
         }
 
         public GH_Canvas Canvas { get; }
         public GH_Ribbon Ribbon { get; }
-        /// <summary>Where plug-ins add their ToolStrips, under the main menu.</summary>
-        public ToolStripPanel ToolArea { get; }
 
         void BuildMenu()
         {

@@ -2,35 +2,33 @@
 // The full-name display: objects show, and are sized by, their full names instead of their nicknames.
 using Grasshopper.Kernel;
 
-namespace Grasshopper.GUI.Canvas
+namespace Grasshopper
 {
-    public partial class GH_Canvas
+    public static partial class CentralSettings
     {
         static bool fullNames;
 
         /// <summary>
-        /// The display switch every canvas reads. Boxes are sized from the name they show, so the
-        /// active canvas's objects are laid out again at once and their bounds are right after a switch.
+        /// The display switch every canvas reads. Setting it only redraws: boxes keep the size of
+        /// the name they were laid out for until they are laid out again.
         /// </summary>
-        public static bool DrawFullNames
+        public static bool CanvasFullNames
         {
             get => fullNames;
             set
             {
-                if (value == fullNames) return;
                 fullNames = value;
-                var canvas = Instances.ActiveCanvas;
-                if (canvas?.Document == null) return;
-                foreach (var obj in canvas.Document.Objects)
-                {
-                    obj.Attributes?.ExpireLayout();
-                    obj.Attributes?.PerformLayout();
-                }
-                canvas.Invalidate();
+                Instances.ActiveCanvas?.Invalidate();
             }
         }
+    }
+}
 
+namespace Grasshopper.GUI.Canvas
+{
+    public partial class GH_Canvas
+    {
         /// <summary>The name an object or parameter shows under the switch.</summary>
-        internal static string Shown(IGH_DocumentObject obj) => fullNames ? obj.Name : obj.NickName;
+        internal static string Shown(IGH_DocumentObject obj) => CentralSettings.CanvasFullNames ? obj.Name : obj.NickName;
     }
 }

@@ -102,13 +102,15 @@ namespace Grasshopper.GUI.Canvas.Interaction
     public abstract partial class GH_AbstractInteraction : IGH_MouseInteraction
     {
         protected readonly GH_Canvas m_canvas;
-        protected readonly PointF m_origin;
 
         protected GH_AbstractInteraction(GH_Canvas canvas, GH_CanvasMouseEvent mouseEvent)
         {
             m_canvas = canvas;
-            m_origin = mouseEvent.CanvasLocation;
+            CanvasPointDown = mouseEvent.CanvasLocation;
         }
+
+        /// <summary>Where the press that started the interaction was, in canvas units.</summary>
+        public PointF CanvasPointDown { get; }
 
         public GH_Canvas Canvas => m_canvas;
         public bool Destroyed { get; private set; }
@@ -137,10 +139,6 @@ namespace Grasshopper.GUI.Canvas.Interaction
             point = e.CanvasLocation;
             canvas.CanvasPostPaintObjects += Paint;
         }
-
-        /// <summary>The parameter the wire was dragged from, and whether from its input grip.</summary>
-        public IGH_Param Source => source;
-        public bool FromInput => fromInput;
 
         static double Distance(PointF a, PointF b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
 
@@ -185,7 +183,8 @@ namespace Grasshopper.GUI.Canvas.Interaction
         {
             var a = source.Attributes;
             if (a == null) return;
-            using (var path = fromInput ? GH_Painter.ConnectionPath(point, a.InputGrip) : GH_Painter.ConnectionPath(a.OutputGrip, point))
+            using (var path = fromInput ? GH_Painter.ConnectionPath(a.InputGrip, point, GH_WireDirection.left, GH_WireDirection.right)
+                : GH_Painter.ConnectionPath(point, a.OutputGrip, GH_WireDirection.left, GH_WireDirection.right))
             using (var pen = new Pen(GH_Skin.wire_default, 2) { DashStyle = DashStyle.Dash })
                 sender.Graphics.DrawPath(pen, path);
         }
@@ -212,7 +211,7 @@ namespace Grasshopper.GUI.Canvas.Interaction
 
         public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            float dx = e.CanvasX - m_origin.X, dy = e.CanvasY - m_origin.Y;
+            float dx = e.CanvasX - CanvasPointDown.X, dy = e.CanvasY - CanvasPointDown.Y;
             moved |= dx != 0 || dy != 0;
             for (int i = 0; i < moving.Count; i++) moving[i].Attributes.Pivot = new PointF(starts[i].X + dx, starts[i].Y + dy);
             sender.Invalidate();
@@ -289,8 +288,8 @@ namespace Grasshopper.GUI.Canvas.Interaction
             canvas.CanvasPostPaintObjects += Paint;
         }
 
-        RectangleF Window => RectangleF.FromLTRB(Math.Min(m_origin.X, corner.X), Math.Min(m_origin.Y, corner.Y),
-            Math.Max(m_origin.X, corner.X), Math.Max(m_origin.Y, corner.Y));
+        RectangleF Window => RectangleF.FromLTRB(Math.Min(CanvasPointDown.X, corner.X), Math.Min(CanvasPointDown.Y, corner.Y),
+            Math.Max(CanvasPointDown.X, corner.X), Math.Max(CanvasPointDown.Y, corner.Y));
 
         public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
         {

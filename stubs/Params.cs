@@ -235,6 +235,8 @@ namespace Grasshopper.Kernel
         }
     }
 
+    public enum GH_ParamAccess { item, list, tree }
+
     /// <summary>Adds parameters to a component while it registers them.</summary>
     public abstract partial class GH_ParamManager
     {
@@ -253,7 +255,8 @@ namespace Grasshopper.Kernel
             return list.Count - 1;
         }
 
-        public int AddNumberParameter(string name, string nickName, string description, params double[] defaults)
+        /// <summary>A number parameter, with its one default value when given; the stand-in solves item by item whatever the access.</summary>
+        public int AddNumberParameter(string name, string nickName, string description, GH_ParamAccess access, params double[] defaults)
         {
             var param = new Param_Number();
             param.SetPersistentData(defaults.Select(d => new GH_Number(d)));

@@ -13,14 +13,21 @@ using Grasshopper.Kernel.Special;
 
 namespace Grasshopper
 {
+    public delegate void CanvasCreatedEventHandler(GH_Canvas canvas);
+
     /// <summary>The session's editor, its canvas and the component server.</summary>
     public static partial class Instances
     {
         static GH_ComponentServer server;
 
-        public static GH_DocumentEditor DocumentEditor { get; set; }
-        public static GH_Canvas ActiveCanvas { get; set; }
+        public static GH_DocumentEditor DocumentEditor { get; internal set; }
+        public static GH_Canvas ActiveCanvas { get; internal set; }
         public static GH_ComponentServer ComponentServer => server ?? (server = new GH_ComponentServer());
+
+        /// <summary>Raised once the editor has made its main canvas; plug-ins loaded before it join the editor here.</summary>
+        public static event CanvasCreatedEventHandler CanvasCreated;
+
+        internal static void OnCanvasCreated(GH_Canvas canvas) => CanvasCreated?.Invoke(canvas);
     }
 }
 

@@ -24,9 +24,9 @@ namespace Jalvolix.Tests
             {
                 if (editor != null) return editor;
                 Environment.SetEnvironmentVariable("JALVOLIX_DATA", Data);
+                Loaded = Program.Load();
                 editor = Program.Open();
                 editor.Show();
-                Loaded = Program.Load();
                 Application.DoEvents();
                 return editor;
             }
@@ -41,6 +41,6 @@ namespace Jalvolix.Tests
             return document;
         }
 
-        internal static ToolStrip Toolbar => Editor.ToolArea.Controls.OfType<ToolStrip>().First(t => t.Name == "Jalvolix");
+        internal static ToolStrip Toolbar => Editor.Controls.OfType<ToolStrip>().First(t => t.Name == "Jalvolix");
     }
 }
