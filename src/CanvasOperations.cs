@@ -14,7 +14,7 @@ namespace Jalvolix
         /// <summary>
         /// What a drag moves: the selected objects and, through groups inside groups, every member
         /// of a selected group, as the ids of the document's top-level objects. It is the walk a
-        /// favourite group is gathered by, so a drag and a save take the same objects. Groups stay
+        /// favorite group is gathered by, so a drag and a save take the same objects. Groups stay
         /// in the set, so a press on a group's outline is known to be a press on something moving.
         /// </summary>
         internal static HashSet<Guid> ExpandSelection(GH_Document document) =>

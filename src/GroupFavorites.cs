@@ -154,7 +154,7 @@ namespace Jalvolix
             return item;
         }
 
-        /// <summary>The limits of a captured favourite's name and notes, a group's or a single one's.</summary>
+        /// <summary>The limits of a captured favorite's name and notes, a group's or a single one's.</summary>
         internal static void Limit(ShelfItem item)
         {
             // This gives 117 characters plus the ellipsis, 118 in all.

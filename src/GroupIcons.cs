@@ -7,7 +7,7 @@ using System.Linq;
 namespace Jalvolix
 {
     /// <summary>
-    /// The two-icon card that stands for a favourite group, in the palette and in its dialog.
+    /// The two-icon card that stands for a favorite group, in the palette and in its dialog.
     /// </summary>
     internal static class GroupIcons
     {

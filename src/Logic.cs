@@ -596,13 +596,13 @@ namespace Jalvolix
             Plan plan = PlanOf(node);
             OpPort port = output >= 0 && output < op.Outputs.Count ? op.Outputs[output] : null;
             Meaning subject = Said(node, plan.Subject);
-            Meaning m = Known(node, output, subject) ?? Derived(node, output, plan, port, subject);
+            Meaning m = Known(node, output) ?? Derived(node, output, plan, port, subject);
             if (port != null && port.Graft && !m.Grafted) { m = ReferenceEquals(m, subject) ? m.Clone() : m; m.Grafted = true; }
             return m;
         }
 
         // The list, logic and number steps whose results have words of their own.
-        Meaning Known(int node, int output, Meaning subject)
+        Meaning Known(int node, int output)
         {
             OpNode op = graph.Nodes[node];
             if (op.Kind == "expression")

@@ -9,8 +9,8 @@ using Grasshopper.Kernel.Special;
 namespace Jalvolix
 {
     /// <summary>
-    /// Single favourites: a component kept with its own settings (a recipe), and the way any single
-    /// favourite reaches the canvas. Both travel as the same one-object archive a group is saved as,
+    /// Single favorites: a component kept with its own settings (a recipe), and the way any single
+    /// favorite reaches the canvas. Both travel as the same one-object archive a group is saved as,
     /// so one insertion places, wires and undoes them all alike.
     /// </summary>
     internal static class Recipes
@@ -30,7 +30,7 @@ namespace Jalvolix
                 ComponentId = obj.ComponentGuid,
                 RecipeXml = Archive(obj),
             };
-            // The same limits as a favourite group.
+            // The same limits as a favorite group.
             GroupFavorites.Limit(item);
             return item;
         }
@@ -78,8 +78,8 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// A plain favourite or a recipe, placed with its port at <paramref name="position"/> and wired
-        /// to <paramref name="anchor"/> when there is one. A favourite of a plug-in that is not loaded
+        /// A plain favorite or a recipe, placed with its port at <paramref name="position"/> and wired
+        /// to <paramref name="anchor"/> when there is one. A favorite of a plug-in that is not loaded
         /// is refused by name, rather than placed as a missing object.
         /// </summary>
         internal static IList<IGH_DocumentObject> Insert(GH_Document document, ShelfItem item, System.Drawing.PointF position, IGH_Param anchor, bool fromInput)
@@ -87,7 +87,7 @@ namespace Jalvolix
             IGH_ObjectProxy proxy = Instances.ComponentServer.EmitObjectProxy(item.ComponentId);
             if (proxy == null) throw new InvalidOperationException("Grasshopper does not have “" + item.Name + "”"
                 + (string.IsNullOrEmpty(item.Notes) ? "" : " (" + item.Notes + ")") + ". Load its plug-in to use this favorite.");
-            // A plain favourite is a fresh object as Grasshopper makes it.
+            // A plain favorite is a fresh object as Grasshopper makes it.
             string xml = item.IsRecipe ? item.RecipeXml : Archive(proxy.CreateInstance());
             return GroupFavorites.Insert(document, new ShelfItem { Name = item.Name, GroupXml = xml }, position, anchor, fromInput, 0, false);
         }

@@ -4,9 +4,9 @@ using System.Runtime.Serialization;
 namespace Jalvolix
 {
     /// <summary>
-    /// One favourite on the shelf. Only DataMember fields are stored; IsGroup and IsRecipe are
+    /// One favorite on the shelf. Only DataMember fields are stored; IsGroup and IsRecipe are
     /// derived from which payload is present. Equality stays by reference, because the grid keys
-    /// its cells by the item itself and two favourites may carry the same facts.
+    /// its cells by the item itself and two favorites may carry the same facts.
     /// </summary>
     [DataContract]
     public sealed class ShelfItem
@@ -14,7 +14,7 @@ namespace Jalvolix
         [DataMember] public string Name;
         [DataMember] public string Notes;
         /// <summary>
-        /// The component a plain favourite or a recipe inserts; for a group, the first icon.
+        /// The component a plain favorite or a recipe inserts; for a group, the first icon.
         /// </summary>
         [DataMember] public Guid   ComponentId;
         [DataMember] public Guid   SecondIconId;

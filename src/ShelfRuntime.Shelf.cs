@@ -18,7 +18,7 @@ namespace Jalvolix
         /// <summary>"Open on wire release": while on, a wire let go on empty canvas opens the palette.</summary>
         internal static bool Enabled;
 
-        /// <summary>The favourites, shared by the palette and the Favorites tab.</summary>
+        /// <summary>The favorites, shared by the palette and the Favorites tab.</summary>
         internal static ShelfLibrary Shelf { get; private set; }
 
         private static string ShelfPath => Path.Combine(Storage.DirectoryPath, "shelf.jalvolix.json");
@@ -93,7 +93,7 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// Puts a favourite on the canvas's document at <paramref name="position"/>, wired to
+        /// Puts a favorite on the canvas's document at <paramref name="position"/>, wired to
         /// <paramref name="source"/> when there is one; a group attaches by the port at
         /// <paramref name="port"/> of those that qualify.
         /// </summary>
@@ -107,7 +107,7 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// The group and selection menus' entry: the objects become a favourite group, named and
+        /// The group and selection menus' entry: the objects become a favorite group, named and
         /// filed in the dialog, and the shelf is saved.
         /// </summary>
         internal static void SaveGroup(List<IGH_DocumentObject> chosen)
@@ -125,7 +125,7 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// The group dialog over a favourite group, for saving it and for editing it later: on OK its
+        /// The group dialog over a favorite group, for saving it and for editing it later: on OK its
         /// answers are stored in the item and the chosen section's title comes back, else null.
         /// </summary>
         internal static string AskGroup(IWin32Window owner, string title, ShelfItem item, string section)

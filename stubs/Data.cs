@@ -158,7 +158,6 @@ namespace Grasshopper.Kernel.Data
     {
         int DataCount { get; }
         IEnumerable<IGH_Goo> AllData(bool skipNulls);
-        void Clear();
     }
 
     /// <summary>The data of a parameter, kept as one ordered list.</summary>

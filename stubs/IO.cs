@@ -134,7 +134,6 @@ namespace GH_IO.Serialization
     public partial interface GH_IReader
     {
         bool ItemExists(string name);
-        bool ItemExists(string name, int index);
         string GetString(string name);
         string GetString(string name, int index);
         bool GetBoolean(string name);
@@ -212,8 +211,7 @@ namespace GH_IO.Serialization
             return chunk;
         }
 
-        public bool ItemExists(string name) => ItemExists(name, -1);
-        public bool ItemExists(string name, int index) => Items.Any(i => i.Name == name && i.Index == index);
+        public bool ItemExists(string name) => Items.Any(i => i.Name == name && i.Index == -1);
         public string GetString(string name) => Get(name, -1, GH_Types.gh_string)._string;
         public string GetString(string name, int index) => Get(name, index, GH_Types.gh_string)._string;
         public bool GetBoolean(string name) => Get(name, -1, GH_Types.gh_bool)._boolean;

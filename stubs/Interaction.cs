@@ -89,7 +89,6 @@ namespace Grasshopper.GUI.Canvas.Interaction
 {
     public partial interface IGH_MouseInteraction
     {
-        GH_Canvas Canvas { get; }
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e);
@@ -112,16 +111,13 @@ namespace Grasshopper.GUI.Canvas.Interaction
         /// <summary>Where the press that started the interaction was, in canvas units.</summary>
         public PointF CanvasPointDown { get; }
 
-        public GH_Canvas Canvas => m_canvas;
-        public bool Destroyed { get; private set; }
-
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Release;
         public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) =>
             e.KeyCode == Keys.Escape ? GH_ObjectResponse.Release : GH_ObjectResponse.Ignore;
 
-        public virtual void Destroy() => Destroyed = true;
+        public virtual void Destroy() { }
     }
 
     /// <summary>Drags a wire from a parameter's grip; on release over a matching grip it connects.</summary>

@@ -73,7 +73,6 @@ namespace Grasshopper.Kernel
         Bitmap Icon_24x24 { get; }
         void CreateAttributes();
         GH_Document OnPingDocument();
-        void NewInstanceGuid();
         void ExpireCaches();
         bool AppendMenuItems(ToolStripDropDown menu);
     }

@@ -219,7 +219,6 @@ namespace Grasshopper.Kernel
 
         public List<IGH_Param> Input { get; } = new List<IGH_Param>();
         public List<IGH_Param> Output { get; } = new List<IGH_Param>();
-        public IGH_Component Owner => owner;
 
         /// <summary>Gives every parameter the component as owner and attributes linked to the component's.</summary>
         public void RepairParamAssociations()
