@@ -197,8 +197,9 @@ sealed class FavoritesGrid : Panel {
     cell.MouseDown += delegate(object sender, MouseEventArgs e) { if (e.Button == MouseButtons.Left) Press(value, e.Location); };
     cell.MouseMove += delegate(object sender, MouseEventArgs e) { if (pressing && e.Button == MouseButtons.Left) Drag(cell, e.Location); };
     cell.MouseUp += delegate(object sender, MouseEventArgs e) { if (e.Button == MouseButtons.Left) Release(cell); };
-    // Losing mouse capture mid drag, for example to another window, ends the drag without a drop.
-    cell.MouseCaptureChanged += delegate { if (dragging && !cell.Capture) Cancel(cell); };
+    // Losing mouse capture mid drag with the button held, for example to another window, ends the
+    // drag without a drop; Mono also takes the capture away just before the release.
+    cell.MouseCaptureChanged += delegate { if (dragging && !cell.Capture && (MouseButtons & MouseButtons.Left) != 0) Cancel(cell); };
     cell.KeyDown += delegate(object sender, KeyEventArgs e) {
       if (CellKeyDown != null) CellKeyDown(sender, e);
       // A handler that marks the key handled takes it over, and the grid does nothing more with

@@ -156,11 +156,13 @@ namespace Jalvolix.Tests
             return Find<FavoritesGrid>(Open("Test grid"));
         }
 
-        /// <summary>A left press on the control carried to another of its points and let go there, as the mouse does it.</summary>
+        /// <summary>A left press on the control carried to another of its points and let go there, as the mouse does it under Mono.</summary>
         static void Press(Control control, Point from, Point to)
         {
             Modal.Raise(control, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
             Modal.Raise(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+            // Mono takes the capture away before the button's release.
+            Modal.Raise(control, "OnMouseCaptureChanged", EventArgs.Empty);
             Modal.Raise(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
         }
 
