@@ -96,7 +96,7 @@ namespace Jalvolix
         {
             ShelfRuntime.SaveShelf();
             Rebuild(items.Count > 0 ? items.Last() : grid.Selection, items);
-            if (items.Count > 0 && grid.CellFor(items.Last()) is Control cell) grid.ScrollControlIntoView(cell);
+            if (items.Count > 0 && grid.CellFor(items.Last()) is Control cell) grid.AutoScrollPosition = new Point(0, cell.Top);
             say(said);
         }
 

@@ -36,6 +36,13 @@ namespace Jalvolix.Tests
 
         static ShelfSection Saved(string title) => ShelfRuntime.LoadShelf().Sections.SingleOrDefault(s => s.Title == title);
 
+        /// <summary>Whether the value's cell shows, at least in part, in the grid's visible area.</summary>
+        static bool InView(FavoritesGrid grid, object value)
+        {
+            var cell = grid.CellFor(value);
+            return grid.ClientRectangle.IntersectsWith(grid.RectangleToClient(cell.RectangleToScreen(cell.ClientRectangle)));
+        }
+
         static ToolStripItem Entry(ContextMenuStrip menu) => menu.Items.Find("JalvolixFavoriteGroup", false).SingleOrDefault();
 
         [Fact]
@@ -109,6 +116,9 @@ namespace Jalvolix.Tests
                     .Cast<Grasshopper.Kernel.Types.GH_Number>().Single().Value);
                 Assert.False(items[1].IsRecipe);
                 Assert.Equal(ShelfTests.Addition, items[1].ComponentId);
+                items = ShelfRuntime.Section("Test singles").Items;
+                var grid = Find<FavoritesGrid>(page);
+                Assert.True(InView(grid, items[1]));
             }
             finally { Clear("Test singles"); }
         }
@@ -121,7 +131,7 @@ namespace Jalvolix.Tests
             ShelfRuntime.Section("Test tab").Items.Add(item);
             try
             {
-                var page = Open("Test tab");
+                var page = Open("");
                 var grid = Find<FavoritesGrid>(page);
                 grid.SelectCell(item);
                 var before = grid.CellFor(item);
@@ -133,6 +143,7 @@ namespace Jalvolix.Tests
                 Modal.Click(page, "Edit…");
                 Assert.NotSame(before, grid.CellFor(item));
                 Assert.Equal("Renamed", grid.CellFor(item).Text);
+                Assert.True(InView(grid, item));
                 Assert.Equal("Renamed", Saved("Test tab").Items.Single().Name);
 
                 int count = document.ObjectCount;
