@@ -73,9 +73,11 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// The cell images of one window's grid: a group shows its two-icon card, any other
-        /// favourite its component's own icon. The cards are drawn for that window and freed with
-        /// it; the component icons belong to Grasshopper. The Favorites tab draws the same.
+        /// The cell images of one window's grid: a group shows its two-icon card, a recipe its
+        /// component's icon with the recipe mark the capture dialog promises (an accent dot in the
+        /// corner), any other favourite its component's own icon. The cards and marked icons are
+        /// drawn for that window and freed with it; the component icons belong to Grasshopper.
+        /// The Favorites tab draws the same.
         /// </summary>
         internal static Func<ShelfItem, Image> CellImages(Control owner)
         {
@@ -83,7 +85,17 @@ namespace Jalvolix
             owner.Disposed += delegate { foreach (Image card in cards) card.Dispose(); };
             return item =>
             {
-                if (!item.IsGroup) return GroupFavorites.IconOf(item.ComponentId);
+                Image icon = GroupFavorites.IconOf(item.ComponentId);
+                if (item.IsRecipe && icon != null)
+                {
+                    Bitmap marked = new Bitmap(icon);
+                    using (Graphics g = Graphics.FromImage(marked))
+                    using (Brush accent = new SolidBrush(Ui.Accent))
+                        g.FillEllipse(accent, marked.Width - 9, marked.Height - 9, 8, 8);
+                    cards.Add(marked);
+                    return marked;
+                }
+                if (!item.IsGroup) return icon;
                 Bitmap card = new Bitmap(40, 24);
                 using (Graphics g = Graphics.FromImage(card))
                     GroupIcons.Draw(g, new Rectangle(0, 0, 40, 24), GroupFavorites.IconOf(item.ComponentId), GroupFavorites.IconOf(item.SecondIconId));

@@ -119,6 +119,9 @@ namespace Jalvolix.Tests
                 items = ShelfRuntime.Section("Test singles").Items;
                 var grid = Find<FavoritesGrid>(page);
                 Assert.True(InView(grid, items[1]));
+                // Only the recipe's cell carries the mark over its component's icon.
+                Assert.NotSame(GroupFavorites.IconOf(number.ComponentGuid), ((Button)grid.CellFor(items[0])).Image);
+                Assert.Same(GroupFavorites.IconOf(ShelfTests.Addition), ((Button)grid.CellFor(items[1])).Image);
             }
             finally { Clear("Test singles"); }
         }

@@ -53,11 +53,12 @@ namespace Jalvolix.Tests
                 var number = document.Objects.OfType<Param_Number>().Last();
                 Assert.Equal(new[] { source }, number.Sources);
 
-                // A recipe: double-clicked, it comes back with its own text.
+                // A recipe: marked, and double-clicked it comes back with its own text.
                 palette = Release(canvas, source, 220);
                 grid = Modal.All<FavoritesGrid>(palette).Single();
                 var preset = ShelfRuntime.Shelf.Sections.SelectMany(s => s.Items).First(i => i.Name == "Panel · 0-1");
                 grid.SelectCell(preset);
+                Assert.NotSame(GroupFavorites.IconOf(preset.ComponentId), ((Button)grid.CellFor(preset)).Image);
                 Modal.Raise(grid.CellFor(preset), "OnDoubleClick", System.EventArgs.Empty);
                 var panel = document.Objects.OfType<GH_Panel>().Last();
                 Assert.Equal("0-1", panel.UserText);
