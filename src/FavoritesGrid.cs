@@ -451,8 +451,9 @@ sealed class FavoritesGrid : Panel {
   sealed class CellButton : Button {
     internal bool Shown = true;
     internal CellButton() {
-      // A Button turns the standard double click off; the DoubleClick handler needs it.
-      SetStyle(ControlStyles.StandardDoubleClick, true);
+      // A Button turns the standard click and double click off, and Control raises DoubleClick
+      // only with both on; the DoubleClick handler needs it.
+      SetStyle(ControlStyles.StandardClick | ControlStyles.StandardDoubleClick, true);
     }
     protected override bool IsInputKey(Keys keyData) {
       switch (keyData & Keys.KeyCode) {

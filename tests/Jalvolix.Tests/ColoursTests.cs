@@ -181,6 +181,20 @@ namespace Jalvolix.Tests
         internal static void Click(Control root, string text) =>
             All<Button>(root).Single(b => b.Text == text && b.Visible).PerformClick();
 
+        /// <summary>A window message as the message loop hands it on: the control's PreProcessMessage first, then its WndProc.</summary>
+        internal static void Send(Control control, int msg, int wparam = 0, int lparam = 0)
+        {
+            var m = Message.Create(control.Handle, msg, (IntPtr)wparam, (IntPtr)lparam);
+            if (!control.PreProcessMessage(ref m))
+                typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(control, new object[] { m });
+        }
+
+        /// <summary>A left double-click at (4, 4), as Windows sends it: down, up, double-click down, up.</summary>
+        internal static void DoubleClick(Control control)
+        {
+            foreach (int msg in new[] { 0x201, 0x202, 0x203, 0x202 }) Send(control, msg, msg == 0x202 ? 0 : 1, 4 << 16 | 4);
+        }
+
         /// <summary>A control's own protected On* handler, as Windows Forms calls it for an input.</summary>
         internal static void Raise(Control control, string name, object args) =>
             typeof(Control).GetMethod(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(control, new[] { args });

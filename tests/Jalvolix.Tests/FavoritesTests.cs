@@ -150,7 +150,7 @@ namespace Jalvolix.Tests
                 Assert.Equal("Renamed", Saved("Test tab").Items.Single().Name);
 
                 int count = document.ObjectCount;
-                Modal.Raise(grid.CellFor(item), "OnDoubleClick", EventArgs.Empty);
+                Modal.DoubleClick(grid.CellFor(item));
                 Assert.Equal(count + 3, document.ObjectCount);
                 var view = Host.Editor.Canvas.Viewport.VisibleRegion;
                 var centre = new PointF(view.Left + view.Width / 2, view.Top + view.Height / 2);

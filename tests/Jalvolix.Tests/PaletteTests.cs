@@ -59,7 +59,7 @@ namespace Jalvolix.Tests
                 var preset = ShelfRuntime.Shelf.Sections.SelectMany(s => s.Items).First(i => i.Name == "Panel · 0-1");
                 grid.SelectCell(preset);
                 Assert.NotSame(GroupFavorites.IconOf(preset.ComponentId), ((Button)grid.CellFor(preset)).Image);
-                Modal.Raise(grid.CellFor(preset), "OnDoubleClick", System.EventArgs.Empty);
+                Modal.DoubleClick(grid.CellFor(preset));
                 var panel = document.Objects.OfType<GH_Panel>().Last();
                 Assert.Equal("0-1", panel.UserText);
                 Assert.Equal(new[] { source }, panel.Sources);
