@@ -446,8 +446,9 @@ sealed class FavoritesGrid : Panel {
     if (at.X != x || at.Y != y || at.Width != w || at.Height != h) cell.SetBounds(x, y, w, h);
   }
 
-  // The arrow keys count as input keys here, so they reach the key handler
-  // instead of moving the focus by the dialog's own rules.
+  // The arrow keys and Return count as input keys here, so they reach the key handler
+  // instead of moving the focus by the dialog's own rules or clicking the focused cell as the
+  // form's default button.
   sealed class CellButton : Button {
     internal bool Shown = true;
     internal CellButton() {
@@ -457,7 +458,7 @@ sealed class FavoritesGrid : Panel {
     }
     protected override bool IsInputKey(Keys keyData) {
       switch (keyData & Keys.KeyCode) {
-        case Keys.Left: case Keys.Right: case Keys.Up: case Keys.Down:
+        case Keys.Left: case Keys.Right: case Keys.Up: case Keys.Down: case Keys.Return:
           return true;
       }
       return base.IsInputKey(keyData);

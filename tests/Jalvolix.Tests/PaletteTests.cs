@@ -64,11 +64,11 @@ namespace Jalvolix.Tests
                 Assert.Equal("0-1", panel.UserText);
                 Assert.Equal(new[] { source }, panel.Sources);
 
-                // A group: its one free input takes the wire; the rest stays wired inside it.
+                // A group, taken with Enter: its one free input takes the wire; the rest stays wired inside it.
                 palette = Release(canvas, source, 320);
                 grid = Modal.All<FavoritesGrid>(palette).Single();
-                grid.SelectCell(group);
-                Modal.Raise(grid.CellFor(group), "OnDoubleClick", System.EventArgs.Empty);
+                grid.CellFor(group).Focus();
+                Modal.Send(grid.CellFor(group), 0x100, (int)Keys.Return);
                 var copy = document.Objects.OfType<Param_Number>().Last();
                 Assert.NotSame(number, copy);
                 Assert.Equal(new[] { source }, copy.Sources);
