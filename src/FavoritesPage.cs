@@ -48,7 +48,7 @@ namespace Jalvolix
                 Ui.Safe(Delete);
                 e.Handled = true;
             };
-            // A section picked in the list goes to the top of the grid, its favourites under it.
+            // A section picked in the list goes to the top of the grid, its favorites under it.
             sections.SelectedIndexChanged += delegate
             {
                 if (filling || !(sections.SelectedItem is ShelfSection section) || grid.CellFor(section) == null) return;
@@ -91,7 +91,7 @@ namespace Jalvolix
             filling = false;
         }
 
-        /// <summary>Saves, then shows the favourites just added or moved, chosen together.</summary>
+        /// <summary>Saves, then shows the favorites just added or moved, chosen together.</summary>
         private void Saved(List<ShelfItem> items, string said)
         {
             ShelfRuntime.SaveShelf();
@@ -103,8 +103,8 @@ namespace Jalvolix
         private static ShelfSection SectionOf(ShelfItem item) => Shelf.Sections.FirstOrDefault(s => s.Items.Contains(item));
 
         /// <summary>
-        /// Dropped on a heading, the favourites go to the top of its section, where the marker
-        /// showed; dropped on a favourite, before or after it. They keep their order.
+        /// Dropped on a heading, the favorites go to the top of its section, where the marker
+        /// showed; dropped on a favorite, before or after it. They keep their order.
         /// </summary>
         internal void Drop(List<ShelfItem> moved, object target, bool after)
         {
@@ -126,8 +126,8 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// The chosen favourites go; a chosen heading takes its section away, asking first when
-        /// favourites would go with it.
+        /// The chosen favorites go; a chosen heading takes its section away, asking first when
+        /// favorites would go with it.
         /// </summary>
         private void Delete()
         {
@@ -145,7 +145,7 @@ namespace Jalvolix
             Saved(new List<ShelfItem>(), "Deleted the section «" + heading.Title + "».");
         }
 
-        /// <summary>A favourite group opens its dialog again; the cell is made anew, with the icons chosen.</summary>
+        /// <summary>A favorite group opens its dialog again; the cell is made anew, with the icons chosen.</summary>
         private void Edit()
         {
             if (!(grid.Selection is ShelfItem item)) return;
@@ -167,7 +167,7 @@ namespace Jalvolix
         }
 
         /// <summary>
-        /// The one component selected on the canvas becomes a favourite, filed where the grid's
+        /// The one component selected on the canvas becomes a favorite, filed where the grid's
         /// choice is; with settings of its own it can keep them as a recipe.
         /// </summary>
         private void AddSelected()
@@ -190,7 +190,7 @@ namespace Jalvolix
             }
         }
 
-        /// <summary>The chosen favourite at the middle of the view, placed as the palette places it.</summary>
+        /// <summary>The chosen favorite at the middle of the view, placed as the palette places it.</summary>
         private void Insert()
         {
             if (!(grid.Selection is ShelfItem item)) return;

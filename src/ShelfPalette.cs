@@ -9,7 +9,7 @@ using Grasshopper.Kernel;
 namespace Jalvolix
 {
     /// <summary>
-    /// The favourites one wire away: a small borderless window where a wire was let go, searched by
+    /// The favorites one wire away: a small borderless window where a wire was let go, searched by
     /// typing, gone again on Escape or a click elsewhere. The pick lands where the wire ended.
     /// </summary>
     internal sealed class ShelfPalette : Form
@@ -75,7 +75,7 @@ namespace Jalvolix
         /// <summary>
         /// The cell images of one window's grid: a group shows its two-icon card, a recipe its
         /// component's icon with the recipe mark the capture dialog promises (an accent dot in the
-        /// corner), any other favourite its component's own icon. The cards and marked icons are
+        /// corner), any other favorite its component's own icon. The cards and marked icons are
         /// drawn for that window and freed with it; the component icons belong to Grasshopper.
         /// The Favorites tab draws the same.
         /// </summary>
@@ -98,13 +98,13 @@ namespace Jalvolix
                 if (!item.IsGroup) return icon;
                 Bitmap card = new Bitmap(40, 24);
                 using (Graphics g = Graphics.FromImage(card))
-                    GroupIcons.Draw(g, new Rectangle(0, 0, 40, 24), GroupFavorites.IconOf(item.ComponentId), GroupFavorites.IconOf(item.SecondIconId));
+                    GroupIcons.Draw(g, new Rectangle(0, 0, 40, 24), icon, GroupFavorites.IconOf(item.SecondIconId));
                 cards.Add(card);
                 return card;
             };
         }
 
-        /// <summary>Down goes into the grid; Enter takes the first favourite that matches what is typed.</summary>
+        /// <summary>Down goes into the grid; Enter takes the first favorite that matches what is typed.</summary>
         private void SearchKeys(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Down)
