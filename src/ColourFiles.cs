@@ -53,8 +53,12 @@ namespace Jalvolix
 
             XElement root = null;
             // The JSON reader maps JSON onto XML, with each element's type attribute holding
-            // "object", "array", "string" or "number", which Kind reads.
-            try { using (var reader = JsonReaderWriterFactory.CreateJsonReader(bytes, XmlDictionaryReaderQuotas.Max)) root = XElement.Load(reader); }
+            // "object", "array", "string" or "number", which Kind reads. Its depth is bounded, as
+            // Walk recurses once a level, so a deeper file is read as text instead.
+            var quotas = new XmlDictionaryReaderQuotas();
+            XmlDictionaryReaderQuotas.Max.CopyTo(quotas);
+            quotas.MaxDepth = 64;
+            try { using (var reader = JsonReaderWriterFactory.CreateJsonReader(bytes, quotas)) root = XElement.Load(reader); }
             catch (Exception) { }
             if (root != null)
                 Walk(root, label, result);
@@ -186,6 +190,9 @@ namespace Jalvolix
             switch (Kind(e))
             {
                 case "array":
+                    // A list of three or four numbers is one colour itself.
+                    var whole = AsColour(e);
+                    if (whole != null) { result.Colours.Add(new ColourEntry { Name = label, Argb = whole.Value.ToArgb() }); return; }
                     var children = e.Elements().ToList();
                     if (children.Count == 0) return;
                     var colours = children.Select(AsColour).ToList();

@@ -55,8 +55,9 @@ namespace Jalvolix
                 }.Select(t => t.GetMethod("AppendMenuItems", signature)).Where(m => m != null).Distinct().ToList())
                     patchMethod.Invoke(instance, new object[] { target, null, patch, null, null });
                 // harmony is set only after every patch succeeded, so Installed stays false when
-                // any target throws part-way through.
+                // any target throws part-way through; an earlier failure no longer stands.
                 harmony = instance;
+                Failure = null;
             }
             catch (Exception error)
             {

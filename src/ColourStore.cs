@@ -31,7 +31,8 @@ namespace Jalvolix
         // previous file as a .bak copy.
         public static void Save(ColourLibrary library, string path)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            // The full path gives a bare file name its folder, the current one.
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             // A unique temporary name per call keeps two concurrent saves from writing into the
             // same file.
             string temp = path + ".tmp-" + Guid.NewGuid().ToString("N");

@@ -116,7 +116,7 @@ namespace Jalvolix {
       base.OnMouseUp(e);
       if (dragging == null) return;
       // The stop is removed on release, not while moving, so dragging back in cancels the removal.
-      if (removing) { gradient.Stops.Remove(dragging); if (selected == dragging) selected = gradient.Stops.FirstOrDefault(); }
+      if (removing) { gradient.Stops.Remove(dragging); if (selected == dragging) { selected = gradient.Stops.FirstOrDefault(); if (SelectionChanged != null) SelectionChanged(); } }
       dragging = null;
       removing = false;
       Capture = false;

@@ -30,6 +30,7 @@ namespace Jalvolix.Tests
         [InlineData("{\"r\":255,\"g\":128,\"b\":0}", unchecked((int)0xFFFF8000))]
         [InlineData("{\"Red\":0.5,\"Green\":0,\"Blue\":1}", unchecked((int)0xFF8000FF))]
         [InlineData("[[255,0,0,128]]", unchecked((int)0x80FF0000))]
+        [InlineData("[255,128,0]", unchecked((int)0xFFFF8000))]
         [InlineData("[\"#00FF00\"]", unchecked((int)0xFF00FF00))]
         public void OneColourIsReadHoweverWrittenUnderTheFileName(string json, int argb)
         {
