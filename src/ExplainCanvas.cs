@@ -560,6 +560,16 @@ internal static partial class ExplainCanvas
                     if (Ours(member) && !scoped.Contains(member)) scoped.Add(member);
                 }
             }
+        // Scribbles drawn without an outline and the notes panel belong to no group: those lying
+        // where Apply puts them for this selection are cleared too, that is the panel in the 550
+        // units left of it and each scribble within 18 units above or below it.
+        HashSet<System.Guid> grouped = new HashSet<System.Guid>(previous.OfType<Grasshopper.Kernel.Special.GH_Group>().SelectMany(g => g.ObjectIDs));
+        System.Drawing.RectangleF around = Bounds(reading.Explained);
+        foreach (Grasshopper.Kernel.IGH_DocumentObject loose in previous.Where(o => !(o is Grasshopper.Kernel.Special.GH_Group) && !grouped.Contains(o.InstanceGuid)))
+        {
+            System.Drawing.RectangleF box = loose.Attributes.Bounds;
+            if (System.Drawing.RectangleF.FromLTRB(around.Left - 550, around.Top - 18 - box.Height, around.Right, around.Bottom + 18 + box.Height).IntersectsWith(box)) scoped.Add(loose);
+        }
         return scoped;
     }
 

@@ -419,12 +419,16 @@ namespace Jalvolix
                     if (fact.Result != null && !tell.Said.Contains(fact.Result)) tell.Said.Add(fact.Result);
 
                     // At most three steps to a sentence.
-                    if (i + 1 == (made + 1) * steps.Count / per && heard.Count > 0)
+                    // A break where nothing was heard still counts, so the later breaks fall in place.
+                    if (i + 1 == (made + 1) * steps.Count / per)
                     {
-                        spoken.Add(Sentence(Chain(heard)));
-                        heard.Clear();
-                        // A new sentence does not refer back to the previous result.
-                        tell.Previous = null;
+                        if (heard.Count > 0)
+                        {
+                            spoken.Add(Sentence(Chain(heard)));
+                            heard.Clear();
+                            // A new sentence does not refer back to the previous result.
+                            tell.Previous = null;
+                        }
                         made++;
                     }
                 }

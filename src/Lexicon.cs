@@ -76,7 +76,7 @@ namespace Jalvolix
 
 \b(analy[sz]|utili[sz]ation|deform|displacement);analyses {S} structurally;analiza {S} estructuralmente;analyse;analizar;;3;
 \bassemble;assembles a model from {+S};ensambla un modelo con {+S};assemble;ensamblar;;3;
-\b(load|support)\b;sets loads or supports on {+S};define cargas o apoyos en {+S};set loads;definir cargas;;2;
+\b(load|support)\b(?! file);sets loads or supports on {+S};define cargas o apoyos en {+S};set loads;definir cargas;;2;
 \b(sun|radiation|shadow|daylight);analyses sun and light on {+S};analiza el sol y la luz sobre {+S};analyse sunlight;analizar soleamiento;;3;
 
 \b(bake|export|write|save);writes {S} out;exporta {S};export;exportar;;2;

@@ -63,5 +63,25 @@ namespace Jalvolix.Tests
             }
             finally { dialog.Close(); }
         }
+
+        [Fact]
+        public void ExplainingASelectionAgainReplacesItsScribblesAndNotes()
+        {
+            var document = Host.Fresh();
+            foreach (var obj in document.Objects) obj.Attributes.Selected = true;
+            Host.Toolbar.Items.Cast<ToolStripItem>().Single(i => i.Text == "Explain definition").PerformClick();
+            Application.DoEvents();
+            var dialog = Application.OpenForms.OfType<ExplainDialog>().Single();
+            try
+            {
+                foreach (var option in Modal.All<CheckBox>(dialog)) option.Checked = option.Text != "Group each part";
+                Modal.Click(dialog, "Apply to canvas");
+                var first = document.Objects.Where(ExplainCanvas.Ours).Select(o => o.GetType().Name).OrderBy(n => n).ToList();
+                Assert.Contains("GH_Panel", first);
+                Modal.Click(dialog, "Apply to canvas");
+                Assert.Equal(first, document.Objects.Where(ExplainCanvas.Ours).Select(o => o.GetType().Name).OrderBy(n => n));
+            }
+            finally { dialog.Close(); }
+        }
     }
 }
