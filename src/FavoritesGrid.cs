@@ -125,17 +125,18 @@ sealed class FavoritesGrid : Panel {
         Selection = cells.Count == 0 ? null : cells[0].Tag;
       }
       Arrange();
-      // SelectCell clears the picked group, so the together items are added after it and lit again
-      // with a second SelectionChanged.
+      // SelectCell clears the picked group, and so does focusing a cell, whose Enter selects it; so
+      // the together items that are shown are added after both and lit again with a second
+      // SelectionChanged.
       SelectCell(Selection);
+      if (focus && selected != null && !selected.Focused) selected.Focus();
       if (together != null) {
         foreach (var item in together) {
-          if (CellFor(item) != null && !picked.Contains(item)) picked.Add(item);
+          if (CellFor(item) is CellButton cell && cell.Shown && !picked.Contains(item)) picked.Add(item);
         }
         Relight();
         if (SelectionChanged != null) SelectionChanged(this, EventArgs.Empty);
       }
-      if (focus && selected != null && !selected.Focused) selected.Focus();
       // The scroll offset read before the rebuild is restored after Arrange, so the view does not
       // jump back to the top.
       AutoScrollPosition = new Point(0, scroll);

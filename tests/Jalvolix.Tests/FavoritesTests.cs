@@ -204,6 +204,25 @@ namespace Jalvolix.Tests
         }
 
         [Fact]
+        public void FavoritesMovedTogetherStayChosenTogetherWhereTheSearchShowsThem()
+        {
+            try
+            {
+                var grid = Shelved(out var items);
+                // The focus stays on the first of the two, and moves to the last after the drop.
+                grid.CellFor(items[0]).Focus();
+                grid.Toggle(items[1]);
+                Carry(grid, items[0], items[2], true);
+                Assert.Equal(new[] { "b1", "a1", "a2" }, Saved("Test grid B").Items.Select(i => i.Name));
+                Assert.Equal(new[] { items[0], items[1] }, grid.SelectedItems);
+
+                grid.Rebuild(ShelfRuntime.Shelf, "a2", items[1], items, null);
+                Assert.Equal(new[] { items[1] }, grid.SelectedItems);
+            }
+            finally { Clear("Test grid"); }
+        }
+
+        [Fact]
         public void ARangeSkipsHeadingsAndDeleteRemovesTheChosenFavoritesOrAnEmptySection()
         {
             try
