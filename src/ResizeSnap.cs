@@ -52,6 +52,7 @@ namespace Jalvolix {
                 patch.Invoke(instance, new object[] { setup, null, Activator.CreateInstance(method, new object[] { typeof(ResizeSnap).GetMethod("SetupPostfix") }), null, null });
                 patch.Invoke(instance, new object[] { solve, null, Activator.CreateInstance(method, new object[] { typeof(ResizeSnap).GetMethod("SolvePostfix") }), null, null });
                 harmony = instance;
+                Failure = null;
             }
             catch (Exception exception) {
                 // Exceptions thrown through reflection arrive wrapped, so the inner message is the
@@ -119,7 +120,7 @@ namespace Jalvolix {
 
             var low = minimum == null ? SizeF.Empty : (SizeF)minimum.GetValue(border);
             var high = maximum == null ? new SizeF(float.MaxValue, float.MaxValue) : (SizeF)maximum.GetValue(border);
-            var snapped = Snap(shape, ((GH_Border)border).Topology, session.Targets, settings, zoom, low, high, out guideX, out guideY);
+            var snapped = Snap(shape, ((GH_ResizeBorder)border).Topology, session.Targets, settings, zoom, low, high, out guideX, out guideY);
             // When nothing snapped, the shape and pivot are left exactly as Grasshopper solved
             // them.
             if (snapped == shape) { Watch(canvas); return; }

@@ -132,10 +132,12 @@ namespace Jalvolix
     {
       if (!Visible || anchor == null || !anchor.IsHandleCreated) return;
       Rectangle target = anchor.RectangleToScreen(anchor.ClientRectangle);
+      Rectangle work = Screen.FromControl(anchor).WorkingArea;
       // Keeps the side chosen in Present: a popup above the anchor stays above, otherwise it sits
-      // below.
+      // below; it stays inside the working area as Present placed it.
       int below = Top < target.Top ? target.Top - 1 - Height : target.Bottom + 1;
-      if (Left != target.Left || Top != below) Location = new Point(target.Left, below);
+      int x = Math.Max(work.Left, Math.Min(target.Left, work.Right - Width));
+      if (Left != x || Top != below) Location = new Point(x, below);
     }
 
     internal void Conceal()
@@ -237,7 +239,8 @@ namespace Jalvolix
 
     protected override void Dispose(bool disposing)
     {
-      if (disposing) bold.Dispose();
+      // A font given to a form is not disposed with it, so the regular one goes here as well.
+      if (disposing) { bold.Dispose(); Font.Dispose(); }
       base.Dispose(disposing);
     }
   }

@@ -16,26 +16,19 @@ namespace Grasshopper.GUI.Canvas
 {
     public enum GH_BorderTopology { None, Left, Right, Top, Bottom, TopLeft, TopRight, BottomLeft, BottomRight }
 
-    /// <summary>A part of an object's edge, named by the sides it touches.</summary>
-    public partial class GH_Border
-    {
-        public GH_Border(GH_BorderTopology topology) { Topology = topology; }
-
-        public GH_BorderTopology Topology { get; }
-    }
-
-    /// <summary>A border that resizes: grabbed once (Setup), then solved for each mouse position.</summary>
-    public partial class GH_ResizeBorder : GH_Border
+    /// <summary>A border that resizes, named by the sides it touches: grabbed once (Setup), then solved for each mouse position.</summary>
+    public partial class GH_ResizeBorder
     {
         RectangleF m_shape;
         PointF m_pivot, m_grab;
         SizeF m_limit_min, m_limit_max;
 
-        public GH_ResizeBorder(GH_BorderTopology topology, SizeF minimum, SizeF maximum) : base(topology)
+        public GH_ResizeBorder(GH_BorderTopology topology, SizeF minimum, SizeF maximum)
         {
-            MinimumSize = minimum; MaximumSize = maximum;
+            Topology = topology; MinimumSize = minimum; MaximumSize = maximum;
         }
 
+        public GH_BorderTopology Topology { get; }
         public SizeF MinimumSize { get; }
         public SizeF MaximumSize { get; }
 
