@@ -41,7 +41,7 @@ namespace Grasshopper.GUI.Canvas
         public static GH_ResizeBorder At(RectangleF box, PointF point, float zoom, SizeF minimum, SizeF maximum)
         {
             if (!box.Contains(point)) return null;
-            float margin = 6 / Math.Max(0.05f, zoom);
+            float margin = 6 / Math.Max(GH_Viewport.MinimumZoom, zoom);
             bool left = point.X - box.Left < margin, right = box.Right - point.X < margin;
             bool top = point.Y - box.Top < margin, bottom = box.Bottom - point.Y < margin;
             GH_BorderTopology topology =
@@ -144,7 +144,7 @@ namespace Grasshopper.GUI.Canvas.Interaction
             point = e.CanvasLocation;
             var document = sender.Document;
             if (document == null) return GH_ObjectResponse.Release;
-            int reach = (int)Math.Ceiling(10 / Math.Max(0.05f, sender.Viewport.Zoom));
+            int reach = (int)Math.Ceiling(10 / Math.Max(GH_Viewport.MinimumZoom, sender.Viewport.Zoom));
             var target = document.FindAttributeByGrip(point, false, !fromInput, fromInput, reach)?.DocObject as IGH_Param;
             if (target == null || target.Attributes.GetTopLevel == source.Attributes.GetTopLevel) return GH_ObjectResponse.Release;
             IGH_Param destination = fromInput ? source : target, upstream = fromInput ? target : source;
