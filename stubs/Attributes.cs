@@ -1,6 +1,7 @@
 // Stand-in for the host (Grasshopper / Rhino), written from Jalvolix's calls: not the real product.
 // Attributes: where an object sits on the canvas, its bounds, grips and how it is drawn.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using GH_IO.Serialization;
@@ -157,7 +158,7 @@ namespace Grasshopper.Kernel.Attributes
             var font = GH_FontServer.Standard;
             var inputs = Owner.Params.Input;
             var outputs = Owner.Params.Output;
-            float Column(System.Collections.Generic.List<IGH_Param> list) =>
+            float Column(List<IGH_Param> list) =>
                 list.Count == 0 ? 0 : Math.Max(14, list.Max(p => GH_FontServer.MeasureString(GH_Canvas.Shown(p), font).Width) + 2 * Pad);
             float inWidth = Column(inputs), outWidth = Column(outputs), body = BodyWidth;
             int rows = Math.Max(1, Math.Max(inputs.Count, outputs.Count));
@@ -177,7 +178,7 @@ namespace Grasshopper.Kernel.Attributes
             if (LayoutExpired) PerformLayout();
             var style = GH_Skin.StyleFor(Owner, Selected, false);
             GH_CapsuleRenderEngine.RenderCapsule(graphics, Bounds, style);
-            using (var line = new System.Drawing.Pen(Color.FromArgb(80, style.Edge)))
+            using (var line = new Pen(Color.FromArgb(80, style.Edge)))
             {
                 if (Owner.Params.Input.Count > 0) graphics.DrawLine(line, ContentBox.Left, Bounds.Top + 2, ContentBox.Left, Bounds.Bottom - 2);
                 if (Owner.Params.Output.Count > 0) graphics.DrawLine(line, ContentBox.Right, Bounds.Top + 2, ContentBox.Right, Bounds.Bottom - 2);
