@@ -51,7 +51,7 @@ namespace Grasshopper.Kernel.Components
         {
             foreach (var item in from.Items)
                 if (!to.Items.Any(i => i.Name == item.Name && i.Index == item.Index)) to.Items.Add(item);
-            foreach (GH_Chunk chunk in from.Chunks.Cast<GH_Chunk>())
+            foreach (GH_Chunk chunk in from.Chunks)
             {
                 var copy = (GH_Chunk)to.CreateChunk(chunk.Name, chunk.Index);
                 Copy(chunk, copy);
