@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Jalvolix.Tests
 {
-    /// <summary>J3, J4, J5: favourites saved from the canvas and the Favorites tab over the shelf.</summary>
+    /// <summary>Favourites saved from the canvas and the Favorites tab over the shelf.</summary>
     public class FavoritesTests
     {
         static T Find<T>(Control root, string accessibleName = null) where T : Control =>
