@@ -59,7 +59,7 @@ sealed class FavoritesGrid : Panel {
   }
 
   internal Control CellFor(object value) {
-    return value != null && pool.TryGetValue(value, out var cell) ? (Control)cell : null;
+    return value != null && pool.TryGetValue(value, out var cell) ? cell : null;
   }
 
   internal void Rebuild(ShelfLibrary library, string query, object selection, Func<ShelfItem, Image> icon) {
