@@ -325,14 +325,13 @@ sealed class FavoritesGrid : Panel {
       if (!dragged.Contains((ShelfItem)pressed)) dragged = new List<ShelfItem> { (ShelfItem)pressed };
       cell.Cursor = Cursors.SizeAll;
     }
-    Point local = content.PointToClient(cell.PointToScreen(at));
     // The strips at the top and bottom of the visible area scroll the content
     // while the press is held.
     Point window = PointToClient(cell.PointToScreen(at));
     if (window.Y < 24) AutoScrollPosition = new Point(0, Math.Max(0, -AutoScrollPosition.Y - 24));
     else if (window.Y > ClientSize.Height - 24) AutoScrollPosition = new Point(0, -AutoScrollPosition.Y + 24);
-    // The point is taken again after scrolling, because the content moved under the pointer.
-    local = content.PointToClient(cell.PointToScreen(at));
+    // The point is taken after scrolling, because the content moved under the pointer.
+    Point local = content.PointToClient(cell.PointToScreen(at));
     dropTarget = null;
     foreach (var probe in cells) {
       if (!probe.Bounds.Contains(local)) continue;
