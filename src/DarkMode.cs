@@ -772,7 +772,7 @@ namespace Jalvolix
 
                 // Each form is hooked only once. Being weakly keyed, the table lets closed forms
                 // be collected.
-                if (hooked.TryGetValue(form, out object seen) == false)
+                if (hooked.TryGetValue(form, out _) == false)
                 {
                     hooked.Add(form, null);
                     form.FormClosed += (_, __) => DarkChrome.Forget(form);
@@ -792,7 +792,7 @@ namespace Jalvolix
 
             static void Label(GH_Label label)
             {
-                if (hooked.TryGetValue(label, out object seen) == false)
+                if (hooked.TryGetValue(label, out _) == false)
                 {
                     hooked.Add(label, null);
                     label.MouseEnter += (_, __) =>
