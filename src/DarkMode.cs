@@ -256,7 +256,7 @@ namespace Jalvolix
             if (mode != "light" || store != null && store.Mode != "light") return;
             // Compare against the colour the dark skin puts in EXACTLY, so a
             // dark theme's own canvas is never taken for a stranded one.
-            if (GH_Skin.canvas_back.ToArgb() != CanvasBack.ToArgb()) return; // never left dark
+            if (GH_Skin.canvas_back.ToArgb() != DarkCanvasBack.ToArgb()) return; // never left dark
             if (store != null && store.LightSkin != null && !CopyLooksDark(store.LightSkin))
                 Restore(store.LightSkin);
             else
@@ -354,7 +354,7 @@ namespace Jalvolix
             Palette(GH_Skin.palette_error_selected, 125, 155, 0, 0, 50, 0, 255, 255, 255);
         }
 
-        static readonly Color CanvasBack = Color.FromArgb(44, 44, 46);
+        static readonly Color DarkCanvasBack = Color.FromArgb(44, 44, 46);
 
         // Recolours the live skin for the canvas, wires and capsules,
         // whose selected states keep the bright green signature.
@@ -364,7 +364,7 @@ namespace Jalvolix
             RestoreDefaults();
             // Heal and Start compare against this exact colour, so it must remain the dark canvas
             // value.
-            GH_Skin.canvas_back = CanvasBack;
+            GH_Skin.canvas_back = DarkCanvasBack;
             GH_Skin.canvas_edge = Color.FromArgb(18, 18, 20);
             GH_Skin.canvas_grid = Color.FromArgb(26, 255, 255, 255);
             GH_Skin.canvas_shade = Color.FromArgb(110, 0, 0, 0); // drop shadow kept
