@@ -431,12 +431,12 @@ namespace Jalvolix
                 if (harmony != null) return;
                 var assembly = WireStyles.HarmonyAssembly();
 
-                Type runtime = assembly.GetType("HarmonyLib.Harmony", true);
+                Type harmonyType = assembly.GetType("HarmonyLib.Harmony", true);
                 Type hookType = assembly.GetType("HarmonyLib.HarmonyMethod", true);
-                object library = Activator.CreateInstance(runtime, "org.jalvolix.dark");
+                object instance = Activator.CreateInstance(harmonyType, "org.jalvolix.dark");
                 // The five-argument Patch overload is taken by reflection, with the prefix and
                 // postfix hook objects and nulls for the rest.
-                MethodInfo patch = runtime.GetMethods().Single(m => m.Name == "Patch"
+                MethodInfo patch = harmonyType.GetMethods().Single(m => m.Name == "Patch"
                     && m.GetParameters().Length == 5);
 
                 Func<string, object> hook =
@@ -448,48 +448,48 @@ namespace Jalvolix
                                  | BindingFlags.Public | BindingFlags.NonPublic;
 
                 // The toolbar tabs.
-                Try(patch, library, grasshopper.GetType("Grasshopper.GUI.Ribbon.GH_RibbonTab"),
+                Try(patch, instance, grasshopper.GetType("Grasshopper.GUI.Ribbon.GH_RibbonTab"),
                     "DrawTabGrip", null, any,
                     hook("TabPrefix"), hook("TabPostfix"));
 
                 // The tab icons: RenderIcon is a static GH_GraphicsUtil method.
-                Try(patch, library, typeof(GH_GraphicsUtil), "RenderIcon",
+                Try(patch, instance, typeof(GH_GraphicsUtil), "RenderIcon",
                     new[] { typeof(Graphics), typeof(RectangleF), typeof(Image) }, any,
                     hook("TabIconPrefix"), null);
 
 
                 // The halo under a ribbon item's glyph, the capsule icons
                 // and the no-document hint.
-                Try(patch, library, grasshopper.GetType("Grasshopper.GUI.Ribbon.GH_RibbonItem"),
+                Try(patch, instance, grasshopper.GetType("Grasshopper.GUI.Ribbon.GH_RibbonItem"),
                     "RenderItem", new[] { typeof(Graphics) }, any,
                     hook("RibbonItemPrefix"), null);
-                Try(patch, library, typeof(GH_CapsuleRenderEngine), "RenderIcon",
+                Try(patch, instance, typeof(GH_CapsuleRenderEngine), "RenderIcon",
                     new[] { typeof(Graphics), typeof(Image), typeof(RectangleF), typeof(int), typeof(int) }, any,
                     hook("CapsuleIconPrefix"), null);
-                Try(patch, library, typeof(GH_Painter), "DrawNoDocumentMessage",
+                Try(patch, instance, typeof(GH_Painter), "DrawNoDocumentMessage",
                     Type.EmptyTypes, any,
                     hook("NoDocumentPrefix"), null);
 
                 Type notes = typeof(GH_ScribbleAttributes);
-                Try(patch, library, notes, "DrawScribbleText",
+                Try(patch, instance, notes, "DrawScribbleText",
                     new[] { typeof(Graphics), typeof(float) }, any,
                     hook("ScribbleTextPrefix"), null);
-                Try(patch, library, notes, "DrawScribbleBox",
+                Try(patch, instance, notes, "DrawScribbleBox",
                     new[] { typeof(Graphics), typeof(float) }, any,
                     hook("ScribbleBoxPrefix"), null);
 
                 // The popups Grasshopper opens, dressed as they load.
                 var opens = new[] { typeof(object), typeof(EventArgs) };
-                Try(patch, library, grasshopper.GetType("Grasshopper.GUI.Ribbon.GH_RibbonDropdown"),
+                Try(patch, instance, grasshopper.GetType("Grasshopper.GUI.Ribbon.GH_RibbonDropdown"),
                     "GH_RibbonPanelDropdown_Load", opens, any,
                     null, hook("LoadedPostfix"));
-                Try(patch, library, grasshopper.GetType("Grasshopper.GUI.Canvas.GH_PopupSearchDialog"),
+                Try(patch, instance, grasshopper.GetType("Grasshopper.GUI.Canvas.GH_PopupSearchDialog"),
                     "GH_PopupSearchDialog_Load", opens, any,
                     null, hook("LoadedPostfix"));
 
                 // The instance is stored only after every target has been tried, since each Try
                 // reports its own failures and does not throw.
-                harmony = library;
+                harmony = instance;
             }
 
             static void Try(MethodInfo patch, object harmony, Type owner, string name,
