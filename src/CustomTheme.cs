@@ -77,7 +77,7 @@ namespace Jalvolix
         {
             // Every call parses all the lines again.
             Color colour;
-            return Colours(lines).TryGetValue(key, out colour) ? colour : (Color?)null;
+            return Colours(lines).TryGetValue(key, out colour) ? colour : null;
         }
 
         public static bool HasColours(string[] lines)
