@@ -362,7 +362,7 @@ namespace Jalvolix
         {
             // The host's own values first, so dark never keeps a custom theme's where it sets none.
             RestoreDefaults();
-            // Heal and Start compare against this exact colour, so it must remain the dark canvas
+            // Heal compares against this exact colour, so it must remain the dark canvas
             // value.
             GH_Skin.canvas_back = DarkCanvasBack;
             GH_Skin.canvas_edge = Color.FromArgb(18, 18, 20);
