@@ -265,18 +265,18 @@ namespace Jalvolix
             {
                 // Each nearby port's height against its anchor; a port snap takes over the
                 // vertical axis.
-                float px = 1f, py = 0f;
-                float? gpx = null;
-                int k = None;
+                float portBest = 1f, portDy = 0f;
+                float? portGuide = null;
+                int portKind = None;
 
                 // Pairs up to the shorter list; unmatched ports or anchors are ignored.
                 for (int i = 0; i < ports.Count && i < anchors.Count; i++)
                     if (Nearby(moving, new RectangleF(ports[i], SizeF.Empty), radius))
                         Consider(anchors[i], ports[i].Y, Port,
-                                 settings.Wires.Strength / zoom, ref px, ref py, ref gpx, ref k);
+                                 settings.Wires.Strength / zoom, ref portBest, ref portDy, ref portGuide, ref portKind);
 
                 // A port snap replaces any vertical edge or centre snap, closer or not.
-                if (gpx != null) { dy = py; guideY = gpx; kindY = Port; }
+                if (portGuide != null) { dy = portDy; guideY = portGuide; kindY = Port; }
             }
 
             return new PointF(dx, dy);
