@@ -133,25 +133,25 @@ namespace Jalvolix
             {
                 // Ports reach further than edges and centres: the middle column against a
                 // port's X, anchorY against a port's Y.
-                float px = 1f, py = 1f;
+                float portBestX = 1f, portBestY = 1f;
                 // Ports keep their own running best so they compete only with each other; the
                 // result then replaces the edge and centre result rather than racing it.
-                float ppx = 0f, ppy = 0f;
-                float? gpx = null, gpy = null; int kpx = None, kpy = None;
+                float portDx = 0f, portDy = 0f;
+                float? portGuideX = null, portGuideY = null; int portKindX = None, portKindY = None;
 
                 foreach (PointF p in ports)
                 {
                     // The wider reach still normalises to 0..1: with tolerance 5, reach is 20, and
                     // a port 12 away scores 0.6.
-                    Consider(movingXM, p.X, Port, tolerance * PortReach, ref px, ref ppx, ref gpx, ref kpx);
-                    Consider(anchorY,  p.Y, Port, tolerance * PortReach, ref py, ref ppy, ref gpy, ref kpy);
+                    Consider(movingXM, p.X, Port, tolerance * PortReach, ref portBestX, ref portDx, ref portGuideX, ref portKindX);
+                    Consider(anchorY,  p.Y, Port, tolerance * PortReach, ref portBestY, ref portDy, ref portGuideY, ref portKindY);
                 }
 
                 // Port guides win over child-object guides on the same axis: the point of the
                 // request is that ports line up, not just that something nearby does.
-                if (gpx != null) { dx = ppx; guideX = gpx; kindX = kpx; }
+                if (portGuideX != null) { dx = portDx; guideX = portGuideX; kindX = portKindX; }
                 // Applied even when an edge or centre on this axis was closer in absolute terms.
-                if (gpy != null) { dy = ppy; guideY = gpy; kindY = kpy; }
+                if (portGuideY != null) { dy = portDy; guideY = portGuideY; kindY = portKindY; }
             }
 
             return new PointF(dx, dy);
