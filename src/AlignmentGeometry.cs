@@ -287,11 +287,11 @@ namespace Jalvolix
         {
             // Horizontal separation, zero when the rectangles overlap in X: a right edge at 100
             // and a left edge at 103 give 3.
-            float gap = Math.Max(0f, Math.Max(a.Left - b.Right, b.Left - a.Right));
-            float height = Math.Max(0f, Math.Max(a.Top - b.Bottom, b.Top - a.Bottom));
+            float gapX = Math.Max(0f, Math.Max(a.Left - b.Right, b.Left - a.Right));
+            float gapY = Math.Max(0f, Math.Max(a.Top - b.Bottom, b.Top - a.Bottom));
             // Squared to skip the root and inclusive: gaps of 3 and 4 are 5 apart, which a radius
             // of 5 accepts.
-            return gap * gap + height * height <= radius * radius;
+            return gapX * gapX + gapY * gapY <= radius * radius;
         }
     }
 }
