@@ -228,8 +228,7 @@ namespace Jalvolix {
                 return;
             }
             if (guideX == null && guideY == null) return;
-            var guide = SnapState.Settings.Edges;
-            Guides(sender, guide, guideX, guideY);
+            Guides(sender, SnapState.Settings.Edges, guideX, guideY);
         }
 
         /// <summary>
