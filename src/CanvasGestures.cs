@@ -201,9 +201,9 @@ namespace Jalvolix
             var grasshopperMoved = CanvasOperations.ExpandSelection(canvas.Document);
             if (grasshopperMoved.Count == 0) return;
 
-            var grip = new GH_CanvasMouseEvent(canvas.Viewport, e);
+            var press = new GH_CanvasMouseEvent(canvas.Viewport, e);
 
-            var hit = canvas.Document.FindAttribute(grip.CanvasLocation, true);
+            var hit = canvas.Document.FindAttribute(press.CanvasLocation, true);
             // The press must land on something being moved, judged by its top-level object.
             if (hit is null || !grasshopperMoved.Contains(hit.GetTopLevel.DocObject.InstanceGuid)) return;
             // Groups follow their own toggle and components the main one; holding Shift goes on
@@ -212,7 +212,7 @@ namespace Jalvolix
 
             // Replace Grasshopper's drag with the aligning one.
             canvas.ActiveInteraction = null;
-            canvas.ActiveInteraction = new AlignInteraction(canvas, grip, grasshopperMoved);
+            canvas.ActiveInteraction = new AlignInteraction(canvas, press, grasshopperMoved);
         }
 
         /// <summary>Unhook from the canvas and its document.</summary>
