@@ -131,9 +131,9 @@ namespace Jalvolix {
             var moved = after[s]; moved.Offset(by, 0);
             foreach (int o in placed) {
                 if (o == s) continue;
-                var whole = after[o]; whole.Offset(shift[o], 0);
+                var other = after[o]; other.Offset(shift[o], 0);
                 // Overlaps that already existed before the move are tolerated.
-                if (Overlap(moved, whole) && !Overlap(before[s], before[o])) return false;
+                if (Overlap(moved, other) && !Overlap(before[s], before[o])) return false;
             }
             return true;
         }
