@@ -536,12 +536,12 @@ namespace Jalvolix
                 }
                 told = bySentence;
                 omitted = 0;
-                if (told.Count > 8)
+                if (told.Count > MaxSteps)
                 {
                     // Among steps of equal weight, the earlier ones win. The kept steps then keep
                     // their original order.
-                    var shown = new HashSet<int>(told.Select((s, i) => new { s, i }).OrderByDescending(x => logic.FactOf(x.s).Weight).ThenBy(x => x.i).Take(8).Select(x => x.s));
-                    omitted = told.Count - 8;
+                    var shown = new HashSet<int>(told.Select((s, i) => new { s, i }).OrderByDescending(x => logic.FactOf(x.s).Weight).ThenBy(x => x.i).Take(MaxSteps).Select(x => x.s));
+                    omitted = told.Count - MaxSteps;
                     told = told.Where(shown.Contains).ToList();
                 }
                 return told;
