@@ -653,13 +653,13 @@ namespace Jalvolix
             {
                 var node = graph.Nodes[o];
                 string name = Clean(node.NickName);
-                string gesture = node.Named && name.Length > 0 ? "«" + name + "»" : null;
+                string quoted = node.Named && name.Length > 0 ? "«" + name + "»" : null;
                 string phrase = Short(node.Value, 24);
                 // A title uses the given name alone, without the value.
-                if (title) return gesture ?? phrase ?? KindWord(node.Kind, 1);
+                if (title) return quoted ?? phrase ?? KindWord(node.Kind, 1);
                 // The given name comes first, followed by the current value.
-                if (gesture != null && phrase != null) return gesture + " (" + phrase + ")";
-                return gesture ?? phrase ?? KindWord(node.Kind, 1);
+                if (quoted != null && phrase != null) return quoted + " (" + phrase + ")";
+                return quoted ?? phrase ?? KindWord(node.Kind, 1);
             }
 
             string KindWord(string kind, int count)
