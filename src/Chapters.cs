@@ -160,12 +160,12 @@ namespace Jalvolix
                     // A small chapter with no data links to other chapters stays as it is.
                     if (votes.Count == 0) { continue; }
                     // The host is the chapter with the most links, and on a tie the smaller one.
-                    var host2 = votes.OrderByDescending(w => w.Value).ThenBy(w => w.Key.Count).First().Key;
+                    var chosen = votes.OrderByDescending(w => w.Value).ThenBy(w => w.Key.Count).First().Key;
                     // The merge happens only if the result stays at 18 or fewer, unless this is
                     // the only neighbour, in which case it merges regardless of size.
-                    if (host2.Count + part.Count <= 18 || votes.Count <= 1)
+                    if (chosen.Count + part.Count <= 18 || votes.Count <= 1)
                     {
-                        host2.AddRange(part);
+                        chosen.AddRange(part);
                         parts.Remove(part);
                         merged = true;
                         // The parts list and the node-to-chapter map were just changed, so the
