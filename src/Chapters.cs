@@ -360,7 +360,6 @@ namespace Jalvolix
                 }
                 // Nothing moved on this level, so contracting would rebuild the same graph.
                 if (!moved) { break; }
-                // Nothing moved on this level: contracting would rebuild the same graph.
 
                 // Contract: each community becomes a node; carry its member lists up with it.
                 var remap = new Dictionary<int, int>();
