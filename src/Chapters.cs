@@ -199,7 +199,7 @@ namespace Jalvolix
         /// The affinities that feed the community search.
         ///
         /// * DATA      — one node's output feeds another's input.
-        /// * POOL      — the same <c>Text Pool</c> segment instantiated in two or
+        /// * POOL      — the same script text held in two or
         ///   more nodes is ONE editable content. Pool ties are strong: they come
         ///   from a fact, not from a guess.
         /// * SPATIAL   — an attraction that decays exponentially with distance, with
