@@ -26,7 +26,7 @@ namespace Jalvolix
         public sealed class Noun
         {
             /// <summary>
-            /// These forms carry the article, used inside a phrase.
+            /// These forms carry no article; a phrase adds one where it needs it.
             /// </summary>
             public string EnOne, EnMany, EsOne, EsMany;   // forms in a phrase: "the curves"
             public string EnBare, EsBare;                 // bare forms in a sentence
