@@ -286,9 +286,9 @@ namespace Jalvolix
                 var order = Flow(count, after, before, k => parts[k].Bounds);
                 var number = new int[count];
                 for (int k = 0; k < order.Count; k++) number[order[k]] = k;
-                var renamed = order.Select(k => parts[k]).ToList();
+                var reordered = order.Select(k => parts[k]).ToList();
                 parts.Clear();
-                parts.AddRange(renamed);
+                parts.AddRange(reordered);
                 // Node indices are remapped to the new chapter numbers. This must happen before
                 // OwnGroup runs below, because OwnGroup compares part[i] with the new index k.
                 for (int i = 0; i < n; i++) if (part[i] >= 0) part[i] = number[part[i]];
