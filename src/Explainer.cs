@@ -163,17 +163,15 @@ namespace Jalvolix
 
                     // The item joins the nearest chapter it is tied to, if that chapter is close enough.
                     int best = -1;
-                    // This local name shadows the field. The field, written as this.near, is the
-                    // distance threshold, while this local tracks the best gap found so far.
-                    double near = Double.MaxValue;
+                    double closest = Double.MaxValue;
                     foreach (int k in around)
                     {
                         double gap = GapTo(i, parts[k]);
-                        if (gap < near) { near = gap; best = k; }
+                        if (gap < closest) { closest = gap; best = k; }
                     }
                     // A viewer or note that ties to no chapter close enough is dropped from the
                     // account. A loose input is kept aside so it can be clustered below.
-                    if (best >= 0 && near <= this.near) { part[i] = best; parts[best].Add(i); }
+                    if (best >= 0 && closest <= near) { part[i] = best; parts[best].Add(i); }
                     else if (role[i] == Role.Input) gathered.Add(i);
                 }
 
