@@ -783,11 +783,11 @@ namespace Jalvolix
                     // item.
                     bool one = group.Count() == 1 && node.Count == 1;
                     // The English article depends only on whether the first letter is a vowel.
-                    string plural = one ? (es ? (noun.Feminine ? "una " : "un ") + noun.EsOne : (("aeiou".IndexOf(char.ToLowerInvariant(noun.EnOne[0])) >= 0 ? "an " : "a ")) + noun.EnOne)
+                    string phrase = one ? (es ? (noun.Feminine ? "una " : "un ") + noun.EsOne : (("aeiou".IndexOf(char.ToLowerInvariant(noun.EnOne[0])) >= 0 ? "an " : "a ")) + noun.EnOne)
                         : Plural(key);
-                    string said = node.Referenced ? plural + T(" from Rhino", " de Rhino")
-                        : node.Internalised ? (es ? plural + (one ? (noun.Feminine ? " internalizada" : " internalizado") : (noun.Feminine ? " internalizadas" : " internalizados")) : (one ? "an internalised " + noun.EnOne : "internalised " + plural))
-                        : plural;
+                    string said = node.Referenced ? phrase + T(" from Rhino", " de Rhino")
+                        : node.Internalised ? (es ? phrase + (one ? (noun.Feminine ? " internalizada" : " internalizado") : (noun.Feminine ? " internalizadas" : " internalizados")) : (one ? "an internalised " + noun.EnOne : "internalised " + phrase))
+                        : phrase;
                     inputs.Add(said + Names(group.ToList()));
                 }
                 return inputs;
