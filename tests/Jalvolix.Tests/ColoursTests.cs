@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Jalvolix.Tests
 {
-    /// <summary>J7: the Colours tab, opened from the toolbar, working on the library and the canvas.</summary>
+    /// <summary>The Colours tab, opened from the toolbar, working on the library and the canvas.</summary>
     public class ColoursTabTests
     {
         static ColoursPage Open(int view)
@@ -93,7 +93,7 @@ namespace Jalvolix.Tests
         }
     }
 
-    /// <summary>J6: the colour entries of a canvas object's own context menu.</summary>
+    /// <summary>The colour entries of a canvas object's own context menu.</summary>
     public class ColourMenuTests
     {
         [Fact]
