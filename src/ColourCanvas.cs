@@ -165,9 +165,9 @@ namespace Jalvolix
         {
             if (colours.Count <= MostColours) return colours;
             var thinned = new List<Color>();
-            // Picks 64 evenly spaced items, always including the first and last. The 63.0 is
-            // MostColours - 1. With 127 colours, item i is taken from index 2i.
-            for (int i = 0; i < MostColours; i++) thinned.Add(colours[(int)Math.Round(i * (colours.Count - 1) / 63.0)]);
+            // Picks MostColours evenly spaced items, always including the first and last. With 127
+            // colours, item i is taken from index 2i.
+            for (int i = 0; i < MostColours; i++) thinned.Add(colours[(int)Math.Round(i * (colours.Count - 1) / (MostColours - 1.0))]);
             return thinned;
         }
 
