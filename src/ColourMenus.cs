@@ -155,10 +155,8 @@ namespace Jalvolix
             Grasshopper.Kernel.GH_Document doc, Grasshopper.Kernel.IGH_DocumentObject clicked)
         {
             var menu = new System.Windows.Forms.ToolStripMenuItem("Jalvolix colours", Brand.Colours);
-            foreach (var colour in ColourBook.Library.Colours)
+            foreach (var entry in ColourBook.Library.Colours)
             {
-                // Copied into a local so each menu item's delegate captures its own entry.
-                var entry = colour;
                 menu.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(entry.Name, ColourImages.Swatch(entry.Colour),
                     delegate { Ui.Safe(() => ColourCanvas.ApplyColour(doc, Targets(doc, clicked, ColourCanvas.IsColourable), entry.Colour)); }));
             }
@@ -193,9 +191,8 @@ namespace Jalvolix
             Grasshopper.Kernel.GH_Document doc, Grasshopper.Kernel.IGH_DocumentObject clicked)
         {
             var menu = new System.Windows.Forms.ToolStripMenuItem("Jalvolix gradients", Brand.Colours);
-            foreach (var entry in ColourBook.Library.Gradients)
+            foreach (var gradient in ColourBook.Library.Gradients)
             {
-                var gradient = entry;
                 var item = new System.Windows.Forms.ToolStripMenuItem(gradient.Title, ColourImages.Strip(gradient),
                     delegate { Ui.Safe(() => ColourCanvas.ApplyGradient(doc, Targets(doc, clicked, ColourCanvas.TakesGradient), gradient, 0)); });
                 // Scaling is turned off so the gradient strip image keeps its own width rather
