@@ -72,8 +72,8 @@ namespace Jalvolix {
       if (gradient == null || p.Y < Bar.Bottom) return null;
       GradientStop stop = null;
       // Picks the nearest stop within 10 pixels; on a tie the later one in the list wins.
-      int worst = 10;
-      foreach (var s in gradient.Stops) { int d = Math.Abs(X(s.Position) - p.X); if (d <= worst) { worst = d; stop = s; } }
+      int nearest = 10;
+      foreach (var s in gradient.Stops) { int d = Math.Abs(X(s.Position) - p.X); if (d <= nearest) { nearest = d; stop = s; } }
       return stop;
     }
 
