@@ -55,10 +55,10 @@ namespace Jalvolix {
         pickRow.Controls.Add(preview); pickRow.Controls.Add(hex); pickRow.Controls.Add(pick);
         form.Controls.Add(new Label { Text = "Colour", AutoSize = true, Margin = new Padding(0, 10, 0, 0) }, 0, row);
         form.Controls.Add(pickRow, 1, row++);
-        var op = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
-        op.Controls.Add(opacity); op.Controls.Add(new Label { Text = "%", AutoSize = true, Margin = new Padding(4, 6, 0, 0) });
+        var opacityRow = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
+        opacityRow.Controls.Add(opacity); opacityRow.Controls.Add(new Label { Text = "%", AutoSize = true, Margin = new Padding(4, 6, 0, 0) });
         form.Controls.Add(new Label { Text = "Opacity", AutoSize = true, Margin = new Padding(0, 6, 0, 0) }, 0, row);
-        form.Controls.Add(op, 1, row);
+        form.Controls.Add(opacityRow, 1, row);
 
         var ok = Ui.Button("OK", () => dialog.DialogResult = DialogResult.OK, true);
         var no = Ui.Button("Cancel", () => dialog.DialogResult = DialogResult.Cancel);
