@@ -28,10 +28,10 @@ namespace Jalvolix
             try
             {
                 Assembly harmonyAssembly = WireStyles.HarmonyAssembly();
-                Type tool = harmonyAssembly.GetType("HarmonyLib.Harmony", true);
+                Type harmonyType = harmonyAssembly.GetType("HarmonyLib.Harmony", true);
                 // Harmony is reached only through reflection, so this class compiles without a
                 // reference to it; the assembly comes from WireStyles.HarmonyAssembly.
-                object instance = Activator.CreateInstance(tool, "org.jalvolix.colours");
+                object instance = Activator.CreateInstance(harmonyType, "org.jalvolix.colours");
                 // GetMethod finds MenuPostfix only while it stays public and static; renaming or
                 // hiding it makes patch creation fail inside the catch.
                 MethodInfo postfix = typeof(ColourMenus).GetMethod("MenuPostfix");
@@ -39,7 +39,7 @@ namespace Jalvolix
 
                 // Single throws if the loaded Harmony has no Patch overload with five parameters,
                 // or more than one, which ends up as the recorded Failure.
-                MethodInfo patchMethod = tool.GetMethods().Single(m => m.Name == "Patch" && m.GetParameters().Length == 5);
+                MethodInfo patchMethod = harmonyType.GetMethods().Single(m => m.Name == "Patch" && m.GetParameters().Length == 5);
 
                 // Only the AppendMenuItems overload taking a ToolStripDropDown is patched; types
                 // lacking it are dropped by the null filter.
