@@ -124,7 +124,7 @@ namespace Jalvolix {
       Controls.Add(middle); Controls.Add(help); Controls.Add(naming); Controls.Add(bar);
 
       // Start from what's already on the clipboard, if it holds colours.
-      try { if (Clipboard.ContainsText()) { string said = Clipboard.GetText(); if (ColourText.Parse(said).Count > 0) text.Text = said; } } catch { }
+      try { if (Clipboard.ContainsText()) { string copied = Clipboard.GetText(); if (ColourText.Parse(copied).Count > 0) text.Text = copied; } } catch { }
       Shown += delegate { text.Focus(); };
     }
   }
