@@ -103,11 +103,11 @@ namespace Jalvolix
       {
         int line = rows.RowCount++;
         rows.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-        var color = new Panel { Height = 1,
+        var rule = new Panel { Height = 1,
           BackColor = Ui.Line, Anchor = AnchorStyles.Left | AnchorStyles.Right,
           Margin = new Padding(0, 10, 0, 6) };
-        rows.Controls.Add(color, 0, line);
-        rows.SetColumnSpan(color, 2);
+        rows.Controls.Add(rule, 0, line);
+        rows.SetColumnSpan(rule, 2);
       }
       Row(text, control, true);
     }
