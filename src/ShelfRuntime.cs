@@ -20,7 +20,7 @@ namespace Jalvolix
         private static bool initialized;
         private static ToolStrip toolbar;
         private static ToolStripButton viewButton;
-        private static ToolStripButton theme;
+        private static ToolStripButton themeButton;
 
         /// <summary>
         /// The per-user folder that holds the settings, the shelf and the colour library; the
@@ -158,7 +158,7 @@ namespace Jalvolix
             Button(Brand.Options, "Options", () => OpenOptions(editor));
             fullNamesButton = Button(Brand.FullNames, "Draw full names", SwitchNames);
             Button(Brand.Explain, "Explain definition", () => new ExplainDialog(Instances.ActiveCanvas, Settings, SaveToolboxSettings).Show(editor));
-            theme = Button(Brand.Sun, "Light or dark", () => UseTheme(DarkMode.On ? ThemeModes.Light : ThemeModes.Dark));
+            themeButton = Button(Brand.Sun, "Light or dark", () => UseTheme(DarkMode.On ? ThemeModes.Light : ThemeModes.Dark));
             // Docking runs from the back of the z-order: just in front of the menu, the toolbar
             // docks right under it.
             editor.Controls.Add(toolbar);
@@ -191,7 +191,7 @@ namespace Jalvolix
         internal static void RefreshToolbar()
         {
             if (cutButton != null) cutButton.Checked = Settings.CutWires;
-            if (theme != null) theme.Tag = DarkMode.On ? Brand.Moon : Brand.Sun;
+            if (themeButton != null) themeButton.Tag = DarkMode.On ? Brand.Moon : Brand.Sun;
             if (fullNamesButton != null) fullNamesButton.Checked = FullNames.On;
             options?.ShowCutWires();
             // Brand draws every icon again for dark material, so the whole set follows the mode.
