@@ -32,7 +32,7 @@ namespace Jalvolix
         /// switching back puts the places back only while the document still reads the same.
         /// </summary>
         private static Dictionary<Guid, PointF> previous;
-        private static string left;
+        private static string stateAfter;
 
         internal static bool On => CentralSettings.CanvasFullNames;
 
@@ -56,7 +56,7 @@ namespace Jalvolix
                 Members = g.ObjectsRecursive().Select(m => objects.IndexOf(m)).Where(i => i >= 0).ToArray(),
             }).ToList();
             var places = objects.ToDictionary(o => o.InstanceGuid, o => o.Attributes.Pivot);
-            var back = previous != null && left == State(document) ? previous : null;
+            var back = previous != null && stateAfter == State(document) ? previous : null;
             // The host only redraws on the switch, so the boxes are laid out again here, from the
             // name they show now, before their new sizes are read.
             CentralSettings.CanvasFullNames = !On;
@@ -78,7 +78,7 @@ namespace Jalvolix
             }
             document.UndoUtil.RecordEvent(record);
             previous = places;
-            left = State(document);
+            stateAfter = State(document);
             canvas.Invalidate();
         }
 
