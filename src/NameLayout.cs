@@ -30,9 +30,9 @@ namespace Jalvolix
             var order = Enumerable.Range(0, n).OrderBy(i => Centre(before[i])).ThenBy(i => before[i].Top).ThenBy(i => i).ToArray();
             var rank = new int[n];
             for (int i = 0; i < n; i++) rank[order[i]] = i;
-            var start = new double[n];
+            var rightmost = new double[n];
             for (int i = 0; i < n; i++)
-                start[i] = Math.Max(i == 0 ? double.NegativeInfinity : start[i-1], before[order[i]].Right);
+                rightmost[i] = Math.Max(i == 0 ? double.NegativeInfinity : rightmost[i-1], before[order[i]].Right);
             var constraints = new Dictionary<long, Edge>();
             var solvedLinks = new Dictionary<long, Link>();
             var compactedLinks = new List<Link>();
@@ -101,7 +101,7 @@ namespace Jalvolix
                     if (pi == 0) break;
                     // Stop once boxes already passed hide every row of the current box from all
                     // boxes further left.
-                    if (Covered(blockers, after[current].Top, after[current].Bottom, start[pi - 1])) break;
+                    if (Covered(blockers, after[current].Top, after[current].Bottom, rightmost[pi - 1])) break;
                 }
             }
             if (groups != null) for (int ai = 0; ai < groups.Count; ai++) for (int bi = ai + 1; bi < groups.Count; bi++) {
