@@ -70,7 +70,7 @@ namespace Jalvolix
                         basic + (preserveGaps ? Math.Min(spacing,gap) : spacing)));
                     solvedLinks[(long)a * n + b] = new Link{A=a,B=b,
                         Distance=Math.Max(Math.Min(distance,1),basic +
-                        (preserveGaps ? gap : Math.Max((double)spacing,gap))),
+                        (preserveGaps ? gap : Math.Max(spacing,gap))),
                         Gap=Gap(before[a],before[b])};
                 }
             }
@@ -90,7 +90,7 @@ namespace Jalvolix
                         // spacing unless gaps are being preserved.
                         var left = before[current].Left - before[obstacle].Right;
                         add(obstacle,current,(after[obstacle].Width+after[current].Width) * .5 +
-                            (left < 0 && !preserveGaps ? spacing : Math.Min((double)spacing,left)));
+                            (left < 0 && !preserveGaps ? spacing : Math.Min(spacing,left)));
                         if (!preserveGaps && left >= 0 && left <= reach)
                             compactedLinks.Add(new Link { A = obstacle, B = current, Spatial = true,
                                 Distance = (after[obstacle].Width + after[current].Width) *.5 + left, Gap = left });
