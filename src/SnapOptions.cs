@@ -173,7 +173,8 @@ namespace Jalvolix
       Group(title, enable);
       // Range 0..150 matches SnapGuideSettings.MaxStrength, so a value from the spinner is never
       // clamped again by Validate.
-      var strength = Number((decimal)guide.Strength, 0, 150, 0, v => guide.Strength = v);
+      var strength = Number((decimal)guide.Strength, 0, (decimal)SnapGuideSettings.MaxStrength, 0,
+        v => guide.Strength = v);
       strength.AccessibleName = title + " snap strength (px)";
       enable.AccessibleName = title;
       Row("Snap strength (px)", strength);
@@ -259,15 +260,15 @@ namespace Jalvolix
       Group("Snapping", defaults);
       Group("Snap components", Toggle("Enabled", settings.SnapAlign,
         v => settings.SnapAlign = v));
-      Row("Search radius (px)", Number((decimal)settings.Snapping.Radius, 0, 10000, 0,
-        v => settings.Snapping.Radius = v));
+      Row("Search radius (px)", Number((decimal)settings.Snapping.Radius, 0,
+        (decimal)SnapSettings.MaxRadius, 0, v => settings.Snapping.Radius = v));
       Section("Component edges", settings.Snapping.Edges);
       Section("Component centers", settings.Snapping.Centers);
       Section("Connected wires", settings.Snapping.Wires);
       Group("Snap groups to groups", Toggle("Enabled", settings.Snapping.Groups.Enabled,
         v => settings.Snapping.Groups.Enabled = v));
-      Row("Group search radius (px)", Number((decimal)settings.Snapping.Groups.Radius, 0, 10000, 0,
-        v => settings.Snapping.Groups.Radius = v));
+      Row("Group search radius (px)", Number((decimal)settings.Snapping.Groups.Radius, 0,
+        (decimal)SnapSettings.MaxRadius, 0, v => settings.Snapping.Groups.Radius = v));
       Section("Group edges", settings.Snapping.Groups.Edges);
       Section("Group center axes", settings.Snapping.Groups.Centers);
       Group("Favorites", Toggle("Open on wire release", settings.WireRelease,

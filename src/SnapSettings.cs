@@ -66,7 +66,7 @@ namespace Jalvolix
 
     internal void Validate()
     {
-      Radius = SnapSettings.Clamp(Radius, 0, 10000, 600);
+      Radius = SnapSettings.Clamp(Radius, 0, SnapSettings.MaxRadius, 600);
       var defaults = new GroupSnapSettings();
       if (Edges == null) Edges = defaults.Edges;
       if (Centers == null) Centers = defaults.Centers;
