@@ -80,7 +80,7 @@ namespace Jalvolix
       {
         return picture;
       }
-      int kind = Array.IndexOf(Brand.drawn, picture);
+      int kind = Array.IndexOf(drawn, picture);
       // Only bitmaps that came out of the light cache are recognised, and the lookup is by
       // reference. Any other bitmap comes back unchanged even in dark mode.
       return kind < 0 ? picture : dark[kind] ?? (dark[kind] = Make(kind, darkInk: true));

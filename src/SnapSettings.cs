@@ -48,7 +48,7 @@ namespace Jalvolix
     [DataMember] public float Radius = 600;
     [DataMember] public SnapGuideSettings Edges = new SnapGuideSettings();
     [DataMember] public SnapGuideSettings Centers = new SnapGuideSettings
-    { Strength = 5, Argb = System.Drawing.Color.Magenta.ToArgb(), Style = 1 };
+    { Strength = 5, Argb = Color.Magenta.ToArgb(), Style = 1 };
 
     /// <summary>
     /// New instances are copied in so absent members get the same defaults as a fresh object,
