@@ -8,7 +8,7 @@ namespace Jalvolix.Tests
         [Fact]
         public void LoadingThroughTheExampleJoinsTheEditor()
         {
-            var editor = Host.Editor;
+            _ = Host.Editor;
             Assert.Equal(Grasshopper.Kernel.GH_LoadingInstruction.Proceed, Host.Loaded);
             Assert.Contains(Host.Toolbar.Items.Cast<System.Windows.Forms.ToolStripItem>(), i => i.Text == "Jalvolix");
         }
