@@ -179,11 +179,11 @@ namespace Jalvolix
             }
 
             // Reached for parallel segments and for misses: each endpoint is measured against
-            // WireStyles.Closest on the other segment.
-            return ShelfRuntime.Distance(a, WireStyles.Closest(c, d, a)) <= tolerance
-                || ShelfRuntime.Distance(b, WireStyles.Closest(c, d, b)) <= tolerance
-                || ShelfRuntime.Distance(c, WireStyles.Closest(a, b, c)) <= tolerance
-                || ShelfRuntime.Distance(d, WireStyles.Closest(a, b, d)) <= tolerance;
+            // WireGeometry.Closest on the other segment.
+            return ShelfRuntime.Distance(a, WireGeometry.Closest(c, d, a)) <= tolerance
+                || ShelfRuntime.Distance(b, WireGeometry.Closest(c, d, b)) <= tolerance
+                || ShelfRuntime.Distance(c, WireGeometry.Closest(a, b, c)) <= tolerance
+                || ShelfRuntime.Distance(d, WireGeometry.Closest(a, b, d)) <= tolerance;
         }
 
         /// <summary>

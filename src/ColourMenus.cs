@@ -27,10 +27,10 @@ namespace Jalvolix
             if (harmony != null) return;
             try
             {
-                Assembly harmonyAssembly = WireStyles.HarmonyAssembly();
+                Assembly harmonyAssembly = WireGeometry.HarmonyAssembly();
                 Type harmonyType = harmonyAssembly.GetType("HarmonyLib.Harmony", true);
                 // Harmony is reached only through reflection, so this class compiles without a
-                // reference to it; the assembly comes from WireStyles.HarmonyAssembly.
+                // reference to it; the assembly comes from WireGeometry.HarmonyAssembly.
                 object instance = Activator.CreateInstance(harmonyType, "org.jalvolix.colours");
                 // GetMethod finds MenuPostfix only while it stays public and static; renaming or
                 // hiding it makes patch creation fail inside the catch.

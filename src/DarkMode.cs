@@ -429,7 +429,7 @@ namespace Jalvolix
             {
                 // Installed once per session; later calls return at once.
                 if (harmony != null) return;
-                var assembly = WireStyles.HarmonyAssembly();
+                var assembly = WireGeometry.HarmonyAssembly();
 
                 Type harmonyType = assembly.GetType("HarmonyLib.Harmony", true);
                 Type hookType = assembly.GetType("HarmonyLib.HarmonyMethod", true);

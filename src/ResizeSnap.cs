@@ -42,7 +42,7 @@ namespace Jalvolix {
                 minimum = border.GetField("m_limit_min", BindingFlags.NonPublic | BindingFlags.Instance);
                 maximum = border.GetField("m_limit_max", BindingFlags.NonPublic | BindingFlags.Instance);
 
-                var assembly = WireStyles.HarmonyAssembly();
+                var assembly = WireGeometry.HarmonyAssembly();
                 var type = assembly.GetType("HarmonyLib.Harmony", true);
                 var instance = Activator.CreateInstance(type, new object[] { "org.jalvolix.resizesnap" });
                 // Harmony is reached only through reflection, so this takes the Patch overload

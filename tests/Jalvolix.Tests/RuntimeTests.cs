@@ -96,9 +96,9 @@ namespace Jalvolix.Tests
         public void ClosestStaysOnTheSegment()
         {
             PointF a = new PointF(0, 0), b = new PointF(10, 0);
-            Assert.Equal(new PointF(4, 0), WireStyles.Closest(a, b, new PointF(4, 5)));
-            Assert.Equal(a, WireStyles.Closest(a, b, new PointF(-4, 5)));
-            Assert.Equal(b, WireStyles.Closest(a, b, new PointF(14, -5)));
+            Assert.Equal(new PointF(4, 0), WireGeometry.Closest(a, b, new PointF(4, 5)));
+            Assert.Equal(a, WireGeometry.Closest(a, b, new PointF(-4, 5)));
+            Assert.Equal(b, WireGeometry.Closest(a, b, new PointF(14, -5)));
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Jalvolix
     /// The wire geometry the canvas code shares, and the one place that names Harmony, so the
     /// patching classes reach it by reflection and compile without a reference of their own.
     /// </summary>
-    internal static class WireStyles
+    internal static class WireGeometry
     {
         /// <summary>The Lib.Harmony assembly the plug-in ships with.</summary>
         internal static Assembly HarmonyAssembly()
