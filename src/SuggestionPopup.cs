@@ -61,7 +61,7 @@ namespace Jalvolix
       {
         var p = base.CreateParams;
         // NOACTIVATE keeps clicks from taking focus; TOOLWINDOW keeps it out of Alt+Tab.
-        p.ExStyle |= unchecked((int)WS_EX_NOACTIVATE) | WS_EX_TOOLWINDOW;
+        p.ExStyle |= WS_EX_NOACTIVATE | WS_EX_TOOLWINDOW;
         p.ClassStyle |= CS_DROPSHADOW;
         return p;
       }
