@@ -113,15 +113,15 @@ namespace Jalvolix
       Rectangle work = Screen.FromControl(anchor).WorkingArea;
       // At least as wide as the anchor and capped at 520 px unless the anchor is wider; e.g.
       // anchor 300, content 600 gives 520.
-      int w2 = Math.Min(Math.Max(target.Width, content + 20), Math.Max(target.Width, 520));
+      int width = Math.Min(Math.Max(target.Width, content + 20), Math.Max(target.Width, 520));
       int h = list.Count * row + 2;
-      int x = Math.Max(work.Left, Math.Min(target.Left, work.Right - w2));
+      int x = Math.Max(work.Left, Math.Min(target.Left, work.Right - width));
       int y = target.Bottom + 1;
       // Flips above the anchor when the list would run past the bottom of the working area.
       if (y + h > work.Bottom) y = Math.Max(work.Top, target.Top - 1 - h);
       Form parent = anchor.FindForm();
       if (parent != null && !ReferenceEquals(Owner, parent)) Owner = parent;
-      Bounds = new Rectangle(x, y, w2, h);
+      Bounds = new Rectangle(x, y, width, h);
       if (!Visible) Show();
       // Lifts the popup to the top of the z-order without moving, resizing or activating it.
       SetWindowPos(Handle, IntPtr.Zero, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_NOACTIVATE);
