@@ -165,8 +165,8 @@ namespace Jalvolix
                 // Remaining ties go to the shorter body, then the case-insensitive name, then the
                 // ordinal name, so the order is always the same.
                 if (a.Body.Length != b.Body.Length) return a.Body.Length.CompareTo(b.Body.Length);
-                int exact = StringComparer.OrdinalIgnoreCase.Compare(a.Name, b.Name);
-                return exact != 0 ? exact : StringComparer.Ordinal.Compare(a.Name, b.Name);
+                int ignoringCase = StringComparer.OrdinalIgnoreCase.Compare(a.Name, b.Name);
+                return ignoringCase != 0 ? ignoringCase : StringComparer.Ordinal.Compare(a.Name, b.Name);
             });
             if (result.Count > limit) result.RemoveRange(limit, result.Count - limit);
             return result;
