@@ -95,8 +95,8 @@ namespace Jalvolix
             if (!CommandSuggestions.Typable(vk)) return false;
             // Ctrl or Alt alone marks a shortcut and is left alone; both together is how AltGr
             // arrives, and AltGr types characters.
-            if ((GetKeyState(17) < 0) != (GetKeyState(18) < 0)) return false;
-            if (GetKeyState(91) < 0 || GetKeyState(92) < 0 || Control.MouseButtons != MouseButtons.None)
+            if ((GetKeyState((int)Keys.ControlKey) < 0) != (GetKeyState((int)Keys.Menu) < 0)) return false;
+            if (GetKeyState((int)Keys.LWin) < 0 || GetKeyState((int)Keys.RWin) < 0 || Control.MouseButtons != MouseButtons.None)
                 return false;
             if (owner.IsDisposed || !owner.IsHandleCreated || !wants(GetFocus())) return false;
             if (!GetKeyboardState(state)) return false;
