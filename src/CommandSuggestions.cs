@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 
 namespace Jalvolix
 {
@@ -190,12 +191,12 @@ namespace Jalvolix
 
         internal static bool Typable(int key)
         {
-            return (key >= 48 && key <= 57) ||
-                   (key >= 65 && key <= 90) ||
-                   (key >= 96 && key <= 111 && key != 108) ||
-                   (key >= 186 && key <= 192) ||
-                   (key >= 219 && key <= 223) ||
-                   key == 226;
+            return (key >= (int)Keys.D0 && key <= (int)Keys.D9) ||
+                   (key >= (int)Keys.A && key <= (int)Keys.Z) ||
+                   (key >= (int)Keys.NumPad0 && key <= (int)Keys.Divide && key != (int)Keys.Separator) ||
+                   (key >= (int)Keys.Oem1 && key <= (int)Keys.Oem3) ||
+                   (key >= (int)Keys.Oem4 && key <= (int)Keys.Oem8) ||
+                   key == (int)Keys.Oem102;
         }
     }
 }
