@@ -208,10 +208,10 @@ namespace Jalvolix
                 for (int i = 0; i < n; i++)
                 {
                     if (graph.Nodes[i].Context) continue;
-                    double near = Double.MaxValue;
+                    double closest = Double.MaxValue;
                     for (int j = 0; j < n; j++)
-                        if (j != i && !graph.Nodes[j].Context) near = Math.Min(near, Chapters.Gap(graph.Nodes[i].Bounds, graph.Nodes[j].Bounds));
-                    if (near < Double.MaxValue) gaps.Add(near);
+                        if (j != i && !graph.Nodes[j].Context) closest = Math.Min(closest, Chapters.Gap(graph.Nodes[i].Bounds, graph.Nodes[j].Bounds));
+                    if (closest < Double.MaxValue) gaps.Add(closest);
                 }
                 gaps.Sort();
                 // This takes the median nearest-neighbour gap, using 20 when fewer than two items
